@@ -1,0 +1,112 @@
+using System.Xml;
+using System.Xml.Serialization;
+using System.IO;
+
+using com.evritra.utilities;
+
+namespace com.evritra.writeanywhere.dravavel.DataSerialization
+{
+    /// <summary>
+    /// Turns raw XML answers from the account service into typed objects. Each parser expects one
+    /// specific root element name.
+    /// </summary>
+    public class DataSerializer
+    {
+        /// <summary>
+        /// Throws when the XML is malformed or the root is not "TicketInfos". Callers depend on
+        /// that throw to switch to error parsing. A well-formed answer with no TicketInfo children
+        /// returns null.
+        /// </summary>
+        public static TicketInfos GetTicketInfosFromHttpResponse(string httpResponse)
+        {
+            TicketInfos userKeyInfo = new TicketInfos();
+            string s = " BEGINNGINGGG ";
+            // The root name is given here rather than on the class, so it must stay "TicketInfos"
+            // to match the service answer.
+            XmlSerializer serializer = new XmlSerializer(typeof(TicketInfos), new XmlRootAttribute("TicketInfos"));
+            using (StringReader sr = new StringReader(httpResponse))
+            {
+                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                {
+                    userKeyInfo = (TicketInfos)serializer.Deserialize(sr2);
+                    if (userKeyInfo != null && userKeyInfo.Infos != null && userKeyInfo.Infos.Count > 0)
+                    {
+                        s += " infos cast, and existing ";
+                        
+                        foreach (TicketInfo info in userKeyInfo.Infos)
+                        {
+                            s += " , can iterate ";
+                        }
+                    }
+                    else
+                    {
+                        userKeyInfo = null;
+                    }
+                }
+            }
+            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            return userKeyInfo;
+        }
+
+        /// <summary>
+        /// Never returns null. If several oneuser elements arrive, the last one wins. With none, an
+        /// empty OneUser with default fields is returned.
+        /// </summary>
+        public static OneUser GetOneUserFromHttpResponse(string httpResponse)
+        {
+            OneUser userKeyInfo = new OneUser();
+            string s = " BEGINNGINGGG ";
+            // Expects the root "userkeyinfo" and throws on any other root or on malformed XML.
+            XmlSerializer serializer = new XmlSerializer(typeof(UserKeyInfo), new XmlRootAttribute("userkeyinfo"));
+            using (StringReader sr = new StringReader(httpResponse))
+            {
+                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                {
+                    UserKeyInfo u = (UserKeyInfo)serializer.Deserialize(sr2);
+                    if (u != null && u.OneUsers != null && u.OneUsers.Count > 0)
+                    {
+                        s += " infos cast, and existing ";
+                        
+                        foreach (OneUser user in u.OneUsers)
+                        {
+                            userKeyInfo = user;
+                            s += " , can iterate ";
+                        }
+                    }
+                    else
+                    {
+                        u = null;
+                    }
+                }
+            }
+            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            return userKeyInfo;
+        }
+
+        /// <summary>
+        /// Returns null when the Error record has no Code. Callers treat only a non-null result as
+        /// a known service error.
+        /// </summary>
+        public static TicketInfoError GetTicketInfoErrorFromHttpResponse(string httpResponse)
+        {
+            TicketInfoError error = new TicketInfoError();
+            string s = " TicketInfoError BEGINNGINGGG ";
+            // The root must be "Error". Any other root throws, which callers catch as an
+            // unrecognised response.
+            XmlSerializer serializer = new XmlSerializer(typeof(TicketInfoError), new XmlRootAttribute("Error"));
+            using (StringReader sr = new StringReader(httpResponse))
+            {
+                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                {
+                    error = (TicketInfoError)serializer.Deserialize(sr2);
+                    if (error == null || string.IsNullOrWhiteSpace(error.Code))
+                    {
+                        error = null;
+                    }
+                }
+            }
+            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            return error;
+        } 
+    }
+}

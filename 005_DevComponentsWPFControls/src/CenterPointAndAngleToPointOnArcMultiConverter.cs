@@ -1,0 +1,45 @@
+namespace DevComponents.WPF.Controls
+{
+    using System;
+    using System.Windows;
+    using System.Windows.Data;
+
+    /// <summary>
+    /// Value converter used to set draw custom clock but still be able to bind it to time.
+    /// </summary>
+    internal class CenterPointAndAngleToPointOnArcMultiConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Anything other than a Point in the first slot gives the origin.
+            if (values[0] == null || values[0].GetType() != typeof(Point))
+                return new Point(0, 0);
+            Point centerPoint = (Point)values[0];
+
+            double value = (double)values[1];
+            Size radius;
+            // A third value sets an equal radius on both axes. Without it the center coordinates
+            // are used as the radii.
+            if (values.Length > 2)
+            {
+                double value2 = (double)values[2];
+                radius = new Size(value2, value2);
+            }
+            else
+                radius = new Size(centerPoint.X, centerPoint.Y);
+
+            // Exactly 1 is nudged below a full turn, so the end point stays distinct from the
+            // start.
+            if (value == 1) value = .9999999;
+            double angle = 2 * Math.PI * value;
+            double x = radius.Width * Math.Sin(angle) + centerPoint.X;
+            double y = -radius.Height * Math.Cos(angle) + centerPoint.Y;
+            return new Point(x, y);
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

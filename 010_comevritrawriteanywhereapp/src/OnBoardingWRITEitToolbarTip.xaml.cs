@@ -1,0 +1,40 @@
+using System.Windows;
+using System.Windows.Controls;
+using com.evritra.utilities;
+using com.evritra.utilities.writeit.constants;
+using com.evritra.utilities.Resources.Strings;
+
+namespace com.evritra.writeanywhere.app
+{
+    /// <summary>
+    /// Interaction logic for OnBoardingWRITEitToolbarTip.xaml for the OnBoardingWindow
+    /// </summary>
+    public partial class OnBoardingWRITEitToolbarTip : OnBoardingWindow
+    {
+        public OnBoardingWRITEitToolbarTip(Window owner,Window nextStepWindow, Window step2TargetWindow)
+            :base(owner,nextStepWindow)
+        {
+            InitializeComponent();
+
+            double wWidth = 0.0;
+            double wHeight = 0.0;
+
+            if (step2TargetWindow != null)
+            {
+                // Places the tip 20 units to the right of the target window's right edge, aligned
+                // with its top edge. For example, Left 100 and ActualWidth 300 give Left 420.
+                wWidth = step2TargetWindow.Left + step2TargetWindow.ActualWidth + 20;
+                wHeight = step2TargetWindow.Top;
+                this.Left = wWidth;
+                this.Top = wHeight;
+            }
+
+            // OKButtonText is a named Run, and its text is set from OKButtonContent.
+            if (OKButtonText != null)
+            {
+                OKButtonText.Text = OKButtonContent;
+            }
+
+        }
+    }
+}

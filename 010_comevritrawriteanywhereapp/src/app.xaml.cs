@@ -1,0 +1,738 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Ink;
+using System.Globalization;
+using System.IO;
+using System.IO.IsolatedStorage;
+using IPOINTERLib;
+
+using com.evritra.writeanywhere.Settings;
+using com.evritra.writeanywhere.Settings.Enumerations;
+using com.evritra.writeanywhere.ViewModels;
+using com.evritra.writeanywhere.GuiCommon;
+
+using com.evritra.writeanywhere.UiHelpers;
+using Microsoft.Win32;
+using com.evritra.writeanywhere.TransparentCanvas.Library;
+using System.Windows.Forms;
+using System.Security.Cryptography.X509Certificates;
+using com.evritra.writeanywhere.ink;
+using com.evritra.writeanywhere.common;
+using com.evritra.writeanywhere.common.interfaces;
+using com.evritra.writeanywhere.common.enums;
+using com.evritra.writeanywhere.common.events;
+using System.Windows.Threading;
+using WindowHelper;
+using com.evritra.writeanywhere.app.Enumerations;
+using com.evritra.writeanywhere.controller;
+using com.evritra.utilities;
+using com.evritra.writeanywhere.IPCLibrary;
+using com.evritra.writeanywhere.SDKRemote;
+using com.evritra.writeanywhere.GmailLib.GmailWind;
+using com.evritra.writeanywhere.prompts;
+using com.evritra.writeanywhere.native;
+using com.evritra.writeanywhere.source;
+using com.evritra.writeanywhere.OutlookLib.OutlookWind;
+using com.evritra.writeanywhere.credentialmanager;
+using com.evritra.writeanywhere.hotkey;
+using Evritra.CertificateValidation;
+using System.Net;
+using System.Xml;
+using com.evritra.writeanywhere.configuration;
+using com.evritra.writeanywhere.telemetry;
+using com.evritra.writeanywhere.view;
+using com.evritra.writeanywhere.common.interfaces.factory;
+using com.evritra.writeanywhere.common.enums.configuration;
+using com.evritra.writeanywhere.common.configuration;
+using com.evritra.writeanywhere.common.configuration.audit.remote;
+using com.evritra.writeanywhere.common.enums.audit;
+using com.evritra.writeanywhere.gmailsender;
+using com.evritra.penmenu;
+
+
+namespace com.evritra.writeanywhere.app
+{
+    /// <summary>
+    /// Singleton that checks for a signed notification file and shows it through
+    /// OnShowNotification. Check time, last modified time, reminder flag and remaining reminder
+    /// attempts are kept in the common settings.
+    /// </summary>
+    public class NewsUpdateNotification
+    {
+        #region Members and Events
+
+        private XmlDocument _notificationXmlDocument = new XmlDocument();
+
+        /// <summary>
+        /// Overridden by the NotificationFileURL and NotificationFileName app settings when they
+        /// are not empty.
+        /// </summary>
+        private string _notificationBaseUrl = "https://notifications.example/WRITEit/Notification/";
+        private string _notificationFileName = "Notification.xml";
+        //hours
+        private int _defaultSceduleIntervalHours = 168;
+        /// <summary>
+        /// Overridden by the NotificationReminderAttempts app setting when it is greater than 0.
+        /// </summary>
+        private int _defaultReminderAttempts = 2;
+
+        /// <summary>
+        /// The handler returns the user's answer. ShowNotificationInternal acts on Yes, No, Cancel
+        /// and None.
+        /// </summary>
+        public delegate MessageBoxResult ShowNotification(string header, List<CustomMessageBase> customMessages);
+        public event ShowNotification OnShowNotification;
+
+        private DispatcherTimer _notificationThread;
+
+        //the resolved messages
+        private List<CustomMessageBase> _resolvedMessages;
+        private string _resolvedHeader;
+        private bool _enableReshow = false;
+
+        private NewsUpdateNotification()
+        {
+            LoadConfigurationDetails();
+        }
+
+        #endregion
+
+        public int GetLapsedReminderAttempts()
+        {
+            int lapsedAttempts = 0;
+            try
+            {
+                // If the setting cannot be read, the configured default is used.
+                lapsedAttempts = SettingsManager.Instance.Get<int>(SettingsKey.NotificationReminderAttempts, SettingsLocation.Common);
+            }
+            catch
+            {
+                lapsedAttempts = _defaultReminderAttempts;
+            }
+            return lapsedAttempts;
+        }
+
+        public static NewsUpdateNotification Instance
+        {
+            get 
+            {
+                if (_instance == null)
+                {
+                    _instance = new NewsUpdateNotification();
+                }
+
+                return _instance; 
+            
+            }
+        }
+
+        /// <summary>
+        /// Shows a notice that was dismissed with None once more. The flag is cleared first so the
+        /// new answer decides again, and another None sets it again.
+        /// </summary>
+        public void Reshow()
+        {
+            if (_enableReshow && _resolvedMessages != null)
+            {
+                _enableReshow = false;
+                ShowNotificationInternal(_resolvedHeader, _resolvedMessages);
+            }
+        }
+
+        private bool IsTimeToRunNotification()
+        {
+            // With no stored check time this is measured from DateTime.MinValue, so the first Run
+            // always checks.
+            TimeSpan span = DateTime.Now.Subtract(GetLastCheckTime());
+
+            return span.TotalHours >= _defaultSceduleIntervalHours;
+        }
+
+        private void InitTimer()
+        {
+            // An earlier timer is stopped first so repeated Run calls never leave two timers
+            // ticking.
+            if (_notificationThread != null)
+            {
+                _notificationThread.Stop();
+                _notificationThread = null;
+            }
+
+            if (_notificationThread == null)
+            {
+                // Ticks run on the dispatcher of the thread that creates the timer, so the notice
+                // is shown on that thread.
+                _notificationThread = new DispatcherTimer();
+                _notificationThread.Tick += new EventHandler(NotificationTimer_Tick);
+
+                // One tick per interval, 168 hours (one week) by default. Ticks call RunInternal
+                // directly, without the elapsed-time check in Run.
+                _notificationThread.Interval = new TimeSpan(_defaultSceduleIntervalHours, 0, 0);
+            }
+
+            _notificationThread.Start();
+        }
+
+        public void Run()
+        {
+            // Shows immediately only if a full interval has passed since the last recorded check.
+            // The timer is restarted in any case.
+            if (IsTimeToRunNotification())   
+            {
+                RunInternal();
+            }
+            
+            InitTimer();
+        }
+
+        private void NotificationTimer_Tick(Object sender, EventArgs e)
+        {
+            RunInternal();
+        }
+
+        private void RunInternal()
+        {
+            if (CheckAndDownloadNotification())
+            {
+                List<CustomMessageBase> resolvedMessages = null;
+                string resolvedHeader = string.Empty;
+
+                //Extract the messages from the downloaded xml file
+                if (ResolveXml(out resolvedHeader, out resolvedMessages))
+                {
+                    ShowNotificationInternal(resolvedHeader, resolvedMessages);
+                }
+            }
+        }
+
+        private void ShowNotificationInternal(string header, List<CustomMessageBase> messages)
+        {
+            // Without a subscriber nothing is shown or recorded, so the next Run checks again.
+            if (OnShowNotification != null)
+            {
+                MessageBoxResult result = OnShowNotification(header, messages);
+
+                // Yes ends the reminder cycle, and so does Cancel on the last remaining attempt.
+                // With one attempt left, SetReminder(true) would drop the count to 0 anyway, so
+                // the cache is deleted instead of kept. No, or Cancel with attempts left, keeps
+                // the notice cached and uses up one attempt.
+                if (result == MessageBoxResult.Yes
+                    || (result == MessageBoxResult.Cancel && GetLapsedReminderAttempts() == 1))
+                {
+                    SetReminder(false);
+                    DeleteCachedNotification();
+                }
+                else if (result == MessageBoxResult.No
+                    || result == MessageBoxResult.Cancel)
+                {
+                    SetReminder(true);
+                    CacheNotification();
+                }
+                else if (result == MessageBoxResult.None)
+                {
+                    // None means the notice was not answered. It is kept in memory for Reshow, and
+                    // the check time is left unchanged so the next Run checks again.
+                    _resolvedHeader = header;
+                    _resolvedMessages = messages;
+                    _enableReshow = true;
+                }
+
+                // Any other result, such as OK, falls through to here and only records the check
+                // time.
+                if (!_enableReshow)
+                {
+                    SetNotificationCheckTime(DateTime.Now);
+                }
+            }
+        }
+
+        private void CacheNotification()
+        {
+            if (_notificationXmlDocument != null)
+            {
+                // The same path is built in DeleteCachedNotification and LoadCachedNotification;
+                // all three must stay identical.
+                string cacheNotificationPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    "Evritra\\WRITEit\\ToastNotification\\", "Notification_Cached.xml");
+
+                string notificationFolderPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    "Evritra\\WRITEit\\ToastNotification\\");
+
+                // XmlDocument.Save does not create missing folders.
+                if (!Directory.Exists(notificationFolderPath))
+                {
+                    Directory.CreateDirectory(notificationFolderPath);
+                }
+
+                // Saves the document currently held, which is the one just shown.
+                _notificationXmlDocument.Save(cacheNotificationPath);
+            }
+        }
+
+        private bool CheckForNotificationUpdate(Uri uri, out DateTime lastModifiedTimeOnWeb)
+        {
+            bool isToBeDownloaded = false;
+
+            if (ConnectionUtility.CheckURLConnectivity2(uri, out lastModifiedTimeOnWeb, 2000))
+            {
+                // A stored time that is missing or unparsable reads as DateTime.MinValue, so any
+                // reachable file counts as newer and is downloaded.
+                DateTime lastModifiedTime = GetLastModifiedTime();
+
+                // OA comparison good enough to have precision of 1 second.
+                isToBeDownloaded = lastModifiedTimeOnWeb.ToOADate() > lastModifiedTime.ToOADate();
+            }
+
+            return isToBeDownloaded;
+        }
+
+        private void LoadConfigurationDetails()
+        {
+            string NotificationFileURL = System.Configuration.ConfigurationSettings.AppSettings.Get("NotificationFileURL");
+            if (!string.IsNullOrEmpty(NotificationFileURL))
+            {
+                _notificationBaseUrl = NotificationFileURL;
+            }
+
+            string NotificationFileName = System.Configuration.ConfigurationSettings.AppSettings.Get("NotificationFileName");
+            if (!string.IsNullOrEmpty(NotificationFileName))
+            {
+                _notificationFileName = NotificationFileName;
+            }
+
+            string NotificationIntervalHours = System.Configuration.ConfigurationSettings.AppSettings.Get("NotificationIntervalHours");
+            if (!string.IsNullOrEmpty(NotificationIntervalHours))
+            {
+                // Convert.ToInt32 throws on non-numeric text. Nothing catches it here, so the
+                // exception leaves the constructor and Instance.
+                int _notificationIntervalHours = Convert.ToInt32(NotificationIntervalHours);
+                // Zero or negative values keep the default.
+                _defaultSceduleIntervalHours = _notificationIntervalHours > 0 ? _notificationIntervalHours
+                                                                    : _defaultSceduleIntervalHours;
+            }
+
+            string NotificationReminderAttempts = System.Configuration.ConfigurationSettings.AppSettings.Get("NotificationReminderAttempts");
+            if (!string.IsNullOrEmpty(NotificationReminderAttempts))
+            {
+                int _notificationReminderAttempts = Convert.ToInt32(NotificationReminderAttempts);
+                _defaultReminderAttempts = _notificationReminderAttempts > 0 ? _notificationReminderAttempts
+                                                                    : _defaultReminderAttempts;
+            }
+
+        }
+
+        /// <summary>
+        /// Resolve the Xml file to extract the messages
+        /// </summary>
+        /// <param name="header"></param>
+        /// <param name="messages"></param>
+        /// <returns></returns>
+        private bool ResolveXml(out string header, out List<CustomMessageBase> messages)
+        {
+            bool resolved = false;
+
+            messages = null;
+            header = string.Empty;
+
+            try
+            {
+                if (_notificationXmlDocument != null)
+                {
+                    // Only the neutral part is matched, e.g. "de-AT" gives "de".
+                    // DefaultThreadCurrentCulture is null unless set for the app domain; then this
+                    // throws, the error is logged and false is returned.
+                    string currentLanguage = CultureInfo.DefaultThreadCurrentCulture.Name.Split(new char[] { '-' })[0];
+
+                    XmlNode messageNode = _notificationXmlDocument.SelectSingleNode("/Notification/Message[@Language='" + currentLanguage + "']");
+
+                    if (messageNode == null)
+                    {
+                        // If the current language is not found, fallback to the English language.
+                        messageNode = _notificationXmlDocument.SelectSingleNode("/Notification/Message[@Language='en']");
+                    }
+
+                    if (messageNode != null)
+                    {
+                        // A Message without a Header element throws here and is treated as
+                        // unresolved.
+                        header = messageNode.SelectSingleNode("Header").InnerText;
+
+                        //resolve the message node
+                        messages = ResolveMessageNode(messageNode);
+
+                        resolved = true;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                DesktopLogger.WriteLine("Failed to read the Notification Xml file.", exception);
+            }
+
+            return resolved;
+        }
+
+        /// <summary>
+        /// Resolve the Message node to extract the message and the link
+        /// </summary>
+        /// <param name="messageNode"></param>
+        /// <returns></returns>
+        private List<CustomMessageBase> ResolveMessageNode(XmlNode messageNode)
+        {
+            List<CustomMessageBase> messages = new List<CustomMessageBase>();
+
+            if (messageNode.ChildNodes != null)
+            {
+                // Child order is kept. Text and Link elements become messages; any other element,
+                // including Header, is skipped.
+                foreach (XmlNode node in messageNode.ChildNodes)
+                {
+                    if (node.Name == "Text")
+                    {
+                        if (!ContainsLinkNode(node))
+                        {
+                            messages.Add(new CustomMessage() { Text = node.InnerText });
+                        }
+                        else
+                        {
+                            MultiCustomMessage multiMessage = new MultiCustomMessage();
+
+                            if (node.ChildNodes != null)
+                            {
+                                // Parts keep document order. Link children become links, and every
+                                // other child, including plain text nodes between links, becomes
+                                // text.
+                                foreach (XmlNode childnode in node.ChildNodes)
+                                {
+                                    if (childnode.Name == "Link")
+                                    {
+                                        multiMessage.Parts.Add(new CustomLink() { Text = childnode.InnerText });
+                                    }
+                                    else
+                                    {
+                                        multiMessage.Parts.Add(new CustomMessage() { Text = childnode.InnerText });
+                                    }
+                                }
+
+                                messages.Add(multiMessage);
+                            }
+                        }
+                    }
+                    else if (node.Name == "Link")
+                    {
+                        messages.Add(new CustomLink() { Text = node.InnerText });
+                    }
+                }
+            }
+
+            return messages;
+        }
+        
+        private bool ContainsLinkNode(XmlNode node)
+        {
+            // This is a plain string match on the inner markup: only a Link element written
+            // exactly as <Link>, with no attributes, counts.
+            return node.InnerXml.Contains("<Link>");
+        }
+
+        private bool DownloadNotification(Uri webNotificationUri)
+        {
+            bool isDownloaded = false;
+
+            try
+            {
+                XmlDocument xdoc = new XmlDocument();
+
+                if (ConnectionUtility.ConnectAndLoad(webNotificationUri, out xdoc))
+                {
+                    // Only a document whose signature validates replaces the held one. On failure
+                    // the previous document stays, and the throw below ends in the catch,
+                    // returning false.
+                    if (XMLFileValidator.GetTrustStatus(xdoc) == TrustStatus.EverythingIsFine)
+                    {
+                        _notificationXmlDocument = xdoc;
+                        isDownloaded = true;
+                    }
+                    else
+                    {
+                        throw new Exception("Notification file is not signed. Validation of signature failed.");
+                    }
+                }
+            }
+            catch(WebException webexception)
+            {
+                DesktopLogger.WriteLine("Failed to download the Notification Xml file.", webexception);
+            }
+            catch (Exception exception)
+            {
+                DesktopLogger.WriteLine("Failed to download the Notification Xml file.", exception);
+            }
+
+            return isDownloaded;
+        }
+
+        private bool CheckAndDownloadNotification()
+        {
+            bool isDownloaded = false;
+
+            try
+            {
+                if (!string.IsNullOrEmpty(_notificationBaseUrl)
+                    && !string.IsNullOrEmpty(_notificationFileName))
+                {
+                    // Relative resolution replaces the last path segment of the base, so the base
+                    // URL must end with '/'. ".../Notification/" plus "Notification.xml" gives
+                    // ".../Notification/Notification.xml". An invalid base URL throws here and is
+                    // logged below.
+                    Uri baseUri = new Uri(_notificationBaseUrl);
+                    string relativeUri = _notificationFileName;
+
+                    Uri webNotificationUri;
+
+                    //Create the Uri
+                    if (Uri.TryCreate(baseUri, relativeUri, out webNotificationUri))
+                    {
+                        DateTime lastModifiedTime;
+
+                        //check for updation
+                        if (CheckForNotificationUpdate(webNotificationUri, out lastModifiedTime))
+                        {
+                            //new file available
+                            //download the file
+                            //if success , save last modified date time
+
+                            if (isDownloaded = DownloadNotification(webNotificationUri))
+                            {
+                                // The server's modified time is stored, not the local time, so the
+                                // next comparison uses the same clock.
+                                SetModificationDate(lastModifiedTime);
+                            }
+                        }
+                        else
+                        {
+                            //if the capability is enabled
+                            if (IsReminderNeeded())
+                            {
+                                //if url is available load else load cache notification
+                                if (ConnectionUtility.CheckURLConnectivity2(webNotificationUri, 2000))
+                                {
+                                    // The file is unchanged on the server but a reminder is
+                                    // pending, so it is fetched again. When the server cannot be
+                                    // reached, the cached copy is used instead.
+                                    isDownloaded = DownloadNotification(webNotificationUri);
+                                }
+                                else
+                                {
+                                    // This throws if the cached signature fails; the catch below
+                                    // logs it and false is returned.
+                                    isDownloaded = LoadCachedNotification();
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (WebException webexception)
+            {
+                DesktopLogger.WriteLine("Failed to check and download the Notification Xml file.", webexception);
+            }
+            catch (Exception exception)
+            {
+                DesktopLogger.WriteLine("Failed to check and download the Notification Xml file.", exception);
+            }
+
+            return isDownloaded;
+        }
+
+        private void DeleteCachedNotification()
+        {
+            string cachedNotificationPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                "Evritra\\WRITEit\\ToastNotification\\", "Notification_Cached.xml");
+
+            // A missing cache file is not an error.
+            if (File.Exists(cachedNotificationPath))
+            {
+                File.Delete(cachedNotificationPath);
+            }
+        }
+
+        private bool LoadCachedNotification()
+        {
+            bool isLoaded = false;
+
+            string cachedNotificationPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                "Evritra\\WRITEit\\ToastNotification\\", "Notification_Cached.xml");
+
+            if (File.Exists(cachedNotificationPath))
+            {
+                XmlDocument cachedXmlNotification = new XmlDocument();
+                // Stops the loader from resolving external resources such as DTDs before the
+                // signature is checked.
+                cachedXmlNotification.XmlResolver = null;
+                cachedXmlNotification.Load(cachedNotificationPath);
+
+                // The cached file is validated the same way as a download before it replaces the
+                // held document.
+                if (XMLFileValidator.GetTrustStatus(cachedXmlNotification) == TrustStatus.EverythingIsFine)
+                {
+                    _notificationXmlDocument = cachedXmlNotification;
+                    isLoaded = true;
+                }
+                else
+                {
+                    throw new Exception("Notification file is not signed. Validation of signature failed.");
+                }
+            }
+
+            return isLoaded;
+        }
+
+        private bool IsReminderNeeded()
+        {
+            bool reminderNeeded = false;
+
+            SettingsManager.Instance.TryGet<bool>(SettingsKey.IsReminderNeeded, out reminderNeeded, SettingsLocation.Common);
+
+            // A reminder needs both the flag and at least one remaining attempt.
+            if (reminderNeeded && GetLapsedReminderAttempts() > 0)
+            {
+                return true;
+            }
+
+            return false;
+        }  
+
+        #region Settings Accessors
+
+        private DateTime GetLastModifiedTime()
+        {
+            DateTime lastModifiedTime = DateTime.MinValue;
+
+            try
+            {
+                string lastModifiedTimeString = "";
+                if (SettingsManager.Instance.TryGet<string>(SettingsKey.NotificationLastModifiedTime, out lastModifiedTimeString, SettingsLocation.Common)
+                    && !string.IsNullOrEmpty(lastModifiedTimeString))
+                {
+                    try
+                    {
+                        // Parsed with the current culture. If that fails the value is MinValue and
+                        // the file is downloaded again.
+                        lastModifiedTime = Convert.ToDateTime(lastModifiedTimeString);
+                    }
+                    catch
+                    {
+                        lastModifiedTime = DateTime.MinValue;
+                    }
+                }
+            }
+            catch
+            {
+            }
+
+            return lastModifiedTime;
+        }
+
+        private DateTime GetLastCheckTime()
+        {
+            DateTime lastCheckedTime = DateTime.MinValue;
+
+            try
+            {
+                string lastCheckedTimeString = "";
+                if (SettingsManager.Instance.TryGet<string>(SettingsKey.NotificationLastCheckedTime, out lastCheckedTimeString, SettingsLocation.Common)
+                    && !string.IsNullOrEmpty(lastCheckedTimeString))
+                {
+                    try
+                    {
+                        lastCheckedTime = Convert.ToDateTime(lastCheckedTimeString);
+                    }
+                    catch
+                    {
+                        lastCheckedTime = DateTime.MinValue;
+                    }
+                }
+            }
+            catch
+            {
+            }
+
+            return lastCheckedTime;
+        }
+        
+
+        private void SetLapsedReminderAttempts(int lapsedAttempts)
+        {
+            SettingsManager.Instance.Set<int>(SettingsKey.NotificationReminderAttempts, lapsedAttempts, SettingsLocation.Common);
+        }
+
+        private void SetModificationDate(DateTime modifiedTime)
+        {
+            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastModifiedTime, modifiedTime.ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture), SettingsLocation.Common);
+        }
+
+        private void SetNotificationCheckTime(DateTime notificationCheckTime)
+        {
+            // Written in the current culture's format, which GetLastCheckTime reads back with
+            // Convert.ToDateTime. Both need the same culture.
+            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastCheckedTime, notificationCheckTime.ToString(), SettingsLocation.Common);
+        }
+
+        private void SetReminder(bool reminderValue)
+        {
+            try
+            {
+                SettingsManager.Instance.Set<bool>(SettingsKey.IsReminderNeeded, reminderValue, SettingsLocation.Common);
+
+                if (reminderValue)
+                {
+                    int lapsedAttempts = GetLapsedReminderAttempts();
+                    // Each No or Cancel uses one attempt, e.g. 2 → 1 → 0. IsReminderNeeded is
+                    // false once the count reaches 0.
+                    if (lapsedAttempts > 0)
+                    {
+                        //reduce this , since the capability is been used once
+                        SetLapsedReminderAttempts(lapsedAttempts - 1);
+                    }
+                    else
+                    {
+                        // A stored 0 restarts the count at the configured default minus this use,
+                        // so 2 becomes 1.
+                        SetLapsedReminderAttempts(_defaultReminderAttempts - 1);
+                    }
+                }
+                else
+                {
+                    SetLapsedReminderAttempts(0);
+                }
+            }
+            catch
+            {
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Stops the timer and drops the held document. ResolveXml and CacheNotification then do
+        /// nothing until a document is downloaded or loaded again.
+        /// </summary>
+        public void Close()
+        {
+            // Nullify the node.
+            _notificationXmlDocument = null;
+
+            if (_notificationThread != null)
+            {
+                _notificationThread.Stop();
+                _notificationThread = null;
+            }
+        }
+
+        #region Singleton
+       private static NewsUpdateNotification _instance;
+
+        #endregion
+    }
+}
