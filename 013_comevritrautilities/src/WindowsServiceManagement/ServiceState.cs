@@ -1,0 +1,10 @@
+namespace com.evritra.utilities.WindowsServiceManagement
+{
+    public enum ServiceState
+    {
+        Unknown = 0,
+        Stop,
+        StartPending,
+        Start = 4
+    }
+}
