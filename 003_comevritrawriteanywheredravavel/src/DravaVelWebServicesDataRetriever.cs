@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Configuration;
 using com.evritra.utilities;
 using com.evritra.writeanywhere.dravavel.DataSerialization;
 using com.evritra.utilities.Utility;
@@ -10,6 +11,10 @@ namespace com.evritra.writeanywhere.dravavel
 {
     public class DravaVelWebServicesDataRetriever
     {
+        // The service addresses: the appSettings keys DravaVelUserKeyInfoURI and DravaVelLogoutURI, else the service's own.
+        public static string UserKeyInfoURI = ConfigurationManager.AppSettings["DravaVelUserKeyInfoURI"] ?? "https://uki.example/ukiinter/1.0/get";
+        public static string LogoutURI = ConfigurationManager.AppSettings["DravaVelLogoutURI"] ?? "https://passport.example/interserver/authen/1.2/clientlogout";
+
         /// <summary>
         /// Returns the value of the ticket named "lpsust" when parsing succeeds. If returningError
         /// is true, it returns a localized error text instead. It returns "" if no ticket matches.
@@ -90,7 +95,7 @@ namespace com.evritra.writeanywhere.dravavel
                 postDataTopass += "&" + MemberInfoGetting.GetMemberName(() => clientip) + "=" + clientip;
 
                 // The token and realm go into the query string as they are, without escaping.
-                string uri = string.Format(@"https://uki.example/ukiinter/1.0/get?lpsust={0}&realm={1}", token, realm);
+                string uri = string.Format(@"{2}?lpsust={0}&realm={1}", token, realm, UserKeyInfoURI);
                 // HttpPost does not throw. Failure shows up as a non-XML or null answer, which
                 // fails in the parse below.
                 httpResponse = HttpDataTrafficManager.HttpPost(uri, postDataTopass);
@@ -159,7 +164,7 @@ namespace com.evritra.writeanywhere.dravavel
             string result = "";
 
             string httpResponse = "";
-            string serviceURI = "https://passport.example/interserver/authen/1.2/clientlogout";
+            string serviceURI = LogoutURI;
             string postDataTopass = "";
 
             if (!(string.IsNullOrWhiteSpace(lpsust) || string.IsNullOrWhiteSpace(source) || string.IsNullOrWhiteSpace(lang) || string.IsNullOrWhiteSpace(clientip) || string.IsNullOrWhiteSpace(realm)))
