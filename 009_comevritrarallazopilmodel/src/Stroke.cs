@@ -17,7 +17,6 @@ namespace com.evritra.rallazo.pil.model {
         private Point mOffset = new Point(0, 0);
         protected double minX, minY, maxX, maxY;
         private Pen m_pen;
-        private bool mSmoothApplied;
         private InputMode m_strokeInputMode;
         private string m_customizedProperty;
         private MotionEvent.SourceType m_strokeInputSource;
@@ -126,11 +125,9 @@ namespace com.evritra.rallazo.pil.model {
                         if(Y < minY) {
                             minY = Y;
                         }
-                        // Only points after the first are added here, so the first point's
-                        // coordinates are left out of x_tot and y_tot.
-                        x_tot += X;
-                        y_tot += Y;
                     }
+                    x_tot += X;
+                    y_tot += Y;
                     if(m_PointCount > 1) {
 
                         // The previous point sits at m_PointCount - 2 because the current point
@@ -389,12 +386,8 @@ namespace com.evritra.rallazo.pil.model {
             }
         }
 
-        /// <summary>
-        /// Sets mSmoothApplied, while applyFilter reads m_smoothApplied. The two flags are separate
-        /// fields.
-        /// </summary>
         internal void setSmoothApplied( bool mSmoothApplied ) {
-            this.mSmoothApplied = mSmoothApplied;
+            this.m_smoothApplied = mSmoothApplied;
         }
 
         internal void setTimeStamp(long timeStamp) {
@@ -414,8 +407,7 @@ namespace com.evritra.rallazo.pil.model {
                 f.Apply(mPressure);
                 m_strokePoints.Clear();
                 arcLength = 0.0;
-                // x_tot and y_tot are not reset before this loop, so the filtered coordinates are
-                // added on top of the earlier sums.
+                x_tot = y_tot = 0;
                 for (int i = 0; i < m_PointCount; i++) {
                     double X = mX.ElementAt(i);
                     double Y = mY.ElementAt(i);
@@ -440,9 +432,9 @@ namespace com.evritra.rallazo.pil.model {
                         if(Y < minY) {
                             minY = Y;
                         }
-                        x_tot += X;
-                        y_tot += Y;
                     }
+                    x_tot += X;
+                    y_tot += Y;
                     if (i > 0) {
 
                         double lastX = mX[i - 1];

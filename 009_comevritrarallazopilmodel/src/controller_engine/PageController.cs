@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using com.evritra.rallazo.pil.gesture;
+using com.evritra.rallazo.pil.model;
+using com.evritra.rallazo.pil.nodes;
+using com.evritra.rallazo.pil.recognition_engine;
+
+namespace com.evritra.rallazo.pil.controller_engine
+{
+    /// <summary>
+    /// Keeps the current page: ink strokes are placed into words and lines by the page's layout,
+    /// eraser strokes and deleted regions take strokes off, command strokes are read as gestures.
+    /// Each observer is told of every change on the synchronization context it registered with, or
+    /// at once when it gave none.
+    /// </summary>
+    public class PageController
+    {
+        private const double MIN_GESTURE_SIZE = 10;
+        private const double MIN_ERASER_WIDTH = 10;
+
+        private readonly List<KeyValuePair<PageUpdateObserver, SynchronizationContext>> m_observers = new List<KeyValuePair<PageUpdateObserver, SynchronizationContext>>();
+        private Page m_page = new Page(new WASingleParaLayout());
+        private bool m_autoPush = true;
+
+        public event Action<InkGesturePacket> OnNewCommandRecognized;
+
+        /// <summary>
+        /// Raised by releaseCurrentPageState with the page's words, unless auto-push was disabled
+        /// since the page was cleared.
+        /// </summary>
+        public event Action<List<InkWord>> OnNewTextRecognized;
+
+        /// <summary>
+        /// Raised once ProcessGesture has carried out a gesture on the page's ink.
+        /// </summary>
+        public event Action OnRecognitionPageCmdFinished;
+
+        public bool IsAnnotationEnabled { get; set; }
+
+        /// <summary>
+        /// True from a strike-through on the page's ink until the next ink stroke or a clear.
+        /// </summary>
+        public bool IsStrikingThrough { get; private set; }
+
+        public static List<CultureInfo> GetSupportedLanguages()
+        {
+            return HandwritingRecognizer.SupportedLanguages();
+        }
+
+        public static bool iSupportedLanguage(RecoLanguage language)
+        {
+            return GetSupportedLanguages().Exists(c => c.Name == language.ToString().Replace('_', '-'));
+        }
+
+        public void RegisterObserver(PageUpdateObserver observer, SynchronizationContext context)
+        {
+            m_observers.Add(new KeyValuePair<PageUpdateObserver, SynchronizationContext>(observer, context));
+        }
+
+        public void SetPage(Page page)
+        {
+            m_page = page;
+            if (!IsPageEmpty())
+            {
+                List<Node> nodes = GetAllNodes();
+                Notify(o => o.NodeAdded(nodes));
+            }
+            Notify(o => o.SetPageComplete());
+        }
+
+        public Page GetCurrentPage() { return m_page; }
+
+        /// <summary>
+        /// The layout and every line, word and stroke below it.
+        /// </summary>
+        public List<Node> GetAllNodes() { return m_page.Layout.Flatten(); }
+
+        public bool IsPageEmpty() { return m_page.Layout.GetChildren().Count == 0; }
+
+        public bool IsHandwritingMode() { return !IsAnnotationEnabled; }
+
+        /// <summary>
+        /// Observers get the stroke, its word, its line and the layout.
+        /// </summary>
+        public void AddStrokeNode(StrokeNode node)
+        {
+            IsStrikingThrough = false;
+            InkWord word = m_page.Layout.AddStroke(node);
+            List<Node> nodes = new List<Node> { node, word, word.GetParent(), m_page.Layout };
+            Notify(o => o.NodeAdded(nodes));
+        }
+
+        /// <summary>
+        /// Reads a command stroke as a gesture and raises OnNewCommandRecognized: a closed loop is a
+        /// lasso, a flat stroke a strike-through the way it was drawn (right to left off the ink, a
+        /// backspace while that gesture is enabled), an upright one a vertical line; the rest, and
+        /// strokes under MIN_GESTURE_SIZE, are Undefined.
+        /// </summary>
+        public void AddStrokeNodeAsGesture(StrokeNode node)
+        {
+            Stroke stroke = node.GetStroke();
+            BoundingRegion bounds = node.GetBoundingRegion();
+            bool overInk = m_page.Layout.GetBoundingRegion().intersects(bounds);
+            double width = bounds.getWidth(), height = bounds.getHeight(), size = Math.Max(width, height);
+            int last = stroke.getPointCount() - 1;
+            GestureType type = GestureType.Undefined;
+            if (last > 0 && size >= MIN_GESTURE_SIZE)
+            {
+                double dx = stroke.getX(last) - stroke.getX(0), dy = stroke.getY(last) - stroke.getY(0);
+                if (stroke.getArcLength() > 2 * size && dx * dx + dy * dy < size * size / 16)
+                {
+                    type = GestureType.LASSO;
+                }
+                else if (height < width / 4)
+                {
+                    type = dx > 0 ? GestureType.STRIKETHROUGH_RIGHT
+                        : !overInk && Settings.GetInstance().BackspaceGestureEnabled ? GestureType.BACKSPACE : GestureType.STRIKETHROUGH_LEFT;
+                }
+                else if (width < height / 4)
+                {
+                    type = GestureType.VERTICAL_LINE;
+                }
+            }
+            OnNewCommandRecognized?.Invoke(new InkGesturePacket(type, new List<StrokeNode> { node }, overInk, GetAllNodes().Contains(node)));
+        }
+
+        /// <summary>
+        /// A strike-through takes off the strokes its bounds cross.
+        /// </summary>
+        public void ProcessGesture(InkGesturePacket packet)
+        {
+            if (packet.GestureType == GestureType.STRIKETHROUGH_LEFT || packet.GestureType == GestureType.STRIKETHROUGH_RIGHT)
+            {
+                IsStrikingThrough = true;
+                BoundingRegion line = new BoundingRegion();
+                packet.StrokeCollection.ForEach(s => line.union(s.GetBoundingRegion()));
+                RemoveStrokes(s => line.intersects(s.GetBoundingRegion()));
+            }
+            OnRecognitionPageCmdFinished?.Invoke();
+        }
+
+        /// <summary>
+        /// Takes off every stroke that the eraser's path passes within half its pen width (at least
+        /// MIN_ERASER_WIDTH) of; a pixel eraser takes off only the points it passes, and the pieces
+        /// of two points or more left between them go back on the page as strokes of their own.
+        /// </summary>
+        public void OnErase(StrokeNode eraser)
+        {
+            Stroke path = eraser.GetStroke();
+            double radius = Math.Max(path.pen.LineWidth, MIN_ERASER_WIDTH) / 2;
+            List<StrokeNode> pieces = new List<StrokeNode>();
+            RemoveStrokes(node =>
+            {
+                Stroke stroke = node.GetStroke();
+                int[] hits = Enumerable.Range(0, stroke.getPointCount()).Where(i => IsNear(path, stroke.getX(i), stroke.getY(i), radius)).ToArray();
+                int start = 0;
+                foreach (int end in hits.Concat(new[] { stroke.getPointCount() }))
+                {
+                    if (hits.Length > 0 && path.InputMode == InputMode.PixelEraser && end - start > 1)
+                    {
+                        pieces.Add(new StrokeNode(new Stroke(stroke, start, end), false));
+                    }
+                    start = end + 1;
+                }
+                return hits.Length > 0;
+            });
+            pieces.ForEach(AddStrokeNode);
+        }
+
+        public void EndErase(StrokeNode eraser)
+        {
+            OnErase(eraser);
+        }
+
+        /// <summary>
+        /// Takes off every stroke lying wholly inside the region.
+        /// </summary>
+        public void Delete(double left, double bottom, double top, double right)
+        {
+            RectF region = new RectF(left, top, right, bottom);
+            RemoveStrokes(s => region.contains(s.GetBoundingRegion()));
+        }
+
+        /// <summary>
+        /// Puts an empty page in place of the current one, which keeps its ink.
+        /// </summary>
+        public void ClearPage()
+        {
+            m_page = new Page(new WASingleParaLayout());
+            m_autoPush = true;
+            IsStrikingThrough = false;
+            Notify(o => o.PageCleared());
+        }
+
+        public void disableAutoPush()
+        {
+            m_autoPush = false;
+        }
+
+        /// <summary>
+        /// Hands the page's words to OnNewTextRecognized while auto-push is on, then clears the page.
+        /// </summary>
+        public void releaseCurrentPageState()
+        {
+            if (m_autoPush && !IsPageEmpty())
+            {
+                OnNewTextRecognized?.Invoke(m_page.Layout.GetWords());
+            }
+            ClearPage();
+        }
+
+        private void RemoveStrokes(Func<StrokeNode, bool> which)
+        {
+            List<Node> removed = new List<Node>();
+            foreach (StrokeNode stroke in GetAllNodes().OfType<StrokeNode>().Where(which).ToList())
+            {
+                removed.AddRange(m_page.Layout.RemoveStroke(stroke));
+            }
+            if (removed.Count > 0)
+            {
+                List<Node> nodes = removed.Distinct().ToList();
+                Notify(o => o.NodeRemoved(nodes));
+            }
+        }
+
+        /// <summary>
+        /// Whether (x, y) lies within radius of the path's polyline.
+        /// </summary>
+        private static bool IsNear(Stroke path, double x, double y, double radius)
+        {
+            for (int i = 0; i < path.getPointCount(); i++)
+            {
+                int j = Math.Max(i - 1, 0);
+                double ax = path.getX(j), ay = path.getY(j), dx = path.getX(i) - ax, dy = path.getY(i) - ay;
+                double length2 = dx * dx + dy * dy;
+                double t = length2 > 0 ? Math.Max(0, Math.Min(1, ((x - ax) * dx + (y - ay) * dy) / length2)) : 0;
+                double ex = ax + t * dx - x, ey = ay + t * dy - y;
+                if (ex * ex + ey * ey <= radius * radius)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private void Notify(Action<PageUpdateObserver> call)
+        {
+            foreach (KeyValuePair<PageUpdateObserver, SynchronizationContext> observer in m_observers)
+            {
+                if (observer.Value == null)
+                {
+                    call(observer.Key);
+                }
+                else
+                {
+                    observer.Value.Post(state => call(observer.Key), null);
+                }
+            }
+        }
+    }
+}

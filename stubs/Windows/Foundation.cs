@@ -1,0 +1,32 @@
+// Stand-in for the Windows Runtime namespace Windows.Foundation (no package serves it for net48):
+// the plain value types that the parts use.
+namespace Windows.Foundation
+{
+    public struct Point
+    {
+        public Point(double x, double y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double X { get; set; }
+        public double Y { get; set; }
+    }
+
+    public struct Rect
+    {
+        public Rect(double x, double y, double width, double height)
+        {
+            Left = x;
+            Top = y;
+            Right = x + width;
+            Bottom = y + height;
+        }
+
+        public double Left { get; }
+        public double Top { get; }
+        public double Right { get; }
+        public double Bottom { get; }
+    }
+}

@@ -1,0 +1,181 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using com.evritra.rallazo.pil.controller_engine;
+using com.evritra.rallazo.pil.gesture;
+using com.evritra.rallazo.pil.model;
+using com.evritra.rallazo.pil.nodes;
+using Xunit;
+
+namespace WRITEit.Tests
+{
+    public class InkModelTests : PageUpdateObserver
+    {
+        private readonly List<string> _told = new List<string>();
+
+        public void NodeAdded(List<Node> nodelist) { _told.Add("added " + Describe(nodelist)); }
+        public void NodeUpdated(List<Node> nodelist) { }
+        public void NodeRemoved(List<Node> nodelist) { _told.Add("removed " + Describe(nodelist)); }
+        public void PageCleared() { _told.Add("cleared"); }
+        public void SetPageComplete() { }
+
+        private static string Describe(List<Node> nodes)
+        {
+            return string.Join(",", nodes.Select(n => n.GetType().Name));
+        }
+
+        /// <summary>
+        /// Settings' constructor reads System.Windows.SystemParameters, which mono lacks, so the
+        /// shared instance is made without it and given the defaults that constructor would set.
+        /// </summary>
+        static InkModelTests()
+        {
+            Settings settings = (Settings)FormatterServices.GetUninitializedObject(typeof(Settings));
+            typeof(Settings).GetField("OnSettingChanged", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, (OnSettingChangedDelegate)(p => { }));
+            settings.TapTimerThresholdMilliseconds = 200;
+            settings.MultiTapTimerThresholdMilliseconds = 500;
+            settings.MultiTapMovementThreshold = 100;
+            settings.HoldTimerThresholdMilliseconds = 800;
+            settings.StrokeHoldTimerThresholdMilliseconds = 200;
+            settings.StrokeHoldDistanceSquaredThreshold = 1;
+            settings.StrokeHoldStrokeLengthSquaredMinimum = 10;
+            typeof(Settings).GetField("singleInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, settings);
+        }
+
+        private static Stroke NewStroke(params double[] xy)
+        {
+            Stroke stroke = new Stroke();
+            for (int i = 0; i < xy.Length; i += 2)
+            {
+                stroke.AddStrokePoint(new StrokePoint(xy[i], xy[i + 1]));
+            }
+            return stroke;
+        }
+
+        private static void Draw(StrokeBuilder builder, params double[] xy)
+        {
+            builder.StartStroke(MotionEvent.SourceType.Pen, InputMode.Ink, new StrokePoint(xy[0], xy[1]));
+            for (int i = 2; i < xy.Length - 2; i += 2)
+            {
+                builder.AddStrokePoint(new StrokePoint(xy[i], xy[i + 1]));
+            }
+            builder.EndStroke(new StrokePoint(xy[xy.Length - 2], xy[xy.Length - 1]));
+        }
+
+        [Fact]
+        public void StrokeKeepsBoundsLengthAndCentre()
+        {
+            Stroke stroke = NewStroke(0, 0, 3, 4, 6, 0);
+            BoundingRegion bounds = stroke.getBoundingRegion();
+
+            Assert.Equal(new[] { 0.0, 0, 6, 4 }, new[] { bounds.getLeft(), bounds.getTop(), bounds.getRight(), bounds.getBottom() });
+            Assert.Equal(10, stroke.getArcLength(), 9);
+            Assert.Equal(3, stroke.getCOG().X, 9);
+            Assert.Equal(4.0 / 3, stroke.getCOG().Y, 9);
+        }
+
+        [Fact]
+        public void SliceCountsItsFirstPointAndCopyOwnsItsPoints()
+        {
+            Stroke stroke = NewStroke(0, 0, 3, 4, 6, 0);
+            Stroke slice = new Stroke(stroke, 1, 3);
+            Stroke copy = new Stroke(stroke);
+            copy.offset(10, 0);
+
+            Assert.Equal(2, slice.getPointCount());
+            Assert.Equal(5, slice.getArcLength(), 9);
+            Assert.Equal(4.5, slice.getCOG().X, 9);
+            Assert.Equal(2, slice.getCOG().Y, 9);
+            Assert.Equal(13, copy.getCOG().X, 9);
+            Assert.Equal(3, stroke.getCOG().X, 9);
+            Assert.Equal(0, stroke.StrokePoints[0].X);
+        }
+
+        [Fact]
+        public void FilterSmoothsOnceAndRecomputesTheCentre()
+        {
+            Stroke stroke = NewStroke(0, 0, 1, 10, 2, 0, 3, 10, 4, 0);
+            stroke.applyFilter();
+            List<double> ys = stroke.getYList();
+            double top = stroke.getBoundingRegion().getTop(), bottom = stroke.getBoundingRegion().getBottom();
+
+            Assert.True(ys.Max() - ys.Min() < 5);
+            Assert.Equal(ys.Average(), stroke.getCOG().Y, 9);
+            Assert.Equal(new[] { ys.Min(), ys.Max() }, new[] { top, bottom });
+            stroke.applyFilter();
+            Assert.Equal(ys, stroke.getYList());
+
+            Stroke flagged = NewStroke(0, 0, 1, 10, 2, 0);
+            flagged.setSmoothApplied(true);
+            flagged.applyFilter();
+            Assert.Equal(new[] { 0.0, 10, 0 }, flagged.getYList());
+        }
+
+        [Fact]
+        public void PageControllerGroupsStrokesIntoWordsAndLinesAndTellsItsObserver()
+        {
+            PageController controller = new PageController();
+            controller.RegisterObserver(this, null);
+            StrokeBuilder builder = new StrokeBuilder();
+            builder.InkStrokeCollected += controller.AddStrokeNode;
+
+            Draw(builder, 0, 0, 10, 20);
+            Draw(builder, 12, 0, 20, 20);
+            Draw(builder, 100, 0, 110, 20);
+            Draw(builder, 0, 100, 10, 120);
+
+            NodeLayout layout = (NodeLayout)controller.GetCurrentPage().GetNodeList()[0];
+            Assert.Equal(new[] { 2, 1 }, layout.GetLines().Select(l => l.getWords().Count));
+            Assert.Equal(new[] { 2, 1, 1 }, layout.GetWords().Select(w => w.GetStrokeNodeList().Count));
+            Assert.Equal(Enumerable.Repeat("added StrokeNode,InkWord,TextLine,WASingleParaLayout", 4), _told);
+            Assert.Equal(10, controller.GetAllNodes().Count);
+
+            BoundingRegion first = layout.GetWords()[0].GetBoundingRegion();
+            controller.Delete(first.getLeft(), first.getBottom(), first.getTop(), first.getRight());
+            Assert.Equal("removed StrokeNode,TextLine,StrokeNode,InkWord", _told.Last());
+            Assert.Equal(2, layout.GetWords().Count);
+
+            controller.ClearPage();
+            Assert.True(controller.IsPageEmpty());
+            Assert.Equal(2, layout.GetWords().Count);
+        }
+
+        [Fact]
+        public void PixelEraserSplitsTheStrokeItCrosses()
+        {
+            PageController controller = new PageController();
+            controller.AddStrokeNode(new StrokeNode(NewStroke(Enumerable.Range(0, 21).SelectMany(i => new double[] { i * 5, 100 }).ToArray()), true));
+            Stroke eraser = NewStroke(50, 90, 50, 110);
+            eraser.InputMode = InputMode.PixelEraser;
+
+            controller.OnErase(new StrokeNode(eraser, false));
+
+            List<StrokeNode> strokes = controller.GetAllNodes().OfType<StrokeNode>().ToList();
+            Assert.Equal(new[] { 9, 9 }, strokes.Select(s => s.GetStroke().getPointCount()));
+            Assert.Equal(new[] { 40.0, 60 }, new[] { strokes[0].GetBoundingRegion().getRight(), strokes[1].GetBoundingRegion().getLeft() });
+        }
+
+        [Fact]
+        public void DetectorSeesTapsDoubleTapsAndHolds()
+        {
+            MotionGestureDetector detector = new MotionGestureDetector();
+            detector.EnabledGestures = MotionGestureDetector.GestureType.TAP | MotionGestureDetector.GestureType.HOLD;
+            List<string> seen = new List<string>();
+            detector.onTap += (s, tap) => seen.Add("tap " + tap.TapCount + " at " + tap.Location.X);
+            detector.onHold += (s, e) => seen.Add("hold");
+            detector.onHoldCompleted += (s, e) => seen.Add("hold completed");
+
+            long t = 1000;
+            foreach (MotionEvent.ActionType action in new[] { MotionEvent.ActionType.Down, MotionEvent.ActionType.Up, MotionEvent.ActionType.Down, MotionEvent.ActionType.Up })
+            {
+                detector.onTouchEvent(new MotionEvent(action, 50, 60, t += 100));
+            }
+            detector.onTouchEvent(new MotionEvent(MotionEvent.ActionType.Down, 50, 60, t += 2000));
+            detector.onTouchEvent(new MotionEvent(MotionEvent.ActionType.Move, 50, 60, t += 900));
+            detector.onTouchEvent(new MotionEvent(MotionEvent.ActionType.Up, 50, 60, t += 10));
+
+            Assert.Equal(new[] { "tap 1 at 50", "tap 2 at 50", "hold", "hold completed" }, seen);
+        }
+    }
+}
