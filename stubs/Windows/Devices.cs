@@ -1,0 +1,16 @@
+// Stand-in for the Windows Runtime namespace Windows.Devices.Input (no package serves it for net48):
+// the device queries the parts make, answered for a host that has no keyboard, touch screen or pen.
+namespace Windows.Devices.Input
+{
+    public class KeyboardCapabilities
+    {
+        /// <summary>1 when a hardware keyboard is attached, else 0.</summary>
+        public int KeyboardPresent { get { return 0; } }
+    }
+
+    public class TouchCapabilities
+    {
+        /// <summary>1 when a touch digitizer is attached, else 0.</summary>
+        public int TouchPresent { get { return 0; } }
+    }
+}
