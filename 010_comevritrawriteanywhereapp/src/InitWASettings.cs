@@ -1,8 +1,8 @@
 namespace com.evritra.writeanywhere.app
 {
     using Core;
-    using srl.pil.controller_engine;
-    using srl.pil.model;
+    using com.evritra.rallazo.pil.controller_engine;
+    using com.evritra.rallazo.pil.model;
     using Settings;
     using Settings.Enumerations;
     using System;

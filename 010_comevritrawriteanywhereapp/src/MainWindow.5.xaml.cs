@@ -409,7 +409,7 @@ namespace com.evritra.writeanywhere.app
             // The undo gesture is consumed here, so it affects only one clear.
             if (GestureType.GESTURE_UNDO == mCurrentGesture)
             {
-                mCurrentGesture = GestureType.None;
+                mCurrentGesture = GestureType.NONE;
                 if (!onionSkinEnabled)
                 {
                     ResetDrawingMode();

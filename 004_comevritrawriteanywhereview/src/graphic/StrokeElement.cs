@@ -73,11 +73,11 @@ namespace com.evritra.writeanywhere.view.graphic
             StrokeRenderingMethod method = s_strokeRenderingMethodPen;
             switch (checkStroke.InputSource)
             {
-                case MotionEvent.SourceType.PEN:
+                case MotionEvent.SourceType.Pen:
                         method =  DoesStrokeUseHighlighterPen(checkStroke)  ? s_strokeRenderingMethodFinger : s_strokeRenderingMethodPen;
                     break;
-                case MotionEvent.SourceType.FINGER:
-                case MotionEvent.SourceType.MOUSE:
+                case MotionEvent.SourceType.Finger:
+                case MotionEvent.SourceType.Mouse:
                 default:
                     method = s_strokeRenderingMethodFinger;
                     break;
