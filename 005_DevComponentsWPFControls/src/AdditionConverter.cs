@@ -66,11 +66,7 @@ namespace DevComponents.WPF.Controls
             if (valueType == typeof(Rect))
             {
                 var val = (Rect)value;
-                // This uses the four-argument Rect constructor, which takes x, y, width and
-                // height. Here Right and Bottom are passed as width and height, so the result is
-                // not the original rect shifted. For example, a rect at (0,0) of size 10x10 with
-                // par 1 becomes a rect at (1,1) of size 11x11.
-                return new Rect(val.Left + par, val.Top + par, val.Right + par, val.Bottom + par);
+                return new Rect(new Point(val.Left + par, val.Top + par), new Point(val.Right + par, val.Bottom + par));
             }
 
 

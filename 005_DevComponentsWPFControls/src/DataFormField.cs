@@ -441,9 +441,7 @@ namespace DevComponents.WPF.Controls {
 		/// <param name="e">The event data.</param>
 		protected override void OnMouseMove (System.Windows.Input.MouseEventArgs e) {
 
-			// The base call goes to OnMouseEnter, not OnMouseMove, so class handling for MouseMove
-			// in base types does not run here.
-			base.OnMouseEnter (e);
+			base.OnMouseMove (e);
 
 			if (ParentForm.IsLocked || IsReadOnly)
 				return;

@@ -46,17 +46,15 @@ namespace DevComponents.WPF.Controls
 			{
 				e.CanExecute = true;
 			}));
+			// A wizard's Finish and Cancel close the dialog through CloseCommand.
+			window.CommandBindings.Add(new CommandBinding(CloseCommand, (a, b) => window.Close()));
 			// Modal: this returns only after the window has closed.
 			window.ShowDialog();
 		});
-		/// <summary>
-		/// The field is static, so the visited-page history is shared by every Wizard in the
-		/// process.
-		/// </summary>
-		private static readonly Stack<object> _NavigationStack = new Stack<object>();
-
 		#endregion
 		#region Instance Fields
+
+		private readonly Stack<object> _NavigationStack = new Stack<object>();
 
 		private Button _BackButton;
 		private Button _NextButton;
@@ -462,7 +460,7 @@ namespace DevComponents.WPF.Controls
 			var currentPage = CurrentPage;
 			if (currentPage != null)
 			{
-				currentPage.OnNextRequested(args);
+				currentPage.OnNavigateBackRequested(args);
 			}
 			else
 			{
