@@ -4,7 +4,6 @@ using Accessibility;
 using System.Windows.Automation;
 using System.Reflection;
 using System.Linq;
-using UIA = System.Windows;
 using System.Windows.Threading;
 
 
