@@ -36,12 +36,14 @@ namespace com.evritra.writeanywhere.tutorial
         private void TutorialGestureClick(object sender, RoutedEventArgs e)
         {
             // The command line with quotes stripped is cut at its last backslash to find the
-            // program folder; for C:\App\t.exe that folder is C:\App.
+            // program folder; for C:\App\t.exe that folder is C:\App, and without a backslash
+            // it is the current folder.
             string adPath = Environment.CommandLine;
             adPath = adPath.Replace("\"", "");
             if (!String.IsNullOrEmpty(adPath))
             {
-                String asFileName = adPath.Substring(0, adPath.LastIndexOf("\\"))
+                int iCut = adPath.LastIndexOf("\\");
+                String asFileName = (iCut < 0 ? "." : adPath.Substring(0, iCut))
                     + "/Resources/Files/" + Resource.GestureSheetFileName;
                 // Nothing happens when the sheet file is absent.
                 if (File.Exists(asFileName))
