@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using com.evritra.rallazo.pil.controller_engine;
+using com.evritra.writeanywhere.Settings;
+using com.evritra.writeanywhere.Settings.Enumerations;
+
+namespace com.evritra.writeanywhere.app
+{
+    /// <summary>
+    /// The settings window. It raises an event for each thing the user does in it, and with a
+    /// SettingsContainer as its DataContext it also calls the container's callbacks: the toggle,
+    /// the setting checkboxes and the tour button report to both.
+    /// </summary>
+    public partial class SettingsWindowMenu : Window
+    {
+        public event EventHandler PointerEnter;
+        public event EventHandler PointerLeave;
+        public event Action OnSettingsChanged;
+        public event Action<bool> OnEnableWriteItChanged;
+        public event Action OnCloseButtonClick;
+        public event Action OnSettingsDeactivated;
+        public event Action TutorialLanuch;
+        public event Action OnboardingLaunched;
+        public event Action OnSettingsLostFocus;
+        public event RoutedEventHandler SaveLocationClicked;
+        public event RoutedEventHandler RestoredDefaultSettings;
+        public event Action OnOptionCompleted;
+
+        /// <summary>When the user last dismissed the window (see ShowSettings).</summary>
+        private DateTime _dismissedAt;
+
+        public SettingsWindowMenu()
+        {
+            InitializeComponent();
+        }
+
+        private SettingsContainer Container
+        {
+            get { return DataContext as SettingsContainer; }
+        }
+
+        public string CurrentSaveLocation
+        {
+            get { return SaveLocationText.Text; }
+            set { SaveLocationText.Text = value; }
+        }
+
+        /// <summary>
+        /// Shows the window with the stored settings; false when it stays hidden. The click that
+        /// dismissed the window (it lost focus) also reaches the button that opens it: within half
+        /// a second of that, the window stays closed unless forceOpen.
+        /// </summary>
+        public bool ShowSettings(bool forceOpen)
+        {
+            if (!forceOpen && DateTime.Now - _dismissedAt < TimeSpan.FromMilliseconds(500))
+            {
+                return false;
+            }
+            HandwritingToggle.IsChecked = SettingsManager.Instance.Get<bool>(SettingsKey.EnableWriteIt);
+            AttachToWordsCheck.IsChecked = SettingsManager.Instance.Get<bool>(SettingsKey.AttachToWordsEnabled);
+            InkingInPendingTextCheck.IsChecked = SettingsManager.Instance.Get<bool>(SettingsKey.DisplayInkingInPendingText);
+            Show();
+            Activate();
+            return IsVisible;
+        }
+
+        public void Show(bool forceOpen)
+        {
+            ShowSettings(forceOpen);
+        }
+
+        /// <summary>byUser: the user dismissed the window, so a reopening click right after is ignored.</summary>
+        public void HideSettings(bool byUser)
+        {
+            if (byUser)
+            {
+                _dismissedAt = DateTime.Now;
+            }
+            Hide();
+        }
+
+        public void CloseSettingsWindow(RoutedEventArgs e)
+        {
+            HideSettings(false);
+            OnCloseButtonClick?.Invoke();
+        }
+
+        /// <summary>Sets the toggle without reporting it: the caller has already switched WRITEit.</summary>
+        public void SwitchHandwritingToggle(bool enabled)
+        {
+            HandwritingToggle.IsChecked = enabled;
+        }
+
+        public void EnableOnboardingButton()
+        {
+            OnboardingPanel.IsEnabled = true;
+        }
+
+        public void DisableOnboardingButton()
+        {
+            OnboardingPanel.IsEnabled = false;
+        }
+
+        /// <summary>Lists the handwriting languages, the one in the settings selected.</summary>
+        public void InitSettingLanguages()
+        {
+            List<SupportedLanguage> languages = PageController.GetSupportedLanguages()
+                .Select(c => new SupportedLanguage(c.Name.Replace('-', '_'), c.DisplayName)).ToList();
+            LanguageList.ItemsSource = languages;
+            LanguageList.SelectedItem = languages.FirstOrDefault(l => l.Language == ConfiguredLanguage);
+        }
+
+        public void ClearOcrLanguageAndRestart()
+        {
+            SetOcrLanguageAndRestart(null);
+        }
+
+        private static string ConfiguredLanguage
+        {
+            get { return SettingsManager.Instance.Get<string>(SettingsKey.SelectedUILanguage, SettingsLocation.Global); }
+        }
+
+        /// <summary>
+        /// The language is read once, at start (LanguageManager), so a new one takes effect by a
+        /// restart: on exit code 253 (App.EXITCODE_RESTART) App starts the program again.
+        /// </summary>
+        private static void SetOcrLanguageAndRestart(string language)
+        {
+            SettingsManager.Instance.Set(SettingsKey.SelectedUILanguage, language, SettingsLocation.Global);
+            Application.Current.Shutdown(253);
+        }
+
+        private void LanguageList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Selecting the configured language, as InitSettingLanguages does, changes nothing.
+            SupportedLanguage language = LanguageList.SelectedItem as SupportedLanguage;
+            if (language != null && language.Language != ConfiguredLanguage)
+            {
+                SetOcrLanguageAndRestart(language.Language);
+            }
+        }
+
+        private void HandwritingToggle_Click(object sender, RoutedEventArgs e)
+        {
+            bool enabled = HandwritingToggle.IsChecked == true;
+            OnEnableWriteItChanged?.Invoke(enabled);
+            Container?.EnableWriteChanged?.Invoke(enabled);
+        }
+
+        private void AttachToWordsCheck_Click(object sender, RoutedEventArgs e)
+        {
+            WriteSetting(SettingsKey.AttachToWordsEnabled, AttachToWordsCheck.IsChecked == true, Container?.AttachToWordsEnabled);
+            SettingsChanged();
+        }
+
+        private void InkingInPendingTextCheck_Click(object sender, RoutedEventArgs e)
+        {
+            WriteSetting(SettingsKey.DisplayInkingInPendingText, InkingInPendingTextCheck.IsChecked == true, Container?.DisplayInkingInPendingText);
+            SettingsChanged();
+        }
+
+        private static void WriteSetting(SettingsKey key, bool value, Action<bool> callback)
+        {
+            SettingsManager.Instance.Set(key, value);
+            callback?.Invoke(value);
+        }
+
+        private void SettingsChanged()
+        {
+            OnSettingsChanged?.Invoke();
+            Container?.SettingsUpdated?.Invoke();
+        }
+
+        /// <summary>The settings this window sets go back to their defaults: off, and no chosen save location.</summary>
+        private void RestoreDefaults_Click(object sender, RoutedEventArgs e)
+        {
+            AttachToWordsCheck.IsChecked = InkingInPendingTextCheck.IsChecked = false;
+            WriteSetting(SettingsKey.AttachToWordsEnabled, false, Container?.AttachToWordsEnabled);
+            WriteSetting(SettingsKey.DisplayInkingInPendingText, false, Container?.DisplayInkingInPendingText);
+            SettingsManager.Instance.Set<string>(SettingsKey.DefaultSaveLocation, null, SettingsLocation.All);
+            SettingsChanged();
+            RestoredDefaultSettings?.Invoke(sender, e);
+        }
+
+        private void SaveLocation_Click(object sender, RoutedEventArgs e)
+        {
+            SaveLocationClicked?.Invoke(sender, e);
+        }
+
+        private void OnboardingButton_Click(object sender, RoutedEventArgs e)
+        {
+            OnboardingLaunched?.Invoke();
+            Container?.OnboardingEngaged?.Invoke();
+        }
+
+        /// <summary>The tips are shown over the owner, and the settings are done with.</summary>
+        private void TipsButton_Click(object sender, RoutedEventArgs e)
+        {
+            Container?.LaunchOnboardingComm?.Invoke(Owner);
+            OnOptionCompleted?.Invoke();
+        }
+
+        private void TutorialButton_Click(object sender, RoutedEventArgs e)
+        {
+            TutorialLanuch?.Invoke();
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            CloseSettingsWindow(e);
+        }
+
+        /// <summary>Closing from the title bar hides the window, like the close button, so that it can be shown again.</summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            e.Cancel = true;
+            CloseSettingsWindow(null);
+        }
+
+        private void Window_Deactivated(object sender, EventArgs e)
+        {
+            OnSettingsDeactivated?.Invoke();
+        }
+
+        private void Window_IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (!IsKeyboardFocusWithin)
+            {
+                OnSettingsLostFocus?.Invoke();
+            }
+        }
+
+        private void Window_MouseEnter(object sender, MouseEventArgs e)
+        {
+            PointerEnter?.Invoke(sender, e);
+        }
+
+        private void Window_MouseLeave(object sender, MouseEventArgs e)
+        {
+            PointerLeave?.Invoke(sender, e);
+        }
+
+        private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            SettingsContainer container = e.NewValue as SettingsContainer;
+            if (container != null)
+            {
+                CurrentSaveLocation = container.BackupFolder;
+            }
+        }
+    }
+}
