@@ -76,6 +76,7 @@ namespace com.evritra.rallazo.pil.model {
                 m_pen = stroke.pen;
                 m_customizedProperty = stroke.m_customizedProperty;
                 m_strokeInputMode = stroke.m_strokeInputMode;
+                m_strokeInputSource = stroke.m_strokeInputSource;
             }
         }
 
@@ -93,6 +94,7 @@ namespace com.evritra.rallazo.pil.model {
                 m_pen = stroke.pen;
                 m_customizedProperty = stroke.m_customizedProperty;
                 m_strokeInputMode = stroke.m_strokeInputMode;
+                m_strokeInputSource = stroke.m_strokeInputSource;
                 for(int i = start; i < end; i++) {
                     double X = stroke.getX(i);
                     double Y = stroke.getY(i);

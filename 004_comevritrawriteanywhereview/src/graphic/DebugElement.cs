@@ -4,6 +4,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using com.evritra.rallazo.pil;
+using Pen = System.Windows.Media.Pen;
 
 namespace com.evritra.writeanywhere.view.graphic
 {

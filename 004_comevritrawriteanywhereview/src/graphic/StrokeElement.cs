@@ -11,6 +11,8 @@ using System.Windows;
 using System.Windows.Media;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.Settings;
+using com.evritra.utilities;
+using Pen = System.Windows.Media.Pen;
 
 namespace com.evritra.writeanywhere.view.graphic
 {
@@ -198,9 +200,13 @@ namespace com.evritra.writeanywhere.view.graphic
                 m_renderingLiveStrokePoints.Add(m_currentPoint);
 
                 // A segment needs two points, so the first point only seeds the previous point and
-                // pressure.
+                // pressure. The translucent curve replaces the one drawn for the points before it.
                 if (index > 0)
                 {
+                    if (DoesStrokeUseHighlighterPen(m_stroke))
+                    {
+                        base.Remove(canvas);
+                    }
                     canvas.WAVisualHost.Children.Add((DoesStrokeUseHighlighterPen(m_stroke)) ? RenderStrokeSegment_WindowsBezier(canvas) : RenderStrokeSegment_EvritraPressure());
                 }
 
