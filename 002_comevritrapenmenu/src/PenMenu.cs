@@ -315,7 +315,7 @@ namespace com.evritra.penmenu {
             this.TrashBaseCanvas.Background = getBrushFromColor();
             this.HighlighterCanvas.Background = getBrushFromColor();
             if (MoveCursorToNeutralCanvas != null) {
-                MoveCursorToNeutralCanvas(this.InkingTool, this.InkingCanvas, CLEAR_ACTION.TRASH);
+                MoveCursorToNeutralCanvas(this.InkingTool, this.InkingCanvas, clearAction);
             }
         }
 
@@ -332,7 +332,7 @@ namespace com.evritra.penmenu {
             this.TrashBaseCanvas.Background = getBrushFromColor();
             this.HighlighterCanvas.Background = getBrushFromColor("#FF2775B0");
             if (MoveCursorToNeutralCanvas != null) {
-                MoveCursorToNeutralCanvas(this.HighlighterTool, this.HighlighterCanvas, CLEAR_ACTION.TRASH);
+                MoveCursorToNeutralCanvas(this.HighlighterTool, this.HighlighterCanvas, clearAction);
             }
         }
 
@@ -1321,8 +1321,9 @@ namespace com.evritra.penmenu {
         public void GreyOpacityObjects() {
             if (this.OpacityMask != null) {
                 // 0.7 greys the opacity controls by drawing the white mask over them;
-                // LiftOpacityObjects also hides the mask, and nothing here shows it again.
+                // LiftOpacityObjects hides the mask, so it is shown again here.
                 this.OpacityMask.Opacity = 0.7;
+                this.OpacityMask.Visibility = Visibility.Visible;
             }
         }
 

@@ -568,9 +568,9 @@ namespace com.evritra.writeanywhere.app
                 // a non-default mode entered from pen mode (e.g. erasing after pen). Otherwise the
                 // default pen style is used.
                 if ((null != mPenMenuWindow)
-                    && (mPenMenuWindow._penMenu.PenMode == PenMenu.PEN_MODE.PEN ||
+                    && (mPenMenuWindow._penMenu.PenMode == PenMenu.PEN_MODE.INK ||
                     (mPenMenuWindow._penMenu.PenMode != default(PenMenu.PEN_MODE)
-                    && mPenMenuWindow._penMenu.PenModeBeforeErase == PenMenu.PEN_MODE.PEN)))
+                    && mPenMenuWindow._penMenu.PenModeBeforeErase == PenMenu.PEN_MODE.INK)))
                 {
                     initialInkColor = manager.Get<string>(SettingsKey.PenSettingsCurrentStyleColor);
                     initialInkThickness = manager.Get<double>(SettingsKey.PenSettingsCurrentStrokeThickness);

@@ -578,7 +578,7 @@ namespace com.evritra.writeanywhere.lockscreen
             {
                 this.Canvas.DefaultDrawingAttributes.Color = mPenMenuWindow.InkColor;
 
-                if (com.evritra.penmenu.PenMenu.PEN_MODE.HIGHLIGHTER == mPenMenuWindow.PenMode)
+                if (com.evritra.penmenu.PenMenu.PEN_MODE.HIGHLIGHT == mPenMenuWindow.PenMode)
                 {
                     this.StrokeThickness = mPenMenuWindow.HighlighterThickness;
                 }
