@@ -46,6 +46,7 @@ namespace System.Windows.Automation
         {
         }
 
+        public static readonly ControlType Button = new ControlType(50000, "Button");
         public static readonly ControlType ComboBox = new ControlType(50003, "ComboBox");
         public static readonly ControlType Edit = new ControlType(50004, "Edit");
         public static readonly ControlType Document = new ControlType(50030, "Document");
@@ -453,6 +454,10 @@ namespace System.Windows.Automation
     {
     }
 
+    public class StructureChangedEventArgs : EventArgs
+    {
+    }
+
     /// <summary>The process-wide settings and event handlers of the client.</summary>
     public static class Automation
     {
@@ -605,6 +610,111 @@ namespace System.Windows.Automation
             public string DefaultAction { get { return _accessible.get_accDefaultAction(_childId); } }
             public uint Role { get { return Convert.ToUInt32(_accessible.get_accRole(_childId)); } }
             public uint State { get { return Convert.ToUInt32(_accessible.get_accState(_childId)); } }
+        }
+    }
+
+    /// <summary>
+    /// The text of an element as one box per character, with its selection. No element of this
+    /// desktop has text, so elements offer no TextPattern.
+    /// </summary>
+    public class TextPattern
+    {
+        public static readonly AutomationPattern Pattern = new AutomationPattern(10014, "TextPatternIdentifiers.Pattern");
+
+        private readonly UIA.Rect[] _characterBoxes;
+        private readonly int _selectionStart;
+        private readonly int _selectionEnd;
+
+        internal TextPattern(UIA.Rect[] characterBoxes, int selectionStart, int selectionEnd)
+        {
+            _characterBoxes = characterBoxes;
+            _selectionStart = selectionStart;
+            _selectionEnd = selectionEnd;
+        }
+
+        public Text.TextPatternRange[] GetSelection()
+        {
+            return new[] { new Text.TextPatternRange(_characterBoxes, _selectionStart, _selectionEnd) };
+        }
+    }
+}
+
+namespace System.Windows.Automation.Text
+{
+    public enum TextPatternRangeEndpoint
+    {
+        Start = 0,
+        End = 1
+    }
+
+    public enum TextUnit
+    {
+        Character = 0,
+        Format = 1,
+        Word = 2,
+        Line = 3,
+        Paragraph = 4,
+        Page = 5,
+        Document = 6
+    }
+
+    /// <summary>The characters from start up to end of a text; a degenerate range (start = end) has no bounds.</summary>
+    public class TextPatternRange
+    {
+        private readonly UIA.Rect[] _characterBoxes;
+        private int _start;
+        private int _end;
+
+        internal TextPatternRange(UIA.Rect[] characterBoxes, int start, int end)
+        {
+            _characterBoxes = characterBoxes;
+            _start = start;
+            _end = end;
+        }
+
+        /// <summary>One rectangle per line of the range: the union of its characters' boxes that share a top.</summary>
+        public UIA.Rect[] GetBoundingRectangles()
+        {
+            List<UIA.Rect> lines = new List<UIA.Rect>();
+            for (int i = _start; i < _end; i++)
+            {
+                UIA.Rect box = _characterBoxes[i];
+                int line = lines.FindIndex(r => r.Top == box.Top);
+                if (line < 0)
+                {
+                    lines.Add(box);
+                    continue;
+                }
+                UIA.Rect r0 = lines[line];
+                double left = Math.Min(r0.Left, box.Left), right = Math.Max(r0.Left + r0.Width, box.Left + box.Width);
+                lines[line] = new UIA.Rect(left, r0.Top, right - left, Math.Max(r0.Height, box.Height));
+            }
+            return lines.ToArray();
+        }
+
+        /// <summary>
+        /// Moves one end by count characters, within the text; the other end follows where they
+        /// would cross. Returns how far it moved.
+        /// </summary>
+        public int MoveEndpointByUnit(TextPatternRangeEndpoint endpoint, TextUnit unit, int count)
+        {
+            if (unit != TextUnit.Character)
+            {
+                throw new NotSupportedException("The text moves by characters only.");
+            }
+            int from = endpoint == TextPatternRangeEndpoint.Start ? _start : _end;
+            int to = Math.Max(0, Math.Min(_characterBoxes.Length, from + count));
+            if (endpoint == TextPatternRangeEndpoint.Start)
+            {
+                _start = to;
+                _end = Math.Max(_end, to);
+            }
+            else
+            {
+                _end = to;
+                _start = Math.Min(_start, to);
+            }
+            return to - from;
         }
     }
 }

@@ -1,0 +1,17 @@
+namespace com.evritra.writeanywhere.Core
+{
+    /// <summary>
+    /// Keeps the UI Automation element of the window the pen last wrote over (set by each new
+    /// TargetWindow), for code that has no TargetWindow at hand.
+    /// </summary>
+    public sealed class WindowClassMgr
+    {
+        public static WindowClassMgr Instance { get; } = new WindowClassMgr();
+
+        private WindowClassMgr()
+        {
+        }
+
+        public AutomationElementWrapper CurrentWindowAutomationElement { get; internal set; }
+    }
+}
