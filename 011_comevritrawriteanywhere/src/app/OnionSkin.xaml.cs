@@ -359,8 +359,8 @@ namespace com.evritra.writeanywhere.app
                     int height = (int)(buttonCanvas.Height * DPIRatio);
                     int buttonbottow = (int)(buttontop + height);
                     int buttonright = (int)(buttonleft + width);
-                    double currentpointX = cursorpoint.x;
-                    double currentpointY = cursorpoint.y;
+                    double currentpointX = cursorpoint.X;
+                    double currentpointY = cursorpoint.Y;
                     // The cursor moves only when it is inside the button, as after a mouse click.
                     // A pen or touch position elsewhere is left alone.
                     if (currentpointX > buttonright || currentpointX < buttonleft || currentpointY < buttontop || currentpointY > buttonbottow)
@@ -426,8 +426,8 @@ namespace com.evritra.writeanywhere.app
                     int height = (int)(buttonCanvas.ActualHeight * DPIRatio);
                     int buttonbottow = (int)(buttontop + height);
                     int buttonright = (int)(buttonleft + width);
-                    double currentpointX = cursorpoint.x;
-                    double currentpointY = cursorpoint.y;
+                    double currentpointX = cursorpoint.X;
+                    double currentpointY = cursorpoint.Y;
                     if (currentpointX > buttonright || currentpointX < buttonleft || currentpointY < buttontop || currentpointY > buttonbottow)
                     {
                         return;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using com.evritra.utilities;
-using com.evritra.writeanywhere.common.annotation;
 using com.evritra.writeanywhere.app;
 using com.evritra.writeanywhere.Core;
 using System.Windows.Ink;
@@ -163,6 +162,8 @@ namespace com.evritra.writeanywhere.lockscreen
             copyCanvas.Visibility = cropCanvas.Visibility = showCanvases.Visibility 
                 = settingsCanvas.Visibility = helpCanvas.Visibility
                 = fullScreenCanvas.Visibility = feedbackCanvas.Visibility = disabledVisibility;
+            mOnionSkinWindow.ClearCanvas.Visibility = mOnionSkinWindow.SaveLocationCanvas.Visibility
+                = mOnionSkinWindow.OnionSkinSlider.Visibility = disabledVisibility;
 
             // Saving is allowed only when the configured location is rooted on a fixed drive;
             // removable, network or unresolvable paths, or any exception, count as not local.

@@ -1,5 +1,4 @@
 using com.evritra.utilities;
-using com.evritra.writeanywhere.common.annotation;
 using com.evritra.writeanywhere.Core;
 using System;
 using System.Globalization;
