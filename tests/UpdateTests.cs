@@ -12,6 +12,7 @@ using Xunit;
 namespace WRITEit.Tests
 {
     /// <summary>The update managers and the news download against the stand-in update server (stubs/UpdateServer).</summary>
+    [Collection("UpdateServer")]
     public class UpdateTests : IDisposable
     {
         static readonly RSA Publisher = new RSACryptoServiceProvider(2048);

@@ -12,7 +12,6 @@ using com.evritra.writeanywhere.Core;
 using System.IO;
 using Path = System.IO.Path;
 using com.evritra.writeanywhere;
-using com.evritra.writeanywhere.DataAccess;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
 using System.Security;
@@ -21,6 +20,7 @@ using System.Windows.Forms;
 using com.evritra.utilities.Update;
 using System.Security.Cryptography;
 using com.evritra.utilities.writeit.metrics;
+using ConstantsAndEnumerations = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -272,13 +272,13 @@ namespace com.evritra.writeanywhere.app
                     WarnUserAboutOSLanguage(languageManager.BestFitCultureInfo, languageManager.SystemCultureInfo);
 
                     //Set setting object with default culture info, so that settings loader will use right language.
-                    com.evritra.writeanywhere.InitWASettings.SetCurrentLanguage(languageManager.DefaultCultureInfo);
+                    com.evritra.writeanywhere.app.InitWASettings.SetCurrentLanguage(languageManager.DefaultCultureInfo);
                 }
                 else
                 {
                     languageManager.SetBestFitCulture();
 
-                    com.evritra.writeanywhere.InitWASettings.SetCurrentLanguage(languageManager.BestFitCultureInfo);
+                    com.evritra.writeanywhere.app.InitWASettings.SetCurrentLanguage(languageManager.BestFitCultureInfo);
 
                     // Clearing these makes the next WarnUserAboutOSLanguage parse fail, which
                     // forces the warning to show.
@@ -290,7 +290,7 @@ namespace com.evritra.writeanywhere.app
             {
                 languageManager.SetConfiguredCulture();
 
-                com.evritra.writeanywhere.InitWASettings.SetCurrentLanguage(languageManager.ConfiguredCultureInfo);
+                com.evritra.writeanywhere.app.InitWASettings.SetCurrentLanguage(languageManager.ConfiguredCultureInfo);
             }
 
         }
@@ -475,7 +475,7 @@ namespace com.evritra.writeanywhere.app
                             nums[x] = System.Convert.ToInt32(e.Args[i + x]);
                         }
 
-                        i += i2;
+                        i += i2 - 1;
 
                         // A message number of 0, including when no values followed the switch,
                         // means nothing is posted.
@@ -1025,6 +1025,7 @@ namespace com.evritra.writeanywhere.app
                     }
                     else
                     {
+                        RegisterUpdateEvents();
                         methodToProcessPostUpdate = null;
                         UpdateManager.Instance.OnFirstRun = false;
                         UpdateManager.Instance.Init(LanguageManager.Instance.CurrentRecoEngine.ToString());
@@ -1228,12 +1229,12 @@ namespace com.evritra.writeanywhere.app
         {
             try
             {
-                if (!appEventsRegistered)
+                if (appEventsRegistered)
                 {
                     UpdateManager.Instance.CheckCompleted -= new OnCheckCompleted(UpdateManager_CheckCompleted);
                     UpdateManager.Instance.DownloadProgressChanged -= new OnDownloadProgressChanged(UpdateManager_DownloadProgressChanged);
                     UpdateManager.Instance.DownloadCompleted -= new OnDownloadCompleted(UpdateManager_DownloadCompleted);
-                    appEventsRegistered = true;
+                    appEventsRegistered = false;
                 }
             }
             catch (Exception ex)
@@ -1358,9 +1359,9 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// Any application result other than SUCCESS or NO_UPDATE_REQUIRED, errors included, is
-        /// reported as an application update and returns true. controlType is left unchanged when
-        /// false is returned.
+        /// Any application or language result other than SUCCESS or NO_UPDATE_REQUIRED, errors
+        /// included, is reported as an update of that kind and returns true. controlType is left
+        /// unchanged when false is returned.
         /// </summary>
         private bool GetControlTypeByResult(CombinedReturnType checkResult, ref ControlType controlType)
         {
@@ -1370,6 +1371,10 @@ namespace com.evritra.writeanywhere.app
             if (checkResult.AutoUpdateResult != ReturnType.SUCCESS && checkResult.AutoUpdateResult != ReturnType.NO_UPDATE_REQUIRED)
             {
                 hasAppUpdate = true;
+            }
+            if (checkResult.LanguageUpdateResult != ReturnType.SUCCESS && checkResult.LanguageUpdateResult != ReturnType.NO_UPDATE_REQUIRED)
+            {
+                hasLanguageUpdate = true;
             }
             if (hasAppUpdate && hasLanguageUpdate != false)
             {

@@ -3,6 +3,7 @@ namespace com.evritra.writeanywhere.app
     using Core;
     using com.evritra.rallazo.pil.controller_engine;
     using com.evritra.rallazo.pil.model;
+    using RecoEngine = com.evritra.rallazo.pil.model.RecoEngine;
     using Settings;
     using Settings.Enumerations;
     using System;

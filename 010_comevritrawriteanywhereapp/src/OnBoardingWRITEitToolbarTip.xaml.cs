@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using com.evritra.utilities;
-using com.evritra.utilities.writeit.constants;
 using com.evritra.utilities.Resources.Strings;
 
 namespace com.evritra.writeanywhere.app

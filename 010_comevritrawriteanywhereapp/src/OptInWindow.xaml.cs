@@ -7,14 +7,9 @@ using System.Windows.Shapes;
 using com.evritra.writeanywhere.Core;
 using System.IO;
 using System.Reflection;
-using com.evritra.writeanywhere.Core.Threading;
-using com.evritra.appeventanalytics;
 using com.evritra.utilities;
-using com.evritra.utilities.AppTheme;
 using com.evritra.writeanywhere.Settings;
-using com.evritra.utilities.Resources;
-using com.evritra.writeanywhere.Annotation;
-using com.evritra.writeanywhere.Ink;
+using Strings = com.evritra.utilities.Resources.Strings;
 using com.evritra.writeanywhere.Settings.Enumerations;
 
 #endregion
@@ -69,7 +64,7 @@ namespace com.evritra.writeanywhere.app
                 {
                     if (OnBoot.IsChecked == true)
                     {
-                        if (Util.CreateStartupShortcut(startupShortcut, writeItPath, "/autorun"))
+                        if (!Util.CreateStartupShortcut(startupShortcut, writeItPath, "/autorun"))
                         {
                             DesktopLogger.WriteLine("Failure trying to create startup shortcut");
                         }

@@ -1,11 +1,5 @@
 #region file information
-using com.evritra.appeventanalytics;
-using com.evritra.penmenu.pentech;
 using com.evritra.utilities.Resources;
-using com.evritra.writeanywhere.annotation.viewers;
-using com.evritra.writeanywhere.Input;
-using com.evritra.writeanywhere.EvritraID;
-using com.evritra.writeanywhere.OCR;
 using com.evritra.writeanywhere.Settings.Enumerations;
 using System;
 using System.Collections.Concurrent;
@@ -15,12 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Core;
-using com.evritra.utilities.AppTheme;
 using System.Windows.Media.TextFormatting;
-using NotificationArea;
 using com.evritra.utilities;
-using com.evritra.writeanywhere.WirelessServices;
-using com.evritra.writeanywhere.SettingsPages;
 using System.Runtime.InteropServices.WindowsRuntime;
 #endregion
 

@@ -740,37 +740,37 @@ namespace com.evritra.writeanywhere.app
                     bool brCornerInOsk = false;
 
                     //check the corners of the osk against the nuRect
-                    if (RectangleUtility.IsPointInRectangle(OSKLeft + 1, OSKTop + 1, nuRect))
+                    if (IsPointInRectangle(OSKLeft + 1, OSKTop + 1, nuRect))
                     {
                         tlOskCornerInRect = true;
                     }
-                    if (RectangleUtility.IsPointInRectangle(OSKLeft + 1, OSKBottom - 1, nuRect))
+                    if (IsPointInRectangle(OSKLeft + 1, OSKBottom - 1, nuRect))
                     {
                         blOskCornerInRect = true;
                     }
-                    if (RectangleUtility.IsPointInRectangle(OSKRight - 1, OSKTop + 1, nuRect))
+                    if (IsPointInRectangle(OSKRight - 1, OSKTop + 1, nuRect))
                     {
                         trOskCornerInRect = true;
                     }
-                    if (RectangleUtility.IsPointInRectangle(OSKRight - 1, OSKBottom - 1, nuRect))
+                    if (IsPointInRectangle(OSKRight - 1, OSKBottom - 1, nuRect))
                     {
                         brOskCornerInRect = true;
                     }
 
                     //check the corners of the nuRect against the osk
-                    if (RectangleUtility.IsPointInRectangle(finalLeft + 1, finalTop + 1, oskRect))
+                    if (IsPointInRectangle(finalLeft + 1, finalTop + 1, oskRect))
                     {
                         tlCornerInOsk = true;
                     }
-                    if (RectangleUtility.IsPointInRectangle(finalLeft + 1, finalBottom - 1, oskRect))
+                    if (IsPointInRectangle(finalLeft + 1, finalBottom - 1, oskRect))
                     {
                         blCornerInOsk = true;
                     }
-                    if (RectangleUtility.IsPointInRectangle(finalRight - 1, finalTop + 1, oskRect))
+                    if (IsPointInRectangle(finalRight - 1, finalTop + 1, oskRect))
                     {
                         trCornerInOsk = true;
                     }
-                    if (RectangleUtility.IsPointInRectangle(finalRight - 1, finalBottom - 1, oskRect))
+                    if (IsPointInRectangle(finalRight - 1, finalBottom - 1, oskRect))
                     {
                         brCornerInOsk = true;
                     }
@@ -1153,7 +1153,7 @@ namespace com.evritra.writeanywhere.app
             double width = rect.Width;
             double height = rect.Height;
 
-            if ((left > 0) && (top > 0) && (width > 0) || (height > 0))
+            if ((left > 0) && (top > 0) && ((width > 0) || (height > 0)))
             {
                 if (x >= left && x <= width + left && y >= top && y <= height + top)
                 {

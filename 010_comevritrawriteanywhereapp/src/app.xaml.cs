@@ -6,49 +6,20 @@ using System.Windows.Ink;
 using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
-using IPOINTERLib;
 
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
-using com.evritra.writeanywhere.ViewModels;
-using com.evritra.writeanywhere.GuiCommon;
 
-using com.evritra.writeanywhere.UiHelpers;
 using Microsoft.Win32;
-using com.evritra.writeanywhere.TransparentCanvas.Library;
 using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
-using com.evritra.writeanywhere.ink;
-using com.evritra.writeanywhere.common;
-using com.evritra.writeanywhere.common.interfaces;
-using com.evritra.writeanywhere.common.enums;
-using com.evritra.writeanywhere.common.events;
 using System.Windows.Threading;
-using WindowHelper;
-using com.evritra.writeanywhere.app.Enumerations;
-using com.evritra.writeanywhere.controller;
 using com.evritra.utilities;
-using com.evritra.writeanywhere.IPCLibrary;
-using com.evritra.writeanywhere.SDKRemote;
-using com.evritra.writeanywhere.GmailLib.GmailWind;
-using com.evritra.writeanywhere.prompts;
-using com.evritra.writeanywhere.native;
-using com.evritra.writeanywhere.source;
-using com.evritra.writeanywhere.OutlookLib.OutlookWind;
-using com.evritra.writeanywhere.credentialmanager;
-using com.evritra.writeanywhere.hotkey;
 using Evritra.CertificateValidation;
+using TrustStatus = Evritra.CertificateValidation.TrustStatus;
 using System.Net;
 using System.Xml;
-using com.evritra.writeanywhere.configuration;
-using com.evritra.writeanywhere.telemetry;
 using com.evritra.writeanywhere.view;
-using com.evritra.writeanywhere.common.interfaces.factory;
-using com.evritra.writeanywhere.common.enums.configuration;
-using com.evritra.writeanywhere.common.configuration;
-using com.evritra.writeanywhere.common.configuration.audit.remote;
-using com.evritra.writeanywhere.common.enums.audit;
-using com.evritra.writeanywhere.gmailsender;
 using com.evritra.penmenu;
 
 
@@ -571,6 +542,8 @@ namespace com.evritra.writeanywhere.app
                 // Stops the loader from resolving external resources such as DTDs before the
                 // signature is checked.
                 cachedXmlNotification.XmlResolver = null;
+                // Whitespace is kept as it was signed.
+                cachedXmlNotification.PreserveWhitespace = true;
                 cachedXmlNotification.Load(cachedNotificationPath);
 
                 // The cached file is validated the same way as a download before it replaces the

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using com.evritra.writeanywhere.Settings;
+using com.evritra.writeanywhere.Settings.Enumerations;
 
 namespace com.evritra.utilities
 {
@@ -17,10 +19,24 @@ namespace com.evritra.utilities
 
         private static readonly object _lock = new object();
         private static StreamWriter _writer;
+        private static DEBUG_LEVEL _level;
 
         public static string LogFilePath { get; } = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "Evritra", "Logs", System.Diagnostics.Process.GetCurrentProcess().ProcessName + ".log");
+
+        /// <summary>
+        /// Takes the lowest level written from the setting DesktopLogger_Level: INTERMEDIATE (the
+        /// default) writes every line, EXCEPTION only the errors.
+        /// </summary>
+        public static void Initialize(SettingsManager settings)
+        {
+            string level;
+            if (settings.TryGet(SettingsKey.DesktopLogger_Level, out level))
+            {
+                Enum.TryParse(level, true, out _level);
+            }
+        }
 
         public static void WriteLine(string message)
         {
@@ -34,6 +50,10 @@ namespace com.evritra.utilities
 
         public static void WriteLine(string message, DEBUG_LEVEL level)
         {
+            if (level < _level)
+            {
+                return;
+            }
             try
             {
                 lock (_lock)

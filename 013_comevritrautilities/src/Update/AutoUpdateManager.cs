@@ -5,6 +5,8 @@ using System.IO;
 using System.Reflection;
 using System.Xml;
 using com.evritra.utilities.Resources.Strings;
+using com.evritra.writeanywhere.Settings;
+using com.evritra.writeanywhere.Settings.Enumerations;
 
 namespace com.evritra.utilities.Update
 {
@@ -25,8 +27,15 @@ namespace com.evritra.utilities.Update
 
         public static AutoUpdateManager Instance { get; } = new AutoUpdateManager();
 
-        /// <summary>Start of the last check in this run, DateTime.MinValue before the first.</summary>
-        public DateTime AutoUpdateLastCheck { get; internal set; }
+        /// <summary>Start of the last check: in an earlier run as the program stored it (AutoUpdate_LastChecked), DateTime.MinValue before the first.</summary>
+        public DateTime AutoUpdateLastCheck { get; internal set; } = LastChecked();
+
+        private static DateTime LastChecked()
+        {
+            DateTime time;
+            DateTime.TryParse(SettingsManager.Instance.Get<string>(SettingsKey.AutoUpdate_LastChecked, SettingsLocation.User), out time);
+            return time;
+        }
 
         /// <summary>Hours between scheduled checks, from the "AutoUpdateIntervalHours" app setting.</summary>
         public int AutoUpdateIntervalHours { get; } = int.Parse(ConfigurationManager.AppSettings["AutoUpdateIntervalHours"] ?? "24");
@@ -59,12 +68,17 @@ namespace com.evritra.utilities.Update
             return Fetch(_url, _checksum, _package);
         }
 
-        /// <summary>Starts the installer; on failure the result stays "downloaded".</summary>
+        /// <summary>
+        /// Starts the installer and notes the version it replaces (IsApplicationUpdated,
+        /// AppUpdated_Version) for the next start; on failure the result stays "downloaded".
+        /// </summary>
         internal override ReturnType Run()
         {
             try
             {
                 Process.Start(new ProcessStartInfo(_package, _arguments) { UseShellExecute = true });
+                SettingsManager.Instance.Set(SettingsKey.IsApplicationUpdated, true, SettingsLocation.User);
+                SettingsManager.Instance.Set(SettingsKey.AppUpdated_Version, CurrentVersion.ToString(), SettingsLocation.User);
                 return ReturnType.UPDATE_INSTALL_STARTED;
             }
             catch (Exception ex)

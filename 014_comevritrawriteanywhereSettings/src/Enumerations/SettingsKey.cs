@@ -17,6 +17,7 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         CommandProcessingDelayMSEC,
         CurrentInputMethodString,
         DefaultSaveLocation,
+        DesktopLogger_Level,
         DidAcknowledgeAppUpdate,
         DisplayInkingInPendingText,
         EnableWriteIt,

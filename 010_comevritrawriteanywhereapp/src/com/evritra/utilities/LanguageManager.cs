@@ -433,7 +433,7 @@ namespace com.evritra.utilities
                 // On a miss, TryGetValue sets retVal to null, which the check below handles.
                 languageIdDictionary.TryGetValue(languageID, out retVal);
             }
-            if (!string.IsNullOrWhiteSpace(retVal) && retVal.Length > 0 && retVal.Contains("_"))
+            if (!string.IsNullOrWhiteSpace(retVal) && retVal.Length > 0 && retVal.Contains("-"))
             {
                 result = retVal;
             }
