@@ -6,7 +6,7 @@ namespace com.evritra.writeanywhere.Core
 {
     /// <summary>
     /// The shared inserter of recognised words: each push runs the program's inserter once the
-    /// pushes before it have ended, so that the keys of two insertions never mix, on the thread
+    /// pushes before it have ended (at once when none is pending), so that the keys of two insertions never mix, on the thread
     /// (synchronization context) it was pushed from. The program hands in its inserter at start; the
     /// reason and final character are its metrics values (InsertType, InsertTextType), which it casts back.
     /// </summary>
@@ -39,7 +39,7 @@ namespace com.evritra.writeanywhere.Core
             lock (_lock)
             {
                 _last = _last.ContinueWith(previous => inserter(numWords, insertReason, finalChar), CancellationToken.None,
-                    TaskContinuationOptions.None, scheduler).Unwrap();
+                    TaskContinuationOptions.ExecuteSynchronously, scheduler).Unwrap();
                 return _last;
             }
         }

@@ -4,24 +4,11 @@ using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.utilities;
-using com.evritra.utilities.WAAnalytics;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.writeanywhere.ActionControlHelper.Commands;
-using com.evritra.writeanywhere.app.Settings;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.Core.Settings;
-using com.evritra.writeanywhere.Core.UIAWrappers;
-using com.evritra.writeanywhere.Core.Utilities;
-using com.evritra.writeanywhere.Core.Utilities.Language;
-using com.evritra.writeanywhere.LanguageReference;
-using com.evritra.writeanywhere.OCR;
-using com.evritra.writeanywhere.Tutorial;
-using com.evritra.writeanywhere.Tutorial.Controls;
-using com.evritra.writeanywhere.Tutorial.Tutorials;
 using com.evritra.writeanywhere.view;
 using DevComponents.WPF.Controls;
 using Evritra.CertificateValidation;
-using Microsoft.Win32.TaskScheduler;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,7 +26,8 @@ using System.Windows.Interop;
 using System.Windows.Shell;
 using System.Windows.Threading;
 using UIA;
-using Win32;
+using ConstantsAndEnumerations = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+using Point = System.Windows.Point;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -668,7 +656,8 @@ namespace com.evritra.writeanywhere.app
             // arrives.
             Thread.Sleep(10);
 
-            if (insertReason == ConstantsAndEnumerations.Metrics.InsertType.CopyPaste)
+            // Ink goes as the image InsertRecognizedText put on the clipboard.
+            if (insertReason == ConstantsAndEnumerations.Metrics.InsertType.CopyPaste || insertReason == ConstantsAndEnumerations.Metrics.InsertType.Ink)
             {
                 ActionControl.SendPaste(InitWASettings.DoesLanguageUseSpecialCopyPaste() && (_targetWindow != null && (_targetWindow.IsOfficeTextbox || _targetWindow.IsWordpad)));
                 // In the Metro mail app the paste is sent twice. Then Left, Backspace and Right

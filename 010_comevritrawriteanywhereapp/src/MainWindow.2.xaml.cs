@@ -3,43 +3,26 @@ using com.evritra.penmenu;
 using com.evritra.rallazo.pil;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.gesture;
-using com.evritra.rallazo.pil.layout;
 using com.evritra.rallazo.pil.model;
-using com.evritra.rallazo.pil.recognition_controller;
 using com.evritra.rallazo.pil.recognition_engine;
-using com.evritra.rallazo.pil.renderer;
-using com.evritra.rallazo.pil.trainingset_manager;
 using com.evritra.utilities;
-using com.evritra.utilities.Hardware;
 using com.evritra.utilities.Hunspell;
-using com.evritra.utilities.Outputs;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.ocr.ocroutput;
 using com.evritra.writeanywhere.app;
-using com.evritra.writeanywhere.common.annotation;
-using com.evritra.writeanywhere.Constants;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.Diagnostics;
 using com.evritra.writeanywhere.dravavel;
-using com.evritra.writeanywhere.Recognizer;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
 using com.evritra.writeanywhere.view;
-using DevComponents.WpfApp;
-using DevComponents.WpfToolkit;
 using Evritra.CertificateValidation;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
-using Org.Mentalis.Proxy.Http.Authentication;
 using System;
 using System.Collections.Generic;
-using System.Deployment.Application;
 using System.Drawing;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Net.Security;
 using System.Resources;
 using System.Runtime.CompilerServices;
@@ -63,21 +46,12 @@ using Application = System.Windows.Application;
 using Point = System.Windows.Point;
 using Cursors = System.Windows.Input.Cursors;
 using UserControl = System.Windows.Controls.UserControl;
-using MessageBox = DevComponents.WpfToolkit.MessageBox;
-using Microsoft.Activities.Analytics;
 using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using Windows.UI.Popups;
 using Windows.Foundation;
 using Windows.UI.Input.Inking;
 using System.Windows.Automation.Provider;
-using com.evritra.utilities.AssistiveTech;
-using com.evritra.utilities.AssistiveTech.PenMenuInterfaces;
-using System.Threading.Tasks.Schedulers;
 using System.Windows.Documents;
 using System.IO.Pipes;
-using com.evritra.writeanywhere.Interfaces;
-using com.evritra.rallazo.pil.renderer.DirectX;
-using com.evritra.utilities.AssistiveTech.StylusQuirkHandlers;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -773,34 +747,37 @@ namespace com.evritra.writeanywhere.app
             }
         }
 
-        private async void CreateNewSettingsWindow()
+        private async void CreateNewSettingsWindow(bool show = true)
         {
-            // The settings container is created only on first open and reused afterwards. Its tips
-            // are built once along with it.
-            if (mSettingsContainer.DataContext == null)
+            InitSettingsAsync();
+            // Each call makes a new settings window with its container and tips; at start it is
+            // made hidden (show false), after a restore or failure it is shown at once.
+            if (mSettingsWindow.DataContext == null)
             {
-                mSettingsContainer.DataContext = new SettingsContainer(
+                mSettingsWindow.DataContext = new SettingsContainer(
                     CurrentBackupFileFolder,
                     SettingsHasBeenUpdated,
                     SettingsEnableWriteChange,
                     SettingsOnboardingEngaged,
                     SettingsAttachToWordsEnabled,
                     SettingsDisplayInkingInPendingText,
-                    OnBoardingManager.LaunchOnboardingComm);
-                mSettingsContainer.InitSettingLanguages();
-                OnBoardingManager.CreateTips(mSettingsContainer, penmenuControl);
+                    OnBoardingManager.LaunchOnboardingComm.Execute);
+                mSettingsWindow.InitSettingLanguages();
+                OnBoardingManager.CreateTips(mSettingsWindow, penmenuControl);
             }
+            if (!show)
+                return;
 
             // An already visible settings window is closed first, so each open runs the same show
             // and focus sequence.
-            if (mSettingsContainer.IsVisible)
+            if (mSettingsWindow.IsVisible)
             {
-                mSettingsContainer.CloseSettingsWindow(new RoutedEventArgs());
+                mSettingsWindow.CloseSettingsWindow(new RoutedEventArgs());
             }
 
-            SubscribeToWindowStateChangeEvents((Window)mSettingsContainer);
-            mSettingsContainer.Show(true);
-            mSettingsContainer.CancelButton.Focus();
+            SubscribeToWindowStateChangeEvents((Window)mSettingsWindow);
+            mSettingsWindow.Show(true);
+            mSettingsWindow.CancelButton.Focus();
 
             await Task.Delay(0);// WRITE-3733-needed for settings window fixed focus
 

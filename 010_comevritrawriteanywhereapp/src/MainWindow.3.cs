@@ -1,27 +1,14 @@
 using com.evritra.OCRPreviewControl;
-using com.evritra.OCRPreviewControl.classifier;
-using com.evritra.OCRPreviewControl.util;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.model;
-using com.evritra.rallazo.pil.model.ut_config;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.utilities;
-using com.evritra.utilities.ErrorReporting;
-using com.evritra.utilities.localization;
 using com.evritra.utilities.writeit;
 using com.evritra.utilities.writeit.metrics;
 using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.utilities.writeit.news;
-using com.evritra.writeanywhere.BackupAndRestore;
-using com.evritra.writeanywhere.common;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.FeedbackManager;
-using com.evritra.writeanywhere.GarbageCollectionCenter;
-using com.evritra.writeanywhere.Localization;
-using com.evritra.writeanywhere.LogUserData;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
-using com.evritra.writeanywhere.utils;
 using com.evritra.writeanywhere.view;
 using System;
 using System.Collections.Generic;
@@ -33,7 +20,6 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using removeXRAY_lenovoid;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -63,6 +49,7 @@ namespace com.evritra.writeanywhere.app
                 m_inkCanvas.Dispatcher.Invoke(action, DispatcherPriority.Render);
 
                 m_inkCanvas.IsVisibleChanged += m_inkCanvas_IsVisibleChanged;
+                m_inkCanvas.CropRectangleSelected += rect => { if (mOnionSkinWindow != null) mOnionSkinWindow.SaveCropRectangle(rect); };
                 m_inkCanvas.SizeChanged += m_inkCanvas_SizeChanged;
                 m_inkCanvas.Visibility = System.Windows.Visibility.Visible;
             }
@@ -282,7 +269,7 @@ namespace com.evritra.writeanywhere.app
                                     // do not hide indicators when quick search is open.
                                     // to reference: Skype, hangout chat (or quick search chat), quick translate in China
                                     // Quick translate and Skype will be managed with hide timers.
-                                    if (m_touchMode == TouchMode.TouchMode)
+                                    if (m_touchMode == TouchMode.FINGER)
                                     {
                                         if (_targetWindow != null)
                                         {
@@ -453,7 +440,7 @@ namespace com.evritra.writeanywhere.app
         {            
                 lock (_writeableCanvasIndicators)
                 {
-                    _currentState = WriteableIndicator.IndicatorState.AllInactiveVisible;
+                    _currentState = WriteableIndicator.IndicatorState.InactiveVisible;
                     foreach (WriteableIndicator writeableCanvas in _writeableCanvasIndicators)
                     {
                         writeableCanvas.State = _currentState;
@@ -471,7 +458,7 @@ namespace com.evritra.writeanywhere.app
             if (_writeableCanvasIndicators != null && _lastActiveWriteableIndicator != null)
             {
 
-                _currentState = WriteableIndicator.IndicatorState.Visible;
+                _currentState = WriteableIndicator.IndicatorState.ActiveVisible;
                 // Locks are always taken in this order, the last active indicator then the list,
                 // so the order must be kept where both are held.
                 lock (_lastActiveWriteableIndicator)
@@ -918,7 +905,7 @@ namespace com.evritra.writeanywhere.app
                 {
                     // Drawing mode is only detected when the UWPOld engine is selected; with any
                     // other engine m_isDrawing stays false and recognition stays enabled.
-                    m_isDrawing = com.evritra.rallazo.pil.model.Settings.GetInstance().RecoEngine == RecoEngine.UWPOld && PILUtil.IsDrawing(TextLineList);
+                    m_isDrawing = com.evritra.rallazo.pil.model.Settings.GetInstance().RecoEngine == com.evritra.rallazo.pil.model.RecoEngine.UWPOld && PILUtil.IsDrawing(TextLineList);
 
                     try
                     {
@@ -1011,15 +998,5 @@ namespace com.evritra.writeanywhere.app
             return nodelist != null && (nodelist.Count > 0);
         }
 
-
-        private enum RebuildAction
-        {
-            Unknown,
-            WindowMove,
-            Scroll,
-            FocusChange,
-            ForegroundChange,
-            LocationMove
-        }
     }
 }

@@ -4,20 +4,17 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using com.evritra.ocr;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.utilities;
-using com.evritra.utilities.LinearInterpolation;
 using com.evritra.utilities.writeit.metrics;
 using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.writeanywhere.common.annotation;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.dravavel;
 using com.evritra.writeanywhere.view;
-using Windows.UI.ViewManagement;
+using ConstantsAndEnumerations = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using Brushes = System.Windows.Media.Brushes;
 using Point = Windows.Foundation.Point;
 
@@ -61,7 +58,7 @@ namespace com.evritra.writeanywhere.app
                         mode);
                 }
 
-                ShowPenMenuWindow(point.X, point.Y, showPenDetectNotification: true);
+                ShowPenMenuWindow(point.X, point.Y, userOpenedPenMenu: true);
             }
             else
             {
@@ -98,7 +95,7 @@ namespace com.evritra.writeanywhere.app
                         mode);
                 }
 
-                ShowPenMenuWindow(x, y, showPenDetectNotification: true);
+                ShowPenMenuWindow(x, y, userOpenedPenMenu: true);
             }
 
             // Clear the location so a later tick without a new tap falls back to the cursor

@@ -21,7 +21,6 @@ using System.Drawing;
 using com.evritra.rallazo.pil.nodes;
 
 using com.evritra.rallazo.pil.model;
-using com.evritra.rallazo.pil.events;
 
 // Tools
 using com.evritra.rallazo.pil;
@@ -49,7 +48,6 @@ using OCRPreview = com.evritra.OCRPreviewControl;
 using com.evritra.utilities.registry.access;
 using ConstantsAndEnumerations = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 
-using com.evritra.writeanywhere.common.annotation;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Reflection;

@@ -3,48 +3,27 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using com.evritra.writeanywhere.Helpers;
-using com.evritra.writeanywhere.Helpers.Native;
 using System.Windows.Ink;
-using com.evritra.writeanywhere.helpers;
 using System.Windows.Input;
-using com.evritra.writeanywhere.Core.Listeners;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.controller_engine.gui;
-using com.evritra.rallazo.pil.controller_engine.page;
 using System.Windows.Media.Imaging;
-using com.evritra.rallazo.lib;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using com.evritra.rallazo.recognizer;
 using com.evritra.utilities;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.Core.Native;
-using com.evritra.writeanywhere.Core.UnmanagedLibraryAccess;
+using static com.evritra.writeanywhere.Core.Native;
 using com.evritra.writeanywhere.view;
 using System.Web;
-using com.evritra.writeanywhere.view.page;
-using com.evritra.writeanywhere.view.plugin;
 using System.Windows.Threading;
 using System.Windows.Automation;
 using System.Threading.Tasks;
-using com.evritra.writeanywhere.view.ver0_5;
 using com.evritra.writeanywhere.dravavel;
-using UIAComWrapper;
+using Utility = com.evritra.utilities.Utility;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows;
-using Windows.Storage;
-using Windows.Storage.Pickers;
-using Windows.Data.Pdf;
-using Windows.Data.Xml.Dom;
-using Windows.Graphics.Imaging;
 using PIL = com.evritra.rallazo.pil;
-using OCRPreviewControl = com.evritra.OCRPreviewControlLib;
-using RegistrationUtility = com.evritra.writeanywhere.common.Registration;
-using AssemblyInfo= com.evritra.writeanywhere.common.AssemblyInfo;
-using UIA =UIAComWrapper;
 using CertificateValidation = Evritra.CertificateValidation;
 using Evritra.CertificateValidation;
 using Accessibility;
@@ -172,9 +151,6 @@ namespace com.evritra.writeanywhere.app
             }
         }
         #endregion
-
-        // Old logic of the writeable indicators remains around for now. This enables the feature to be turned off for an easy test if necessary.
-        public static bool ShowSingleFocusedIndicatorOnly = true;
 
         // informational
         // not the same as the other rects our framework uses
@@ -313,58 +289,6 @@ namespace com.evritra.writeanywhere.app
             HideAndDestroyCurrentIndicator(" WINDOW MOVE Event ");
         }
 
-        private async void DestroyTheCanvasAndInkIfWindowChanges()
-        {
-            _browserAddressBarHasFocus = false;
-            await Task.Run((Action)(() =>
-            {
-         #if !DEBUG
-                bool edited = false;
-             #endif 
-                try
-                {
-                    string errorString = StateError.checkForErrorToStateInterface();
-                    if (!string.IsNullOrEmpty(errorString))
-                    {
-                        s_lightbox.errorStateInterface(errorString);
-                    }
-                    if (m_pageController != null && m_pageController.IsHandwritingMode() && (mPageContainer != null && mPageContainer.Visibility == System.Windows.Visibility.Collapsed))
-                    {
-
-                        System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
-                        {
-                            m_pageController.releaseCurrentPageState();
-                            CancelGesture();
-                        }));
-                    }
-#if !DEBUG
-                    if (!edited)
-                    {
-                        if (null != s_log)
-                        {
-                            Core.UUIDMonitor uUIDMonitor = Core.UUIDMonitor.getInstance();
-                            if (null != uUIDMonitor)
-                            {
-                                Log.Open();
-                                Log.Out("UUId for Current User is " + uUIDMonitor.getCurrentUUId(), false);
-                                Log.Close();
-                                s_log.setEncodedId(uUIDMonitor.getCurrentUUId());
-                                s_lightbox.set_TokenId();
-                                edited = true;
-                            }
-
-                        }
-                    }
-#endif
-                }
-                catch (Exception ex)
-                {
-                    Log.Out("DestroyTheCanvasAndInkIfWindowChanges: " + ex.StackTrace, true);
-                }
-            }));
-            ResetAndHideAll("Destroy Canvas", true);
-        }
-
         private async void RebuildLayoutIfRectsHaveChanged(MainWindow.RebuildAction rebuildAction)
         {
                 string returnString = "";
@@ -454,7 +378,7 @@ namespace com.evritra.writeanywhere.app
                                 // field caused redrawing of the indicators or we are just hidding the OSK
                                 bool OSKhidingThisOne = MainWindow.RebuildAction.OSKisShowing == rebuildAction;
                                 bool cannotHideOSK = m_pageController.IsPageEmpty();
-                                bool onionskindisabled = m_touchMode == TouchMode.eTOUCH_MODE_FINGER && !_indicatorsVisible;
+                                bool onionskindisabled = m_touchMode == TouchMode.FINGER && !_indicatorsVisible;
 
                                 OSKhidingThisOne = OSKhidingThisOne == true && cannotHideOSK == true;
 
@@ -733,11 +657,11 @@ namespace com.evritra.writeanywhere.app
                                 throw new RerouteLogicException();
                             }
 
-                            if (mWriteableIndicatorCondition == WriteableIndicatorCondition.ON_ALL_INACTIVE_VISIBLE)
+                            if (mWriteableIndicatorCondition == WriteableIndicatorCondition.InputFocusOutDeviceRange)
                             {
                                 SIndicatorAllInactiveVisible(rebuildAction);
                             }
-                            else if (mWriteableIndicatorCondition >= WriteableIndicatorCondition.DYNAMIC)
+                            else if (mWriteableIndicatorCondition >= WriteableIndicatorCondition.InputFocusedInDeviceRange)
                             {
                                 if (m_globalHoverEnabled == true)
                                 {
@@ -866,7 +790,7 @@ namespace com.evritra.writeanywhere.app
                     }
                 }
             }
-            return WinEventHook.CallNextHookEx(this._mouseHookID, nCode, wParam, lParam);
+            return WinEventHook.CallNextHookEx(_mouseHookID, nCode, wParam, lParam);
         }
 
         private void reshowUITimer_Tick(object sender, EventArgs e)
@@ -913,8 +837,8 @@ namespace com.evritra.writeanywhere.app
             ResourceDictionary dictionary = System.Windows.Application.Current.Resources;
             foreach (ResourceDictionary d in dictionary.MergedDictionaries)
             {
-                if ((d.Source.Equals(uriFingerModeStyle) && m_touchMode == TouchMode.eTOUCH_MODE_FINGER)
-                    || (d.Source.Equals(uriPenModeStyle) && m_touchMode == TouchMode.eTOUCH_MODE_PEN))
+                if ((d.Source.Equals(uriFingerModeStyle) && m_touchMode == TouchMode.FINGER)
+                    || (d.Source.Equals(uriPenModeStyle) && m_touchMode == TouchMode.PEN))
                 {
                     height = (double)(d["OnionSkinWindowHeight"]);
                     break;

@@ -97,7 +97,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         // Drawing detection only applies to the Google engine. With any other
                         // engine m_isDrawing stays false and recognition is switched back on.
-                        m_isDrawing = (PILSettings.GetInstance().RecoEngine == RecoEngine.Google) && PILUtil.IsDrawing(textlineList);
+                        m_isDrawing = (PILSettings.GetInstance().RecoEngine == com.evritra.rallazo.pil.model.RecoEngine.Google) && PILUtil.IsDrawing(textlineList);
 
                         try
                         {
@@ -212,6 +212,8 @@ namespace com.evritra.writeanywhere.app
                 }
                 else if (ocrBubble != null)
                 {
+                    // The ink is converted once the pen has rested for the timeout.
+                    RefreshTextConvertTimeout(_lastActiveWriteableIndicator);
                     try
                     {
                         //replace old assigment to last assignment to last updated textline,
@@ -764,10 +766,11 @@ namespace com.evritra.writeanywhere.app
         {
             if (enable)
             {
-                TrayIcon.Icon = Resources.WriteAnywhere;
+                TrayIcon.Icon = Properties.Resources.WriteAnywhere;
 
                 TimerManager.RefreshTimer(focuschangeTimer);
                 DisabledInTray = false;
+                ShowCanvas();
 
                 OSKHandler.getInstance().DisableOSKIfRunning();
 
@@ -790,7 +793,7 @@ namespace com.evritra.writeanywhere.app
             else
             {
                 resetAll();
-                TrayIcon.Icon = Resources.WriteAnywhere_Disabled;
+                TrayIcon.Icon = Properties.Resources.WriteAnywhere_Disabled;
                 DisabledInTray = true;
                 ResetOCRBubble(true);
 
@@ -859,7 +862,7 @@ namespace com.evritra.writeanywhere.app
         private bool DidNotOptOutOfTutorial()
         {
             int? tutorialPromptSetting = null;
-            SettingsManager.Instance.TryGet<int?>(SettingsKey.Tutorial, out tutorialPromptSetting, SettingsLocation.HKEY_LOCAL);
+            SettingsManager.Instance.TryGet<int?>(SettingsKey.WriteITIntance, out tutorialPromptSetting, SettingsLocation.User);
 
             // this means you have been prompted in the past, and not chosen to opt out.
             // continue showing tutorial
@@ -994,11 +997,11 @@ namespace com.evritra.writeanywhere.app
 
         private void Menu_Item_AppUpdates_Click(Object sender, EventArgs e)
         {
-            // Nothing happens if no update callback has been assigned.
-            if (dr != null)
+            // Nothing happens if App has not subscribed to AppUpdateMenuClick.
+            if (AppUpdateMenuClick != null)
             {
                 SIndicatorHidden();
-                dr();
+                AppUpdateMenuClick();
             }
             
         }

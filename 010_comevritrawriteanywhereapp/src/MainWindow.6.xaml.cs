@@ -11,9 +11,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
-using com.evritra.phoenix.gp2;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.gp2;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.utilities;
@@ -21,11 +19,7 @@ using com.evritra.utilities.writeit.metrics;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.Utility;
 using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.utilities.writeit.metrics.Utilities;
-using com.evritra.WriteAnywhere;
-using com.evritra.writeanywhere.common.InteropHelpers;
-using com.evritra.writeanywhere.common.stack;
-using com.evritra.writeanywhere.Constants;
+using ConstantsAndEnumerations = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.Settings.Enumerations;
 using com.evritra.writeanywhere.view;
@@ -113,7 +107,7 @@ namespace com.evritra.writeanywhere.app
                 // it was.
                 if (!string.IsNullOrWhiteSpace(selectedPath))
                 {
-                    SettingsManager.Instance.Set(SettingsKey.OnionSkinSaveLocation, selectedPath);
+                    SettingsManager.Instance.Set(SettingsKey.DefaultSaveLocation, selectedPath, SettingsLocation.All);
                     if (mSettingsWindow != null) mSettingsWindow.CurrentSaveLocation = selectedPath;
                     // finally after creating this path, delete the dummy file used for Excerpt tagging
                     if (System.IO.File.Exists(TAG_FILE))
@@ -932,32 +926,5 @@ namespace com.evritra.writeanywhere.app
             this.m_inkCanvas.CropMode = !this.m_inkCanvas.CropMode;
         }
         #endregion OnionSkin functions
-
-        /// <summary>
-        /// Builds the window layout: the canvas holder and the click-injection canvas clipped with a hole.
-        /// </summary>
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-
-            this.writeanywhere = this;
-            this.writeanywhere.Loaded += new RoutedEventHandler(Window_Loaded);
-
-            CanvasHolder = new Canvas();
-            CanvasHolderInjectClick = new Canvas();
-
-            CanvasHolderClickMain = new RectangleGeometry();
-            CanvasHolderClickHole = new RectangleGeometry();
-            CanvasHolderInjectClick.Clip = new CombinedGeometry(GeometryCombineMode.Exclude, CanvasHolderClickMain, CanvasHolderClickHole);
-
-            Grid root = new Grid();
-            root.Children.Add(CanvasHolder);
-            root.Children.Add(CanvasHolderInjectClick);
-            this.Content = root;
-        }
     }
 }

@@ -13,8 +13,10 @@ using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.utilities;
 using com.evritra.utilities.writeit.metrics;
+using ConstantsAndEnumerations = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.view;
+using Utility = com.evritra.utilities.Utility;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -47,81 +49,19 @@ namespace com.evritra.writeanywhere.app
             }
         }
 
-        private void OnNewCommandRecognized(InkGesturePacket gesturePacket)
-        {
-            DesktopLogger.WriteLine("OnNewCommandRecognized:");
-            DesktopLogger.WriteLine("\tgesture type is " + gesturePacket.GestureType);
-            DesktopLogger.WriteLine("\tgesture is over ink? " + gesturePacket.OverInk);
-            DesktopLogger.WriteLine("\tgesture has duplicate ink strokes? " + gesturePacket.DuplicateInkStrokes);
-            DesktopLogger.WriteLine("\tdelay timer timeout is " + this.mCommandProcessingDelayTimer.Interval.TotalMilliseconds + " ms");
-
-
-            // A zero or negative delay interval disables deferral, so the gesture is applied
-            // immediately instead of being held until the timer fires.
-            bool useTimer = (this.mCommandProcessingDelayTimer.Interval.TotalMilliseconds > 0);
-
-            // A recognition-result gesture whose strokes duplicate ink already on the page is
-            // dropped entirely: no preview, no timer refresh, no command.
-            if (gesturePacket.GestureType == GestureType.kRecognitionResult && gesturePacket.DuplicateInkStrokes)
-            {
-                return;
-            }
-
-            // The gesture preview is shown in the bubble only when the page holds no other
-            // content, the bubble exists and the canvas is not erasing.
-            if (m_pageController.IsPageEmpty() && ocrBubble != null && !m_inkCanvas.EraserMode)
-            {
-                string commandTypeAsString = GetDisplayNameForGestureType(gesturePacket.GestureType);
-                // Gesture types without a display name get no preview but still go through the
-                // timer or immediate-dispatch path below.
-                if (!string.IsNullOrEmpty(commandTypeAsString))
-                {
-                    try
-                    {
-                        if (StrokeHoldState.Held == mStrokeHoldState && !isOnionSkinEnabled())
-                        {
-                            ocrBubble.UpdateGesture(gesturePacket, commandTypeAsString, enableOCRPreview);
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        // A preview failure is logged and swallowed so that the command itself is
-                        // still queued or executed.
-                        DesktopLogger.WriteLine("UpdateGesture Exception ", ex);
-                    }
-                }
-            }
-
-            if (useTimer)
-            {
-                // Refreshing restarts the delay, so a newer gesture arriving within the interval
-                // replaces the pending one rather than both being applied.
-                TimerManager.RefreshTimer(mCommandProcessingDelayTimer);
-                // Only the latest gesture is kept; the timer handler is expected to act on this
-                // field.
-                this.mPendingCommandGesture = gesturePacket;
-                this.m_inkCanvas.NotifyStrokesAreInterpretedAsCommand(gesturePacket.StrokeCollection, gesturePacket.GestureType);
-            }
-            else
-            {
-                m_pageController_OnNewCommandRecognized(gesturePacket);
-            }
-        }
-
         private async void InitSettingsAsync()
         {
             mSettingsWindow = new SettingsWindowMenu();
 
             //Settings only, do not apply styles on this window
+            // Settings changes, the WRITEit toggle and onboarding reach MainWindow through the
+            // SettingsContainer's callbacks (CreateNewSettingsWindow), so their events stay unwired here.
             this.mSettingsWindow.PointerEnter += ocrBubble_PointerEnter;
             this.mSettingsWindow.PointerLeave += ocrBubble_PointerLeave;
 
-            this.mSettingsWindow.OnSettingsChanged += this.OnReloadSettings;
-            this.mSettingsWindow.OnEnableWriteItChanged += this.SettingsEnableWriteChange;
             this.mSettingsWindow.OnCloseButtonClick += this.OnSettingsCloseButtonClick;
             this.mSettingsWindow.OnSettingsDeactivated += this.SettingsDeactivated;
             this.mSettingsWindow.TutorialLanuch += this.SettingsTutorialLanuch;
-            this.mSettingsWindow.OnboardingLaunched += this.SettingsOnboardingEngaged;
             this.mSettingsWindow.OnSettingsLostFocus += this.SettingsWindowLostFocus;
             this.mSettingsWindow.SaveLocationClicked += this.SaveLocation_OnionSkin_Click;
             this.mSettingsWindow.RestoredDefaultSettings += this.SettingsRestored;
@@ -137,7 +77,7 @@ namespace com.evritra.writeanywhere.app
             }
         }
 
-        private async void PushOCRWordToTypeset(int numWords, ConstantsAndEnumerations.Metrics.InsertType insertReason, ConstantsAndEnumerations.Metrics.InsertTextType finalChar)
+        private async Task InsertRecognizedText(int numWords, ConstantsAndEnumerations.Metrics.InsertType insertReason, ConstantsAndEnumerations.Metrics.InsertTextType finalChar)
         {
             DesktopLogger.WriteLine("\tmSendText flag is " + mSendText + " and reason is " + insertReason);
 

@@ -1,14 +1,13 @@
 using com.evritra.utilities;
 using com.evritra.utilities.writeit.metrics;
+using ConstantsAndEnumerations = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using com.evritra.writeanywhere;
 using com.evritra.writeanywhere.app;
-using com.evritra.writeanywhere.common.annotation;
 using com.evritra.writeanywhere.dravavel;
 using com.evritra.writeanywhere.view;
 using DevComponents.WPF.Controls;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.nodes;
-using UIAComWrapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,11 +20,6 @@ namespace com.evritra.writeanywhere.app
 	public partial class MainWindow : Window, PageUpdateObserver
 	{
 		public delegate void OnApplicationUpdateMenuClick();
-		private enum StrokeHoldState
-		{
-			None,
-			Held
-		}
 		public enum ONIONSKINSTATE
 		{
 			Closed,

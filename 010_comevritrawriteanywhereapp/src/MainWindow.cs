@@ -2,27 +2,19 @@ using com.evritra.OCRPreviewControl;
 using com.evritra.penmenu;
 using com.evritra.rallazo.pil;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.device.surface;
 using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.model;
 using com.evritra.utilities;
-using com.evritra.utilities.logging_performance.components;
-using com.evritra.utilities.MvvmHelpers;
 using com.evritra.utilities.Utility;
 using com.evritra.utilities.writeit;
 using com.evritra.utilities.writeit.metrics;
 using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.utilities.writeit.metrics.errorlogging;
-using com.evritra.utilities.writeit.metrics.errorlogging.writeart;
-using com.evritra.writeanywhere.common.annotation;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
 using com.evritra.writeanywhere.view;
-using com.evritra.writeanywhere.view.onboarding;
 using Evritra.CertificateValidation;
 using Microsoft.Win32;
-using PIL;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -290,8 +282,8 @@ namespace com.evritra.writeanywhere.app
             double left = mPenMenuWindow.Left;
             double top = mPenMenuWindow.Top;
 
-            SettingsManager.Instance.Set(SettingsKey.PenMenuLeft, left, SettingsLocation.LocalMachine);
-            SettingsManager.Instance.Set(SettingsKey.PenMenuTop, top, SettingsLocation.LocalMachine);
+            SettingsManager.Instance.Set(SettingsKey.PenMenuLocationX, left);
+            SettingsManager.Instance.Set(SettingsKey.PenMenuLocationY, top);
         }
 
         private void PenMenuClosing(object sender, CancelEventArgs e)
@@ -517,6 +509,9 @@ namespace com.evritra.writeanywhere.app
             mCanvasGestureDetector.onStrokeHoldCanceled += mGestureDetector_onStrokeHoldCanceled;
             mCanvasGestureDetector.onStrokeHoldCompleted += mGestureDetector_onStrokeHoldCompleted;
 
+            if (m_inkCanvas != null)
+                m_inkCanvas.GestureDetector = mCanvasGestureDetector;
+
             mGlobalGestureDetector = new MotionGestureDetector();
             mGlobalGestureDetector.EnabledGestures = MotionGestureDetector.GestureType.TAP;
             mGlobalGestureDetector.onTap += mGlobalGestureDetector_onTap;
@@ -641,6 +636,8 @@ namespace com.evritra.writeanywhere.app
 
             HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
             source.AddHook(new HwndSourceHook(WndProc));
+            // The constructor's hooks and owners need the handle before Window_Loaded runs.
+            m_hWnd = source.Handle;
 
             bool hoverEnabled = false;
             try

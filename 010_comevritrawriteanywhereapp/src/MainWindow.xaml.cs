@@ -16,37 +16,19 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 
 using com.evritra.OCRPreviewControl;
-using com.evritra.rallazo.pil.analytics;
-using com.evritra.rallazo.pil.analytics.stroke;
-using com.evritra.rallazo.pil.clustering;
-using com.evritra.rallazo.pil.contentEditing;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
-using com.evritra.rallazo.pil.recognizer;
-using com.evritra.rallazo.pil.textio;
-using com.evritra.rallazo.pil.textio.contentTypes;
-using com.evritra.Utilities.Application.MutexHelper;
 using com.evritra.utilities;
 using com.evritra.utilities.Update;
 using com.evritra.utilities.writeit.metrics;
 using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.writeanywhere.Constants;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
-using com.evritra.writeanywhere.annotation;
-using com.evritra.writeanywhere.annotation.TextProcessing;
-using com.evritra.writeanywhere.common.annotation;
-using com.evritra.writeanywhere.Readers;
-using com.evritra.writeanywhere.Share;
 using com.evritra.writeanywhere.view;
-using com.evritra.writeanywhere.Workflow;
-using UIAComWrapper;
-using Utilities.LaunchHandling;
 using Windows.UI.Input.Inking;
-using WindowsInput;
 
 using Image = System.Windows.Controls.Image;
 using Rectangle = System.Drawing.Rectangle;
@@ -58,8 +40,6 @@ using NC = com.evritra.writeanywhere.Core.Native;
 using Resource = com.evritra.utilities.Resources.Strings.Resource;
 using System.Security;
 using System.Collections.ObjectModel;
-using com.evritra.writeanywhere.Model;
-using com.evritra.writeanywhere.Share.Clipboard;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -541,7 +521,7 @@ namespace com.evritra.writeanywhere.app
 
                 _currentTaskbarPosition = new NC.Taskbar().Position;
 
-                CreateNewSettingsWindow();
+                CreateNewSettingsWindow(false);
                 CreateNewPasswordWarningNotificationWindow();
                 CreateSaveLocationNotificationWindow();
 

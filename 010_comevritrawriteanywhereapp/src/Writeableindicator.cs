@@ -1125,6 +1125,14 @@ namespace com.evritra.writeanywhere.app
         }
 
 
+        /// <summary>
+        /// True when the first indicator covers less area than the second (overlapping fields keep the larger).
+        /// </summary>
+        public static bool isSmaller(WriteableIndicator indicator, WriteableIndicator other)
+        {
+            return indicator.Rectangle.Width * indicator.Rectangle.Height < other.Rectangle.Width * other.Rectangle.Height;
+        }
+
         internal static void DestroyAllExceptActiveIndicator(List<WriteableIndicator> writeableCanvasIndicators, WriteableIndicator lastActiveWriteableIndicator)
         {
             if (writeableCanvasIndicators != null && writeableCanvasIndicators.Count > 0)

@@ -12,5 +12,13 @@ namespace com.evritra.utilities.Utility
         {
             return !rect.IsEmpty && rect.Left >= 0 && rect.Top >= 0 && rect.Width > 0 && rect.Height > 0;
         }
+
+        /// <summary>
+        /// True when the two differ in place or size.
+        /// </summary>
+        public static bool TheseRectanglesAreSizedDifferently(Rect rect1, Rect rect2)
+        {
+            return rect1.Top != rect2.Top || rect1.Left != rect2.Left || rect1.Width != rect2.Width || rect1.Height != rect2.Height;
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations
             TryAlignTextToInkExactNoWhitespace, TryAlignTextToInkExactWithWhitespace
         }
 
-        public enum BubbleStatus { }
+        public enum BubbleStatus { Disabled, Hidden, Visible }
 
         public enum PenThickness { Small, Medium, Large }
 
