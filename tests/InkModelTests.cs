@@ -131,10 +131,13 @@ namespace WRITEit.Tests
             Assert.Equal(Enumerable.Repeat("added StrokeNode,InkWord,TextLine,WASingleParaLayout", 4), _told);
             Assert.Equal(10, controller.GetAllNodes().Count);
 
-            BoundingRegion first = layout.GetWords()[0].GetBoundingRegion();
+            InkWord deleted = layout.GetWords()[0];
+            BoundingRegion first = deleted.GetBoundingRegion();
             controller.Delete(first.getLeft(), first.getBottom(), first.getTop(), first.getRight());
-            Assert.Equal("removed StrokeNode,TextLine,StrokeNode,InkWord", _told.Last());
+            Assert.Equal("removed StrokeNode,StrokeNode,InkWord,TextLine", _told.Last());
             Assert.Equal(2, layout.GetWords().Count);
+            // A deleted word keeps its strokes: MainWindow types it after deleting it.
+            Assert.Equal(2, deleted.GetStrokeNodeList().Count);
 
             controller.ClearPage();
             Assert.True(controller.IsPageEmpty());
@@ -176,6 +179,47 @@ namespace WRITEit.Tests
             detector.onTouchEvent(new MotionEvent(MotionEvent.ActionType.Up, 50, 60, t += 10));
 
             Assert.Equal(new[] { "tap 1 at 50", "tap 2 at 50", "hold", "hold completed" }, seen);
+        }
+
+        [Fact]
+        public void StrokeRestingStillBeforeItIsLiftedIsAStrokeHold()
+        {
+            MotionGestureDetector detector = new MotionGestureDetector();
+            detector.EnabledGestures = MotionGestureDetector.GestureType.STROKE_HOLD;
+            List<string> seen = new List<string>();
+            detector.onStrokeHold += (s, e) => seen.Add("held");
+            detector.onStrokeHoldCompleted += (s, e) => seen.Add("completed");
+
+            detector.onTouchEvent(new MotionEvent(MotionEvent.ActionType.Down, 0, 0, 1000));
+            detector.onTouchEvent(new MotionEvent(MotionEvent.ActionType.Move, 40, 0, 1050));
+            detector.onTouchEvent(new MotionEvent(MotionEvent.ActionType.Up, 40, 0, 1400));
+
+            Assert.Equal(new[] { "held", "completed" }, seen);
+        }
+
+        [Fact]
+        public void CommandStrokesAreReadAsGesturesAndStrikeThroughOnlyErases()
+        {
+            PageController controller = new PageController();
+            List<GestureType> read = new List<GestureType>();
+            bool finished = false;
+            controller.OnNewCommandRecognized += packet => read.Add(packet.GestureType);
+            controller.OnRecognitionPageCmdFinished += () => finished = true;
+
+            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 0, 30, 40, 60, 0), true));
+            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 40, 30, 0, 60, 40), true));
+            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(80, 0, 80, 50, 0, 50), true));
+            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 50, 0, 0, 80, 0), true));
+            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 0, 50, 2, 100, 0), true));
+            Assert.Equal(new[] { GestureType.STROKE_INSERT, GestureType.STROKE_INSERT_MODIFIER, GestureType.RETURN_OVER_INK,
+                GestureType.TAB_OVER_INK, GestureType.STRIKETHROUGH_RIGHT }, read.ToArray());
+
+            controller.AddStrokeNode(new StrokeNode(NewStroke(0, 0, 10, 20), true));
+            controller.AddStrokeNode(new StrokeNode(NewStroke(100, 0, 110, 20), true));
+            controller.ProcessGesture(new InkGesturePacket(GestureType.STRIKETHROUGH_RIGHT,
+                new List<StrokeNode> { new StrokeNode(NewStroke(-5, 10, 15, 10), true) }, true, false));
+            Assert.Single(controller.GetAllNodes().OfType<StrokeNode>());
+            Assert.False(finished);
         }
     }
 }

@@ -93,6 +93,20 @@ namespace WRITEit.Tests
         }
 
         [Fact]
+        public void BackgroundCheckLeavesTheStateIdle()
+        {
+            // MainWindow closes at launch on any state but None, so a check in the background must not show.
+            Publish(Describe(AutoUpdateManager.CurrentVersion), Publisher);
+            ManualResetEvent done = new ManualResetEvent(false);
+            OnCheckCompleted handler = (source, r) => done.Set();
+            UpdateManager.Instance.CheckCompleted += handler;
+            UpdateManager.Instance.StartAsync(this, false);
+            Assert.Equal(UpdateState.None, UpdateManager.Instance.State);
+            Assert.True(done.WaitOne(20000));
+            UpdateManager.Instance.CheckCompleted -= handler;
+        }
+
+        [Fact]
         public void NewerVersionIsFoundDownloadedAndVerified()
         {
             Publish(Describe(new Version(99, 1)), Publisher);
@@ -183,6 +197,7 @@ namespace WRITEit.Tests
             LanguageUpdateManager.Instance.IsApprovedToRun = true;
             int progressEvents;
             Assert.Equal(ReturnType.UPDATE_DOWNLOAD_COMPLETED, Download(out progressEvents).LanguageUpdateResult);
+            UpdateManager.Instance.ResetState(); // as MainWindow does at launch before it closes for the install
             Assert.Equal(ReturnType.UPDATE_INSTALL_STARTED, UpdateManager.Instance.RunUpdate(this).LanguageUpdateResult);
             string installed = Path.Combine(LanguageUpdateManager.LanguageFolder, "de_DE.res");
             Assert.False(File.Exists(installed));

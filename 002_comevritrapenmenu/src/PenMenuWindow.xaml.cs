@@ -66,12 +66,12 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// A menu the program brings up (a pen came near, a canvas opened) does not take the focus
-        /// from the window the user writes in; one the user opens does.
+        /// Opened by the program or by the user, the menu does not take the focus from the window
+        /// the user writes in (its cut, copy and paste go there).
         /// </summary>
         public void Show(bool userOpenedPenMenu)
         {
-            ShowActivated = userOpenedPenMenu;
+            ShowActivated = false;
             base.Show();
         }
 

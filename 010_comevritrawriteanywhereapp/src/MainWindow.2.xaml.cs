@@ -487,7 +487,10 @@ namespace com.evritra.writeanywhere.app
                 }
                 else
                 {
-                    // With no delay, the command is handled synchronously inside the event.
+                    // With no delay, the command is handled synchronously inside the event; the stroke
+                    // still being drawn for a known gesture is not collected as ink as well.
+                    if (gesturePacket.GestureType != GestureType.Undefined)
+                        m_inkCanvas.NotifyStrokesAreInterpretedAsCommand(gesturePacket.StrokeCollection, gesturePacket.GestureType);
                     m_pageController_OnNewCommandRecognized(gesturePacket);
                 }
             };

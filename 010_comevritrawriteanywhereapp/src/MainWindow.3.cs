@@ -420,6 +420,7 @@ namespace com.evritra.writeanywhere.app
         private async void SIndicatorAwareHidden()
         {     
             _currentState = WriteableIndicator.IndicatorState.Aware;
+            _indicatorsVisible = false;
             lock (_writeableCanvasIndicators)
             {
                 foreach (WriteableIndicator writeableCanvas in _writeableCanvasIndicators)
@@ -445,6 +446,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         writeableCanvas.State = _currentState;
                         writeableCanvas.DrawIndicatorRectangle();
+                        _indicatorsVisible = true;
                     }
                     if (!m_pageController.IsPageEmpty())
                         UpdateOCRBubble();
@@ -472,6 +474,7 @@ namespace com.evritra.writeanywhere.app
                             writeableCanvas.State = (_lastActiveWriteableIndicator == writeableCanvas) ? _currentState : WriteableIndicator.IndicatorState.Hidden;
                             writeableCanvas.DrawIndicatorRectangle();
                         }
+                        _indicatorsVisible = true;
                     }
                     if (!m_pageController.IsPageEmpty())
                         UpdateOCRBubble();

@@ -622,25 +622,25 @@ namespace com.evritra.writeanywhere.app
         }
         private string GetPenStrokeColorFromSettings()
         {
-            string stroke_string = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.PenColor, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
+            string stroke_string = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.Ink_Tool_Color, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
             // A missing or blank pen colour is replaced with black and written back, so later
             // reads find a stored value.
             if (string.IsNullOrWhiteSpace(stroke_string))
             {
                 stroke_string = System.Windows.Media.Colors.Black.ToString();
-                com.evritra.writeanywhere.Settings.SettingsManager.Instance.Set<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.PenColor, stroke_string, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
+                com.evritra.writeanywhere.Settings.SettingsManager.Instance.Set<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.Ink_Tool_Color, stroke_string, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
             }
             return stroke_string;
         }
         private string  GetHighlightColorFromSettings()
         {
-            string highlight_color = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.HighlightColor, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
+            string highlight_color = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.Highlighter_Tool_Color, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
             // A missing or blank highlight colour is replaced with the built-in default and saved
             // for the user.
             if (string.IsNullOrWhiteSpace(highlight_color))
             {
                 highlight_color = "#55FFFF00";
-                com.evritra.writeanywhere.Settings.SettingsManager.Instance.Set<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.HighlightColor, highlight_color, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
+                com.evritra.writeanywhere.Settings.SettingsManager.Instance.Set<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.Highlighter_Tool_Color, highlight_color, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
             }
             return highlight_color;
         }

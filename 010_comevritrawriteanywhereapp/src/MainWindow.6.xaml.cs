@@ -451,8 +451,10 @@ namespace com.evritra.writeanywhere.app
                 restoreSettingsLeft = this.mSettingsWindow.Left;
                 restoreSettingsTop = this.mSettingsWindow.Top;
             }
-            // While onboarding runs, the ink is left on the page and not stashed.
-            if ((m_pageController != null) && (!OnBoardingManager.IsRunning))
+            // While onboarding runs, the ink is left on the page and not stashed. The minimise button
+            // comes here twice (its own click, then the window's state change): the second time the
+            // page is already empty and the stash is kept.
+            if ((m_pageController != null) && (!OnBoardingManager.IsRunning) && !m_pageController.IsPageEmpty())
             {
                 // The ink and the page time are stashed before clearing so the page can be rebuilt
                 // on restore.
@@ -774,6 +776,8 @@ namespace com.evritra.writeanywhere.app
             if ((this.m_inkCanvas != null) && (this.m_inkCanvas.Background != null) && (this.m_inkCanvas.Visibility == Visibility.Visible))
             {
                 this.m_inkCanvas.Background.Opacity = e;
+                // OnionSkin_Start reads it back when the canvas opens again.
+                SettingsManager.Instance.Set(SettingsKey.OnionSkinOpacity, e, SettingsLocation.User);
             }
         }
 

@@ -235,23 +235,27 @@ namespace com.evritra.writeanywhere.app
         /// <summary>
         /// Ends the writing: the page's ink, sent or dropped, is cleared (PageCleared then resets the
         /// bubbles), the conversion timer stopped and the canvas ready for the next ink. Notes on
-        /// the note canvas are kept.
+        /// the note canvas are kept; an empty page is left as it is, so that the edit bubble a
+        /// lasso or chevron just set up is not reset before it is drawn. The next ink is typed again
+        /// (a command stops mSendText only for itself: no recognition arrives after it here).
         /// </summary>
         private void resetAll()
         {
+            mSendText = true;
             TimerManager.StopTimer(finalTextConvertTimer);
-            if (m_pageController != null && !isOnionSkinEnabled())
+            if (m_pageController != null && !isOnionSkinEnabled() && !m_pageController.IsPageEmpty())
                 m_pageController.ClearPage();
             ShowCanvas();
         }
 
         /// <summary>
         /// Closes the settings menu, drops the writing and its bubbles, and with hideCanvas hides the
-        /// ink canvas (outside note taking).
+        /// ink canvas (outside note taking). The settings menu stays while it is the active window:
+        /// the rebuild that its own coming to the front starts must not close it.
         /// </summary>
         private void ResetAndHideAll(string callerName, bool hideCanvas)
         {
-            if (mSettingsWindow != null && mSettingsWindow.IsVisible)
+            if (mSettingsWindow != null && mSettingsWindow.IsVisible && !mSettingsWindow.IsActive)
                 mSettingsWindow.HideSettings(false);
             resetAll();
             ResetOCRBubbleAndEditBubble(callerName);

@@ -208,6 +208,9 @@ namespace com.evritra.writeanywhere.app
                 // The Win32 owner is set to m_hWnd as well as the WPF Owner above.
                 wih_PenMenuWindow = new WindowInteropHelper(mPenMenuWindow);
                 wih_PenMenuWindow.Owner = m_hWnd;
+                // A tap on the menu leaves the window being written in active, so that its cut,
+                // copy and paste reach that window, as the OCR bubble and the note toolbar do.
+                Native.SetWindow_NoActivate(mPenMenuWindow);
             }
             // This is called even when opted out; it does nothing while mPenMenuWindow is null.
             ChangePenMenuToAnnotationMode();

@@ -663,8 +663,8 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         private void ResetUpdateInfo()
         {
-            SettingsManager.Instance.Set<bool>(Settings.Enumerations.SettingsKey.DidAcknowledgeAppUpdate, false, SettingsLocation.FeatureSet);
-            SettingsManager.Instance.Set<String>(Settings.Enumerations.SettingsKey.AppUpdateVersion, String.Empty, SettingsLocation.FeatureSet);
+            SettingsManager.Instance.Set<bool>(Settings.Enumerations.SettingsKey.IsApplicationUpdated, false, SettingsLocation.FeatureSet);
+            SettingsManager.Instance.Set<String>(Settings.Enumerations.SettingsKey.AppUpdated_Version, String.Empty, SettingsLocation.FeatureSet);
         }
 
         public void LaunchUpdateDetails()

@@ -34,7 +34,8 @@ namespace com.evritra.rallazo.pil.controller_engine
         public event Action<List<InkWord>> OnNewTextRecognized;
 
         /// <summary>
-        /// Raised once ProcessGesture has carried out a gesture on the page's ink.
+        /// Raised when a recognition page command (reading a drawing as text) ends; the recognition
+        /// engines' stand-in carries out none, so it is not raised here.
         /// </summary>
         public event Action OnRecognitionPageCmdFinished;
 
@@ -95,9 +96,10 @@ namespace com.evritra.rallazo.pil.controller_engine
 
         /// <summary>
         /// Reads a command stroke as a gesture and raises OnNewCommandRecognized: a closed loop is a
-        /// lasso, a flat stroke a strike-through the way it was drawn (right to left off the ink, a
-        /// backspace while that gesture is enabled), an upright one a vertical line; the rest, and
-        /// strokes under MIN_GESTURE_SIZE, are Undefined.
+        /// lasso; a stroke bent at one corner is a chevron (down: a V, up: a ^), a return (down,
+        /// then left) or a tab (up, then right); a flat stroke a strike-through the way it was drawn
+        /// (right to left off the ink, a backspace while that gesture is enabled), an upright one a
+        /// vertical line; the rest, and strokes under MIN_GESTURE_SIZE, are Undefined.
         /// </summary>
         public void AddStrokeNodeAsGesture(StrokeNode node)
         {
@@ -106,13 +108,17 @@ namespace com.evritra.rallazo.pil.controller_engine
             bool overInk = m_page.Layout.GetBoundingRegion().intersects(bounds);
             double width = bounds.getWidth(), height = bounds.getHeight(), size = Math.Max(width, height);
             int last = stroke.getPointCount() - 1;
-            GestureType type = GestureType.Undefined;
+            GestureType type = GestureType.Undefined, bent;
             if (last > 0 && size >= MIN_GESTURE_SIZE)
             {
                 double dx = stroke.getX(last) - stroke.getX(0), dy = stroke.getY(last) - stroke.getY(0);
                 if (stroke.getArcLength() > 2 * size && dx * dx + dy * dy < size * size / 16)
                 {
                     type = GestureType.LASSO;
+                }
+                else if ((bent = ReadBentStroke(stroke, size)) != GestureType.Undefined)
+                {
+                    type = bent;
                 }
                 else if (height < width / 4)
                 {
@@ -128,6 +134,41 @@ namespace com.evritra.rallazo.pil.controller_engine
         }
 
         /// <summary>
+        /// The gesture of a stroke whose two legs meet at the point farthest (a quarter of its size
+        /// or more) from the line joining its ends, else Undefined.
+        /// </summary>
+        private static GestureType ReadBentStroke(Stroke stroke, double size)
+        {
+            int last = stroke.getPointCount() - 1, corner = 0;
+            double x0 = stroke.getX(0), y0 = stroke.getY(0), cx = stroke.getX(last) - x0, cy = stroke.getY(last) - y0;
+            double chord = Math.Max(Math.Sqrt(cx * cx + cy * cy), 1), bend = 0;
+            for (int i = 1; i < last; i++)
+            {
+                double distance = Math.Abs(cx * (stroke.getY(i) - y0) - cy * (stroke.getX(i) - x0)) / chord;
+                if (distance > bend)
+                {
+                    bend = distance;
+                    corner = i;
+                }
+            }
+            if (bend < size / 4)
+            {
+                return GestureType.Undefined;
+            }
+            double dx1 = stroke.getX(corner) - x0, dy1 = stroke.getY(corner) - y0;
+            double dx2 = stroke.getX(last) - stroke.getX(corner), dy2 = stroke.getY(last) - stroke.getY(corner);
+            if (dx1 * dx2 > 0 && Math.Abs(dy1) > Math.Abs(dx1) / 2 && Math.Abs(dy2) > Math.Abs(dx2) / 2 && dy1 * dy2 < 0)
+            {
+                return dy1 > 0 ? GestureType.STROKE_INSERT : GestureType.STROKE_INSERT_MODIFIER;
+            }
+            if (Math.Abs(dy1) > 2 * Math.Abs(dx1) && Math.Abs(dx2) > 2 * Math.Abs(dy2))
+            {
+                return dy1 > 0 && dx2 < 0 ? GestureType.RETURN_OVER_INK : dy1 < 0 && dx2 > 0 ? GestureType.TAB_OVER_INK : GestureType.Undefined;
+            }
+            return GestureType.Undefined;
+        }
+
+        /// <summary>
         /// A strike-through takes off the strokes its bounds cross.
         /// </summary>
         public void ProcessGesture(InkGesturePacket packet)
@@ -139,7 +180,6 @@ namespace com.evritra.rallazo.pil.controller_engine
                 packet.StrokeCollection.ForEach(s => line.union(s.GetBoundingRegion()));
                 RemoveStrokes(s => line.intersects(s.GetBoundingRegion()));
             }
-            OnRecognitionPageCmdFinished?.Invoke();
         }
 
         /// <summary>
@@ -214,14 +254,10 @@ namespace com.evritra.rallazo.pil.controller_engine
 
         private void RemoveStrokes(Func<StrokeNode, bool> which)
         {
-            List<Node> removed = new List<Node>();
-            foreach (StrokeNode stroke in GetAllNodes().OfType<StrokeNode>().Where(which).ToList())
+            HashSet<Node> strokes = new HashSet<Node>(GetAllNodes().OfType<StrokeNode>().Where(which));
+            if (strokes.Count > 0)
             {
-                removed.AddRange(m_page.Layout.RemoveStroke(stroke));
-            }
-            if (removed.Count > 0)
-            {
-                List<Node> nodes = removed.Distinct().ToList();
+                List<Node> nodes = m_page.Layout.RemoveStrokes(strokes);
                 Notify(o => o.NodeRemoved(nodes));
             }
         }

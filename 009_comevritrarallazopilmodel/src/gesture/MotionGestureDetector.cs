@@ -99,6 +99,12 @@ namespace com.evritra.rallazo.pil.gesture
                 }
                 return;
             }
+            // A pen resting still sends no moves: its stroke hold is seen when it is lifted.
+            if (isStroke && !m_strokeHeld && IsEnabled(GestureType.STROKE_HOLD) && e.EventTime - m_still.EventTime >= settings.StrokeHoldTimerThresholdMilliseconds)
+            {
+                m_strokeHeld = true;
+                onStrokeHold?.Invoke(this, e);
+            }
             bool isTap = !isStroke && !m_held && !m_strokeHeld && IsEnabled(GestureType.TAP) && e.EventTime - m_down.EventTime <= settings.TapTimerThresholdMilliseconds;
             if (m_held)
             {

@@ -113,24 +113,28 @@ namespace com.evritra.rallazo.pil.nodes
         internal abstract InkWord AddStroke(StrokeNode stroke);
 
         /// <summary>
-        /// Takes the stroke out of its word; a word or line left empty goes too. Returns the
-        /// stroke, its word when that went, and its line.
+        /// Takes the strokes out of their words; a word all of whose strokes go, or a line all of
+        /// whose words go, is taken off whole and keeps its children (the words of a deleted line
+        /// are typed after it). Returns the strokes, the words that went, and their lines.
         /// </summary>
-        internal List<Node> RemoveStroke(StrokeNode stroke)
+        internal List<Node> RemoveStrokes(HashSet<Node> strokes)
         {
-            Node word = stroke.m_parent, line = word.m_parent;
-            List<Node> touched = new List<Node> { stroke };
-            word.m_children.Remove(stroke);
-            if (word.m_children.Count == 0)
+            List<Node> touched = new List<Node>(strokes);
+            foreach (TextLine line in GetLines().Where(l => l.getWords().Any(w => w.m_children.Any(strokes.Contains))))
             {
-                line.m_children.Remove(word);
-                touched.Add(word);
+                List<InkWord> gone = line.getWords().Where(w => w.m_children.All(strokes.Contains)).ToList();
+                if (gone.Count == line.m_children.Count)
+                {
+                    m_children.Remove(line);
+                }
+                else
+                {
+                    gone.ForEach(w => line.m_children.Remove(w));
+                    line.getWords().ForEach(w => w.m_children.RemoveAll(strokes.Contains));
+                }
+                touched.AddRange(gone);
+                touched.Add(line);
             }
-            if (line.m_children.Count == 0)
-            {
-                m_children.Remove(line);
-            }
-            touched.Add(line);
             return touched;
         }
     }

@@ -80,7 +80,12 @@ namespace com.evritra.utilities.Update
             IsTriggeredByUser = isTriggeredByUser;
             IsAsync = isAsync;
             CancelledDownload = false;
-            State = UpdateState.CheckingForUpdate;
+            // A check in the background leaves the state idle until it ends, so the window that
+            // started it at launch carries on (MainWindow closes on any other state).
+            if (!isAsync)
+            {
+                State = UpdateState.CheckingForUpdate;
+            }
             AutoUpdateManager.Instance.AutoUpdateLastCheck = DateTime.Now;
         }
 
@@ -189,13 +194,13 @@ namespace com.evritra.utilities.Update
             }
         }
 
+        /// <summary>
+        /// Only the manager's own state: a download that completed at launch keeps its state, so the
+        /// install offered as WRITEit closes for it still runs (Cleanup forgets the rest).
+        /// </summary>
         public void ResetState()
         {
             State = UpdateState.NotStarted;
-            foreach (Updater updater in Updaters)
-            {
-                updater.State = UpdateState.NotStarted;
-            }
         }
 
         /// <summary>Forgets the last check, its approvals and its source, and deletes the downloads.</summary>
