@@ -61,14 +61,6 @@ namespace com.evritra.OCRPreviewControl
         }
 
         /// <summary>
-        /// The words the bubble holds, in their order on the line.
-        /// </summary>
-        public List<InkWord> BubbleWords
-        {
-            get { return new List<InkWord>(_words); }
-        }
-
-        /// <summary>
         /// Only the last words are shown when the line holds more.
         /// </summary>
         public int MaxWordsViewedInPreview { get; set; }

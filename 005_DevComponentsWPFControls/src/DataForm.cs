@@ -39,20 +39,6 @@ namespace DevComponents.WPF.Controls
             CommitChanges = true;
         }
 
-        /// <summary>The event that starts editing a field, unless the field sets its own.</summary>
-        public DataFormFieldBeginEditTrigger BeginEditTrigger
-        {
-            get { return (DataFormFieldBeginEditTrigger)GetValue(BeginEditTriggerProperty); }
-            set { SetCurrentValue(BeginEditTriggerProperty, value); }
-        }
-
-        /// <summary>What Enter does in an editing field, unless the field sets its own.</summary>
-        public DataFormFieldEnterKeyAction EditingEnterKeyAction
-        {
-            get { return (DataFormFieldEnterKeyAction)GetValue(EditingEnterKeyActionProperty); }
-            set { SetCurrentValue(EditingEnterKeyActionProperty, value); }
-        }
-
         public object Data
         {
             get { return GetValue(DataProperty); }

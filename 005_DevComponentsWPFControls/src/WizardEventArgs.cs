@@ -27,15 +27,7 @@ namespace DevComponents.WPF.Controls
         public WizardEventArgs(RoutedEvent routedEvent, object source, object item, bool userInitiated)
             : base(routedEvent, source)
         {
-            Item = item;
-            UserInitiated = userInitiated;
         }
-
-        /// <summary>The wizard item (page) the request was made on.</summary>
-        public object Item { get; private set; }
-
-        /// <summary>True when a wizard button made the request, false when code did.</summary>
-        public bool UserInitiated { get; private set; }
 
         protected override void InvokeEventHandler(Delegate genericHandler, object genericTarget)
         {

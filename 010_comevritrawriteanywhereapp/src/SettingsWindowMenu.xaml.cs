@@ -12,20 +12,17 @@ using com.evritra.writeanywhere.Settings.Enumerations;
 namespace com.evritra.writeanywhere.app
 {
     /// <summary>
-    /// The settings window. It raises an event for each thing the user does in it, and with a
+    /// The settings window. It raises events for what the user does in it, and with a
     /// SettingsContainer as its DataContext it also calls the container's callbacks: the toggle,
-    /// the setting checkboxes and the tour button report to both.
+    /// the setting checkboxes and the tour button report there.
     /// </summary>
     public partial class SettingsWindowMenu : Window
     {
         public event EventHandler PointerEnter;
         public event EventHandler PointerLeave;
-        public event Action OnSettingsChanged;
-        public event Action<bool> OnEnableWriteItChanged;
         public event Action OnCloseButtonClick;
         public event Action OnSettingsDeactivated;
         public event Action TutorialLanuch;
-        public event Action OnboardingLaunched;
         public event Action OnSettingsLostFocus;
         public event RoutedEventHandler SaveLocationClicked;
         public event RoutedEventHandler RestoredDefaultSettings;
@@ -148,7 +145,6 @@ namespace com.evritra.writeanywhere.app
         private void HandwritingToggle_Click(object sender, RoutedEventArgs e)
         {
             bool enabled = HandwritingToggle.IsChecked == true;
-            OnEnableWriteItChanged?.Invoke(enabled);
             Container?.EnableWriteChanged?.Invoke(enabled);
         }
 
@@ -172,7 +168,6 @@ namespace com.evritra.writeanywhere.app
 
         private void SettingsChanged()
         {
-            OnSettingsChanged?.Invoke();
             Container?.SettingsUpdated?.Invoke();
         }
 
@@ -194,7 +189,6 @@ namespace com.evritra.writeanywhere.app
 
         private void OnboardingButton_Click(object sender, RoutedEventArgs e)
         {
-            OnboardingLaunched?.Invoke();
             Container?.OnboardingEngaged?.Invoke();
         }
 

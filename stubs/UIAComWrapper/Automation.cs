@@ -59,9 +59,7 @@ namespace System.Windows.Automation
         Element = 1,
         Children = 2,
         Descendants = 4,
-        Subtree = Element | Children | Descendants,
-        Parent = 8,
-        Ancestors = 16
+        Subtree = Element | Children | Descendants
     }
 
     [Flags]
@@ -440,14 +438,6 @@ namespace System.Windows.Automation
 
     public class AutomationFocusChangedEventArgs : EventArgs
     {
-        public AutomationFocusChangedEventArgs(int idObject, int idChild)
-        {
-            ObjectId = idObject;
-            ChildId = idChild;
-        }
-
-        public int ObjectId { get; }
-        public int ChildId { get; }
     }
 
     public class AutomationPropertyChangedEventArgs : EventArgs
@@ -521,7 +511,7 @@ namespace System.Windows.Automation
             }
             foreach (AutomationFocusChangedEventHandler handler in handlers)
             {
-                handler(element, new AutomationFocusChangedEventArgs(0, 0));
+                handler(element, new AutomationFocusChangedEventArgs());
             }
         }
     }
@@ -643,19 +633,12 @@ namespace System.Windows.Automation.Text
 {
     public enum TextPatternRangeEndpoint
     {
-        Start = 0,
-        End = 1
+        Start = 0
     }
 
     public enum TextUnit
     {
-        Character = 0,
-        Format = 1,
-        Word = 2,
-        Line = 3,
-        Paragraph = 4,
-        Page = 5,
-        Document = 6
+        Character = 0
     }
 
     /// <summary>The characters from start up to end of a text; a degenerate range (start = end) has no bounds.</summary>

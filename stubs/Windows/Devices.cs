@@ -19,8 +19,7 @@ namespace Windows.Devices.Input
     public enum PointerDeviceType
     {
         Touch,
-        Pen,
-        Mouse
+        Pen
     }
 
     public class PointerDevice

@@ -16,14 +16,6 @@ namespace Windows.Foundation
 
     public struct Rect
     {
-        public Rect(double x, double y, double width, double height)
-        {
-            Left = x;
-            Top = y;
-            Right = x + width;
-            Bottom = y + height;
-        }
-
         public double Left { get; }
         public double Top { get; }
         public double Right { get; }

@@ -81,8 +81,6 @@ namespace com.evritra.rallazo.pil.controller_engine
 
         public bool IsPageEmpty() { return m_page.Layout.GetChildren().Count == 0; }
 
-        public bool IsHandwritingMode() { return !IsAnnotationEnabled; }
-
         /// <summary>
         /// Observers get the stroke, its word, its line and the layout.
         /// </summary>

@@ -8,7 +8,7 @@ namespace com.evritra.rallazo.pil.gesture
         NONE, Undefined, LASSO, STRIKETHROUGH_LEFT, STRIKETHROUGH_RIGHT, BIG_X, RETURN_OVER_INK, TAB_OVER_INK,
         STROKE_INSERT, STROKE_INSERT_MODIFIER, VERTICAL_LINE, BACKSPACE, GESTURE_UNDO, SelectText,
         HorizontalStrikethroughNormal, HorizontalStrikethroughFast, EraseAll, SpaceGesture, NewLineGesture,
-        DeleteGesture, Tab, ParagraphRecognized, OverInkParagraphRecognized, kRecognitionResult
+        DeleteGesture, Tab, ParagraphRecognized, OverInkParagraphRecognized
     }
 
     /// <summary>
