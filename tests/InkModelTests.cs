@@ -53,9 +53,9 @@ namespace WRITEit.Tests
             return stroke;
         }
 
-        private static void Draw(StrokeBuilder builder, params double[] xy)
+                private static void Draw(StrokeBuilder builder, InputMode mode, params double[] xy)
         {
-            builder.StartStroke(MotionEvent.SourceType.Pen, InputMode.Ink, new StrokePoint(xy[0], xy[1]));
+            builder.StartStroke(MotionEvent.SourceType.Pen, mode, new StrokePoint(xy[0], xy[1]));
             for (int i = 2; i < xy.Length - 2; i += 2)
             {
                 builder.AddStrokePoint(new StrokePoint(xy[i], xy[i + 1]));
@@ -120,10 +120,10 @@ namespace WRITEit.Tests
             StrokeBuilder builder = new StrokeBuilder();
             builder.InkStrokeCollected += controller.AddStrokeNode;
 
-            Draw(builder, 0, 0, 10, 20);
-            Draw(builder, 12, 0, 20, 20);
-            Draw(builder, 100, 0, 110, 20);
-            Draw(builder, 0, 100, 10, 120);
+            Draw(builder, InputMode.Ink, 0, 0, 10, 20);
+            Draw(builder, InputMode.Ink, 12, 0, 20, 20);
+            Draw(builder, InputMode.Ink, 100, 0, 110, 20);
+            Draw(builder, InputMode.Ink, 0, 100, 10, 120);
 
             NodeLayout layout = (NodeLayout)controller.GetCurrentPage().GetNodeList()[0];
             Assert.Equal(new[] { 2, 1 }, layout.GetLines().Select(l => l.getWords().Count));
@@ -201,25 +201,32 @@ namespace WRITEit.Tests
         public void CommandStrokesAreReadAsGesturesAndStrikeThroughOnlyErases()
         {
             PageController controller = new PageController();
+            StrokeBuilder builder = new StrokeBuilder();
+            builder.CommandStrokeCollected += controller.AddStrokeNodeAsGesture;
+            builder.InkStrokeCollected += controller.AddStrokeNode;
             List<GestureType> read = new List<GestureType>();
             bool finished = false;
             controller.OnNewCommandRecognized += packet => read.Add(packet.GestureType);
             controller.OnRecognitionPageCmdFinished += () => finished = true;
 
-            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 0, 30, 40, 60, 0), true));
-            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 40, 30, 0, 60, 40), true));
-            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(80, 0, 80, 50, 0, 50), true));
-            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 50, 0, 0, 80, 0), true));
-            controller.AddStrokeNodeAsGesture(new StrokeNode(NewStroke(0, 0, 50, 2, 100, 0), true));
+            Draw(builder, InputMode.Command, 0, 0, 30, 40, 60, 0);
+            Draw(builder, InputMode.Command, 0, 40, 30, 0, 60, 40);
+            Draw(builder, InputMode.Command, 80, 0, 80, 50, 0, 50);
+            Draw(builder, InputMode.Command, 0, 50, 0, 0, 80, 0);
+            Draw(builder, InputMode.Command, 0, 0, 50, 2, 100, 0);
+            Draw(builder, InputMode.Command, 0, 0, 30, 30, 60, 60);
+            Draw(builder, InputMode.Command, 0, 60, 30, 30, 60, 0);
             Assert.Equal(new[] { GestureType.STROKE_INSERT, GestureType.STROKE_INSERT_MODIFIER, GestureType.RETURN_OVER_INK,
-                GestureType.TAB_OVER_INK, GestureType.STRIKETHROUGH_RIGHT }, read.ToArray());
+                GestureType.TAB_OVER_INK, GestureType.STRIKETHROUGH_RIGHT, GestureType.Undefined, GestureType.BIG_X }, read.ToArray());
 
-            controller.AddStrokeNode(new StrokeNode(NewStroke(0, 0, 10, 20), true));
-            controller.AddStrokeNode(new StrokeNode(NewStroke(100, 0, 110, 20), true));
+            Draw(builder, InputMode.Ink, 0, 0, 10, 20);
+            Draw(builder, InputMode.Ink, 100, 0, 110, 20);
             controller.ProcessGesture(new InkGesturePacket(GestureType.STRIKETHROUGH_RIGHT,
                 new List<StrokeNode> { new StrokeNode(NewStroke(-5, 10, 15, 10), true) }, true, false));
             Assert.Single(controller.GetAllNodes().OfType<StrokeNode>());
             Assert.False(finished);
+            controller.releaseCurrentPageState();
+            Assert.True(finished && controller.IsPageEmpty());
         }
     }
 }

@@ -12,6 +12,7 @@ using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
+using com.evritra.utilities.Resources.Strings;
 using InputMode = com.evritra.rallazo.pil.model.InputMode;
 using Page = com.evritra.rallazo.pil.model.Page;
 
@@ -35,7 +36,7 @@ namespace com.evritra.writeanywhere.view
         private readonly HashSet<int> m_touches = new HashSet<int>();
         private readonly TextBlock m_blankCanvasMessage = new TextBlock
         {
-            Text = "Write anywhere: put your pen on the screen and start writing.",
+            Text = Resource.BlankCanvasMessage,
             FontSize = 28,
             Foreground = Brushes.Gray,
             IsHitTestVisible = false
@@ -66,8 +67,9 @@ namespace com.evritra.writeanywhere.view
             m_strokeBuilder = strokeBuilder;
             m_context = SynchronizationContext.Current;
             GesturesEnabled = true;
-            // A background, even an invisible one, makes the whole canvas take input.
-            Background = new SolidColorBrush(Colors.White) { Opacity = 0 };
+            // The window is layered: Windows passes input through its fully transparent pixels, so
+            // the background is all but invisible rather than transparent, and the whole canvas takes input.
+            Background = new SolidColorBrush(Colors.White) { Opacity = 0.01 };
             Stylus.SetIsPressAndHoldEnabled(this, false);
             Stylus.SetIsFlicksEnabled(this, false);
             WAVisualHost = new WAVisualHost();
@@ -218,48 +220,35 @@ namespace com.evritra.writeanywhere.view
             PlaceBlankCanvasMessage();
         }
 
-        protected override void OnStylusDown(StylusDownEventArgs e)
+        /// <summary>
+        /// Pen and finger input, which reaches the window as pointer messages while WPF's tablet
+        /// support is off: a contact going down, moving or lifted, at a point on the screen in device
+        /// pixels, with the pen's eraser end (inverted) and barrel button, and its pressure.
+        /// </summary>
+        public void PointerInput(int id, bool finger, MotionEvent.ActionType action, bool inverted, bool button, Point screenPoint, double pressure, int time)
         {
-            base.OnStylusDown(e);
-            StylusDevice device = e.StylusDevice;
-            bool touch = device.TabletDevice != null && device.TabletDevice.Type == TabletDeviceType.Touch;
-            if (touch)
+            Point point = PointFromScreen(screenPoint);
+            List<StrokePoint> points = new List<StrokePoint> { PagePoint(point.X, point.Y, pressure, time) };
+            if (action == MotionEvent.ActionType.Down)
             {
-                m_touches.Add(device.Id);
+                if (finger)
+                {
+                    m_touches.Add(id);
+                }
+                Down(id, finger ? MotionEvent.SourceType.Finger : MotionEvent.SourceType.Pen, inverted, button, points, time);
             }
-            if (Down(device.Id, touch ? MotionEvent.SourceType.Finger : MotionEvent.SourceType.Pen, device.Inverted, IsBarrelButtonDown(device), PagePoints(e), e.Timestamp))
+            else if (action == MotionEvent.ActionType.Move)
             {
-                device.Capture(this);
+                Move(id, points, time, button);
             }
-            e.Handled = true;
-        }
-
-        protected override void OnStylusMove(StylusEventArgs e)
-        {
-            base.OnStylusMove(e);
-            Move(e.StylusDevice.Id, PagePoints(e), e.Timestamp, IsBarrelButtonDown(e.StylusDevice));
-            e.Handled = true;
-        }
-
-        protected override void OnStylusUp(StylusEventArgs e)
-        {
-            base.OnStylusUp(e);
-            if (Up(e.StylusDevice.Id, PagePoints(e), e.Timestamp, IsBarrelButtonDown(e.StylusDevice)))
+            else
             {
-                e.StylusDevice.Capture(null);
+                Up(id, points, time, button);
+                m_touches.Remove(id);
             }
-            m_touches.Remove(e.StylusDevice.Id);
-            e.Handled = true;
         }
 
-        protected override void OnLostStylusCapture(StylusEventArgs e)
-        {
-            base.OnLostStylusCapture(e);
-            Abandon(e.StylusDevice.Id);
-            m_touches.Remove(e.StylusDevice.Id);
-        }
-
-        // Mouse events raised for a pen or a finger carry its stylus device and were handled above.
+        // Mouse events that WPF raises for a pen or a finger carry its stylus device and are left out.
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
@@ -418,16 +407,6 @@ namespace com.evritra.writeanywhere.view
             m_tapped = true;
         }
 
-        /// <summary>
-        /// The event's points in node coordinates, with their pressure where the device reports one.
-        /// </summary>
-        private List<StrokePoint> PagePoints(StylusEventArgs e)
-        {
-            StylusPointCollection points = e.GetStylusPoints(this);
-            bool pressure = points.Description.HasProperty(StylusPointProperties.NormalPressure);
-            return points.Select(point => PagePoint(point.X, point.Y, pressure ? point.PressureFactor : 1.0, e.Timestamp)).ToList();
-        }
-
         private List<StrokePoint> PagePoints(MouseEventArgs e)
         {
             Point point = e.GetPosition(this);
@@ -437,11 +416,6 @@ namespace com.evritra.writeanywhere.view
         private StrokePoint PagePoint(double x, double y, double pressure, int time)
         {
             return new StrokePoint(x + Margin.Left, y + Margin.Top, time, pressure);
-        }
-
-        private static bool IsBarrelButtonDown(StylusDevice device)
-        {
-            return device.StylusButtons.Any(b => b.Guid == StylusPointProperties.BarrelButton.Id && b.StylusButtonState == StylusButtonState.Down);
         }
 
         private void PlaceBlankCanvasMessage()

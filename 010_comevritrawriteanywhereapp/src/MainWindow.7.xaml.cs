@@ -207,6 +207,8 @@ namespace com.evritra.writeanywhere.app
                                 }
                             }
 
+                            // The user's clipboard is kept and put back after the paste, as for pasted text.
+                            saveClipboardData();
                             ClipboardFormatter.CopyImageToClipboard(bitmap);
                         }
                         else
@@ -219,6 +221,8 @@ namespace com.evritra.writeanywhere.app
                     // Output and metrics run only when sending is enabled, after any ink image is
                     // already on the clipboard.
                     outputResult(insertReason, finalChar);
+                    if (insertReason == ConstantsAndEnumerations.Metrics.InsertType.Ink)
+                        resetClipboardData();
                     LogMetrics_InsertInkStrokes(insertReason, numWords, BubbleStatus);
                     SIndicatorSingleVisible(RebuildAction.Unknown);
                 }
@@ -305,9 +309,12 @@ namespace com.evritra.writeanywhere.app
                     HideAndDestroyCurrentIndicator("DestroyTheCanvasAndInkIfWindowChanges");
                     DestroyAllIndicators();
                     // The page is fully reset only when a different window is now in front, not
-                    // when the same window was merely resized.
+                    // when the same window was merely resized. The writing is released first, so
+                    // that its words are typed (unless an insertion turned auto-push off).
                     if (foregroundWindow != foregroundWindowPtr)
                     {
+                        if (m_pageController != null && !isOnionSkinEnabled())
+                            m_pageController.releaseCurrentPageState();
                         ResetAndHideAll("DestroyTheCanvasAndInkIfWindowChanges", false);
                     }
                     foregroundWindowPtr = Native.GetForegroundWindow();

@@ -28,6 +28,9 @@ namespace com.evritra.writeanywhere.app
     public partial class MainWindow
     {
         private const int WM_INPUT = 0x00FF;
+        private const int WM_POINTERUPDATE = 0x0245;
+        private const int WM_POINTERDOWN = 0x0246;
+        private const int WM_POINTERUP = 0x0247;
         private const int WM_POWERBROADCAST = 0x0218;
         private const int PBT_POWERSETTINGCHANGE = 0x8013;
         private const int WM_DRAWCLIPBOARD = 0x0308;
@@ -520,7 +523,9 @@ namespace com.evritra.writeanywhere.app
             switch (msg)
             {
                 case WM_TUTORIAL_HANDED:
-                    WASettings.getInstance().TouchMode = (wParam.ToInt32() == 1) ? TouchMode.FINGER : TouchMode.LeftHand;
+                    // The hand chooses the auto-convert delays (AutoConvertTimeDelaySetting for the
+                    // left, _RightHand for the right); the input mode stays.
+                    AutoConvertTimeDelayValues.Instance.Refresh((wParam.ToInt32() == 1) ? m_touchMode : TouchMode.LeftHand);
                     handled = true;
                     break;
                 case WM_TUTORIAL_SHOWTIMES:
@@ -556,6 +561,11 @@ namespace com.evritra.writeanywhere.app
                         TimerManager.RefreshTimer(focuschangeTimer);
                     }
                     break;
+                case WM_POINTERDOWN:
+                case WM_POINTERUPDATE:
+                case WM_POINTERUP:
+                    handled = mInitialized && OnPointer(msg, (uint)(wParam.ToInt64() & 0xFFFF));
+                    break;
                 case WM_INPUT:
                     bool inRange, tipDown;
                     int contacts;
@@ -567,15 +577,47 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
+        /// Pen and finger contacts come as pointer messages (WPF's tablet support is off): the canvas
+        /// takes each one with its source, eraser end and barrel button. The first contact going down
+        /// picks the field under it, and its writing stretches the edit bubble. The mouse, hovering,
+        /// and contacts that go down while the canvas is not shown go on as mouse input.
+        /// </summary>
+        private bool OnPointer(int msg, uint pointerId)
+        {
+            bool pen, inContact, inverted, button;
+            System.Windows.Point location;
+            double pressure;
+            if (m_inkCanvas == null || (msg == WM_POINTERDOWN && !m_inkCanvas.IsVisible)
+                || !Native.ReadPointer(pointerId, out pen, out location, out inContact, out inverted, out button, out pressure)
+                || (msg == WM_POINTERUPDATE && !inContact))
+                return false;
+
+            ScalingHelper scaling = ScalingHelper.getInstance();
+            LinearInterpolation.Point point = new LinearInterpolation.Point { X = scaling.DPIValueConvert(location.X), Y = scaling.DPIValueConvert(location.Y) };
+            MotionEvent.ActionType action = (msg == WM_POINTERDOWN) ? MotionEvent.ActionType.Down : (msg == WM_POINTERUP) ? MotionEvent.ActionType.Up : MotionEvent.ActionType.Move;
+            if (action == MotionEvent.ActionType.Down && m_writingPointerId == uint.MaxValue)
+            {
+                m_writingPointerId = pointerId;
+                TouchDownActiveWriteableIndicatorEnablement(point);
+            }
+            if (pointerId == m_writingPointerId)
+            {
+                if (action == MotionEvent.ActionType.Up)
+                    m_writingPointerId = uint.MaxValue;
+                else
+                    StretchEditBubble(point);
+            }
+            m_inkCanvas.PointerInput((int)pointerId, !pen, action, inverted, button, location, pressure, Environment.TickCount);
+            return true;
+        }
+
+        /// <summary>
         /// A pen coming into range (the canvas takes its ink) or leaving it shows or hides the
-        /// indicators; its tip (or a finger)
-        /// going down picks the field under it, and writing stretches the edit bubble. The global
-        /// gesture detector sees the contacts' taps.
+        /// indicators. The global gesture detector sees the contacts' taps.
         /// </summary>
         private void OnDigitizerReport(bool inRange, bool tipDown, int contacts)
         {
             System.Windows.Point position = GetCursorPosition();
-            LinearInterpolation.Point point = new LinearInterpolation.Point { X = position.X, Y = position.Y };
 
             if (inRange != peneventlib_hover_inrange)
             {
@@ -584,18 +626,11 @@ namespace com.evritra.writeanywhere.app
                     ShowCanvas();
                 HoverLeaveStatsChange();
             }
-            if (tipDown && !mPenTipIsDown)
-            {
-                TouchDownActiveWriteableIndicatorEnablement(point);
-            }
-            if (tipDown)
-            {
-                StretchEditBubble(point);
-            }
             if (tipDown || mPenTipIsDown)
             {
                 MotionEvent.ActionType action = !mPenTipIsDown ? MotionEvent.ActionType.Down : tipDown ? MotionEvent.ActionType.Move : MotionEvent.ActionType.Up;
-                mGlobalGestureDetector?.onTouchEvent(new MotionEvent(action, position.X, position.Y, Environment.TickCount, contacts));
+                if (mGlobalGestureDetector != null)
+                    mGlobalGestureDetector.onTouchEvent(new MotionEvent(action, position.X, position.Y, Environment.TickCount, contacts));
             }
             mPenTipIsDown = tipDown;
         }

@@ -177,6 +177,8 @@ namespace com.evritra.writeanywhere.app
             mAutomationID = automationID;
 
             mFieldBorderGraphic = new Rectangle();
+            // The indicator lies above the ink canvas: the pen and finger go through it to the canvas.
+            mFieldBorderGraphic.IsHitTestVisible = false;
             // Each indicator gets its own copies of the shared brushes. Setting Fill.Opacity or
             // Stroke.Opacity in State then changes only this indicator, not the static brushes or
             // the other indicators drawn on the same canvas.

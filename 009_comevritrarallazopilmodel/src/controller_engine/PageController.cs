@@ -24,6 +24,7 @@ namespace com.evritra.rallazo.pil.controller_engine
         private readonly List<KeyValuePair<PageUpdateObserver, SynchronizationContext>> m_observers = new List<KeyValuePair<PageUpdateObserver, SynchronizationContext>>();
         private Page m_page = new Page(new WASingleParaLayout());
         private bool m_autoPush = true;
+        private StrokeNode m_crossStroke;
 
         public event Action<InkGesturePacket> OnNewCommandRecognized;
 
@@ -34,8 +35,8 @@ namespace com.evritra.rallazo.pil.controller_engine
         public event Action<List<InkWord>> OnNewTextRecognized;
 
         /// <summary>
-        /// Raised when a recognition page command (reading a drawing as text) ends; the recognition
-        /// engines' stand-in carries out none, so it is not raised here.
+        /// Raised when releaseCurrentPageState, the page command that hands on the page's
+        /// recognised words, has ended and the page is cleared.
         /// </summary>
         public event Action OnRecognitionPageCmdFinished;
 
@@ -97,7 +98,9 @@ namespace com.evritra.rallazo.pil.controller_engine
         /// lasso; a stroke bent at one corner is a chevron (down: a V, up: a ^), a return (down,
         /// then left) or a tab (up, then right); a flat stroke a strike-through the way it was drawn
         /// (right to left off the ink, a backspace while that gesture is enabled), an upright one a
-        /// vertical line; the rest, and strokes under MIN_GESTURE_SIZE, are Undefined.
+        /// vertical line; a slanting straight stroke that crosses the one before it (the two legs of
+        /// an X, drawn one after the other) is a BIG_X of both; the rest, and strokes under
+        /// MIN_GESTURE_SIZE, are Undefined.
         /// </summary>
         public void AddStrokeNodeAsGesture(StrokeNode node)
         {
@@ -128,7 +131,35 @@ namespace com.evritra.rallazo.pil.controller_engine
                     type = GestureType.VERTICAL_LINE;
                 }
             }
-            OnNewCommandRecognized?.Invoke(new InkGesturePacket(type, new List<StrokeNode> { node }, overInk, GetAllNodes().Contains(node)));
+            List<StrokeNode> strokes = new List<StrokeNode> { node };
+            if (type == GestureType.Undefined && size >= MIN_GESTURE_SIZE && m_crossStroke != null && Cross(m_crossStroke.GetStroke(), stroke))
+            {
+                type = GestureType.BIG_X;
+                strokes.Insert(0, m_crossStroke);
+            }
+            m_crossStroke = (type == GestureType.Undefined && size >= MIN_GESTURE_SIZE) ? node : null;
+            Action<InkGesturePacket> handler = OnNewCommandRecognized;
+            if (handler != null)
+            {
+                handler(new InkGesturePacket(type, strokes, overInk, GetAllNodes().Contains(node)));
+            }
+        }
+
+        /// <summary>
+        /// Whether the lines joining the ends of the two strokes cross.
+        /// </summary>
+        private static bool Cross(Stroke a, Stroke b)
+        {
+            int lastA = a.getPointCount() - 1, lastB = b.getPointCount() - 1;
+            double ax = a.getX(0), ay = a.getY(0), adx = a.getX(lastA) - ax, ady = a.getY(lastA) - ay;
+            double bx = b.getX(0), by = b.getY(0), bdx = b.getX(lastB) - bx, bdy = b.getY(lastB) - by;
+            double denominator = adx * bdy - ady * bdx;
+            if (denominator == 0)
+            {
+                return false;
+            }
+            double t = ((bx - ax) * bdy - (by - ay) * bdx) / denominator, u = ((bx - ax) * ady - (by - ay) * adx) / denominator;
+            return t >= 0 && t <= 1 && u >= 0 && u <= 1;
         }
 
         /// <summary>
@@ -229,6 +260,7 @@ namespace com.evritra.rallazo.pil.controller_engine
         {
             m_page = new Page(new WASingleParaLayout());
             m_autoPush = true;
+            m_crossStroke = null;
             IsStrikingThrough = false;
             Notify(o => o.PageCleared());
         }
@@ -239,15 +271,22 @@ namespace com.evritra.rallazo.pil.controller_engine
         }
 
         /// <summary>
-        /// Hands the page's words to OnNewTextRecognized while auto-push is on, then clears the page.
+        /// Hands the page's words to OnNewTextRecognized while auto-push is on, then clears the page
+        /// and raises OnRecognitionPageCmdFinished.
         /// </summary>
         public void releaseCurrentPageState()
         {
-            if (m_autoPush && !IsPageEmpty())
+            Action<List<InkWord>> textRecognized = OnNewTextRecognized;
+            if (m_autoPush && !IsPageEmpty() && textRecognized != null)
             {
-                OnNewTextRecognized?.Invoke(m_page.Layout.GetWords());
+                textRecognized(m_page.Layout.GetWords());
             }
             ClearPage();
+            Action finished = OnRecognitionPageCmdFinished;
+            if (finished != null)
+            {
+                finished();
+            }
         }
 
         private void RemoveStrokes(Func<StrokeNode, bool> which)
