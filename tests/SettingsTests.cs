@@ -50,6 +50,18 @@ namespace WRITEit.Tests
         }
 
         [Fact]
+        public void WithNothingStoredTheInkPenStartsVisibleAndAStoredValueWins()
+        {
+            SettingsManager manager = new SettingsManager();
+
+            // SetInkAndOCRLanguage's reads on a new machine: a colour that parses, a width above 0.
+            Assert.Equal(255, System.Drawing.ColorTranslator.FromHtml(manager.Get<string>(SettingsKey.PenSettingsCommandStrokeColor)).A);
+            Assert.True(manager.Get<double>(SettingsKey.PenSettingsDefaultStrokeThickness) > 0);
+            manager.Set(SettingsKey.PenSettingsDefaultStrokeThickness, 3d, SettingsLocation.Volatile);
+            Assert.Equal(3d, manager.Get<double>(SettingsKey.PenSettingsDefaultStrokeThickness));
+        }
+
+        [Fact]
         public void ARegistryReadFindsTheUsersValueAndConvertsWhatOthersWrote()
         {
             SettingsManager manager = new SettingsManager();

@@ -6,8 +6,8 @@ using com.evritra.writeanywhere.Settings.Enumerations;
 namespace com.evritra.writeanywhere.Settings
 {
     /// <summary>
-    /// The program's settings as properties, taken from the SettingsManager (a default where none is
-    /// stored). Whenever the manager reloads, they are read again, and PropertyChanged names the
+    /// The program's settings as properties, taken from the SettingsManager (its start value where none
+    /// is stored). Whenever the manager reloads, they are read again, and PropertyChanged names the
     /// SettingsKey of each one that changed. It lives in Core, below the Core types some settings
     /// take (the settings library is below Core). A setter stores its value for the user.
     /// </summary>
@@ -101,21 +101,21 @@ namespace com.evritra.writeanywhere.Settings
 
         private void Load()
         {
-            Read(SettingsKey.PEN_RENDERING_CHOICE, ref m_strokeRenderingMethodPen, StrokeRenderingMethod.EVRITRA_PRESSURE);
-            Read(SettingsKey.FINGER_RENDERING_CHOICE, ref m_strokeRenderingMethodFinger, StrokeRenderingMethod.PLATFORM_WINDOWS_BEZIER);
-            Read(SettingsKey.EnableWriteIt, ref m_enableWriteIt, true);
-            Read(SettingsKey.TouchMode, ref m_touchMode, TouchMode.PEN);
-            Read(SettingsKey.CommandGestureDisambiguationMode, ref m_commandGestureDisambiguationMode, CommandGestureDisambiguationMode.InputMode);
-            Read(SettingsKey.WriteableIndicatorCondition, ref m_writeableIndicatorCondition, WriteableIndicatorCondition.InputFocusedInDeviceRange);
-            Read(SettingsKey.IndicatorFingerLifeDelay, ref m_timeDelayHideIndicatorsAfterTapToShow, 913);
-            Read(SettingsKey.StrokeHoldDistanceSquaredThreshold, ref m_strokeHoldDistanceSquaredThreshold, 1d);
-            Read(SettingsKey.StrokeHoldStrokeLengthSquaredMinimum, ref m_strokeHoldStrokeLengthSquaredMinimum, 10d);
-            Read(SettingsKey.StrokeHoldTimerInterval, ref m_strokeHoldTimerInterval, 200d);
-            Read(SettingsKey.HoldTimerInterval, ref m_holdTimerInterval, 800d);
-            Read(SettingsKey.TapTimerInterval, ref m_tapTimerInterval, 200d);
-            Read(SettingsKey.MultiTapMovementThreshold, ref m_multiTapMovementThreshold, 100d);
-            Read(SettingsKey.MultiTapTimerInterval, ref m_multiTapTimerInterval, 500d);
-            Read(SettingsKey.BackspaceGestureEnabled, ref m_backspaceGestureEnabled, false);
+            Read(SettingsKey.PEN_RENDERING_CHOICE, ref m_strokeRenderingMethodPen);
+            Read(SettingsKey.FINGER_RENDERING_CHOICE, ref m_strokeRenderingMethodFinger);
+            Read(SettingsKey.EnableWriteIt, ref m_enableWriteIt);
+            Read(SettingsKey.TouchMode, ref m_touchMode);
+            Read(SettingsKey.CommandGestureDisambiguationMode, ref m_commandGestureDisambiguationMode);
+            Read(SettingsKey.WriteableIndicatorCondition, ref m_writeableIndicatorCondition);
+            Read(SettingsKey.IndicatorFingerLifeDelay, ref m_timeDelayHideIndicatorsAfterTapToShow);
+            Read(SettingsKey.StrokeHoldDistanceSquaredThreshold, ref m_strokeHoldDistanceSquaredThreshold);
+            Read(SettingsKey.StrokeHoldStrokeLengthSquaredMinimum, ref m_strokeHoldStrokeLengthSquaredMinimum);
+            Read(SettingsKey.StrokeHoldTimerInterval, ref m_strokeHoldTimerInterval);
+            Read(SettingsKey.HoldTimerInterval, ref m_holdTimerInterval);
+            Read(SettingsKey.TapTimerInterval, ref m_tapTimerInterval);
+            Read(SettingsKey.MultiTapMovementThreshold, ref m_multiTapMovementThreshold);
+            Read(SettingsKey.MultiTapTimerInterval, ref m_multiTapTimerInterval);
+            Read(SettingsKey.BackspaceGestureEnabled, ref m_backspaceGestureEnabled);
         }
 
         private void Write<T>(SettingsKey key, ref T field, T value)
@@ -124,7 +124,7 @@ namespace com.evritra.writeanywhere.Settings
             Read(key, ref field, value);
         }
 
-        private void Read<T>(SettingsKey key, ref T field, T defaultValue)
+        private void Read<T>(SettingsKey key, ref T field, T defaultValue = default(T))
         {
             T value;
             if (!SettingsManager.Instance.TryGet(key, out value))

@@ -12,7 +12,8 @@ namespace com.evritra.writeanywhere.Settings
     /// Reads and writes the settings of every part in the stores that SettingsLocation names. A
     /// value is kept as invariant-culture text under the key's name and read back as the type
     /// asked for. Nothing is cached: every read goes to the store, so a value set in one run (or by
-    /// another program) is read in the next.
+    /// another program) is read in the next. Where no store holds a value, a read takes the value
+    /// the program starts with, from StartValues.ini (embedded in this library).
     /// </summary>
     public class SettingsManager
     {
@@ -22,6 +23,8 @@ namespace com.evritra.writeanywhere.Settings
         {
             SettingsLocation.Volatile, SettingsLocation.User, SettingsLocation.LocalMachine, SettingsLocation.IniFile
         };
+
+        private static readonly string[] StartValues = ReadStartValues();
 
         private readonly Dictionary<string, string> _volatile = new Dictionary<string, string>();
         private readonly object _lock = new object();
@@ -41,7 +44,10 @@ namespace com.evritra.writeanywhere.Settings
             return value;
         }
 
-        /// <summary>False, with the type's default, when no store of the location holds the key or its value does not convert.</summary>
+        /// <summary>
+        /// False, with the type's default, when no store of the location holds the key or its value does not convert,
+        /// and the key has no start value that converts; where it has one, that value stands in.
+        /// </summary>
         public bool TryGet<T>(SettingsKey key, out T value, SettingsLocation location = SettingsLocation.All)
         {
             value = default(T);
@@ -67,8 +73,20 @@ namespace com.evritra.writeanywhere.Settings
                 }
                 catch (Exception)
                 {
-                    return false;
+                    break;
                 }
+            }
+            try
+            {
+                string start = IniValue(StartValues, key.ToString());
+                if (start != null)
+                {
+                    value = (T)ConvertText(start, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
             }
             return false;
         }
@@ -134,8 +152,7 @@ namespace com.evritra.writeanywhere.Settings
             {
                 if (File.Exists(_iniFile))
                 {
-                    text = File.ReadAllLines(_iniFile).Where(line => IniName(line) == name)
-                        .Select(line => line.Substring(line.IndexOf('=') + 1).Trim()).LastOrDefault();
+                    text = IniValue(File.ReadAllLines(_iniFile), name);
                 }
             }
             else
@@ -189,6 +206,19 @@ namespace com.evritra.writeanywhere.Settings
                         key.SetValue(name, text);
                     }
                 }
+            }
+        }
+
+        private static string IniValue(IEnumerable<string> lines, string name)
+        {
+            return lines.Where(line => IniName(line) == name).Select(line => line.Substring(line.IndexOf('=') + 1).Trim()).LastOrDefault();
+        }
+
+        private static string[] ReadStartValues()
+        {
+            using (StreamReader reader = new StreamReader(typeof(SettingsManager).Assembly.GetManifestResourceStream("StartValues.ini")))
+            {
+                return reader.ReadToEnd().Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             }
         }
 

@@ -4,7 +4,8 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
 {
     /// <summary>
     /// Where a setting is kept. A read looks through the stores a location names in the order
-    /// Volatile, User, LocalMachine, IniFile and takes the first value found; a write goes to each.
+    /// Volatile, User, LocalMachine, IniFile and takes the first value found (where none is found, the
+    /// start value in StartValues.ini); a write goes to each.
     /// </summary>
     [Flags]
     public enum SettingsLocation
