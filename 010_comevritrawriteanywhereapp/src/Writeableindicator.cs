@@ -1198,9 +1198,9 @@ namespace com.evritra.writeanywhere.app
         
             try
             {
-                // A thickness that is not set (or not readable) falls back to 2.0 for inactive and
-                // 0.4 for active; 0 would draw no border at all.
-                sFieldBorderThicknessInactive = SettingsManager.Instance.Get<double?>(SettingsKey.WriteableIndicatorThicknessInactive, SettingsLocation.IniFile) ?? 2.0;
+                // If reading a thickness throws, the value falls back to 2.0 for inactive and 0.4
+                // for active.
+                sFieldBorderThicknessInactive = SettingsManager.Instance.Get<double>(SettingsKey.WriteableIndicatorThicknessInactive, SettingsLocation.IniFile);
             }
             catch (Exception)
             {
@@ -1209,7 +1209,7 @@ namespace com.evritra.writeanywhere.app
 
             try
             {
-                sFieldBorderThicknessActive  = SettingsManager.Instance.Get<double?>(SettingsKey.WriteableIndicatorThicknessActive, SettingsLocation.IniFile) ?? 0.4;
+                sFieldBorderThicknessActive  = SettingsManager.Instance.Get<double>(SettingsKey.WriteableIndicatorThicknessActive, SettingsLocation.IniFile);
             }
             catch (Exception)
             {
