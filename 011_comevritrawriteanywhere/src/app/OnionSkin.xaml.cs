@@ -139,8 +139,9 @@ namespace com.evritra.writeanywhere.app
         public bool SetInkCanvasAndSliderOpacity(double value)
         {
             bool didValueChange = false;
-            // Returns true only when the stored value actually changed. Nothing is raised and no
-            // slider is touched here.
+            // The slider shows the value in force; moving it raises OnionSkinOpacityChanged.
+            // Returns true only when the stored value actually changed.
+            OnionSkinSlider.Value = value;
             if (value != inkCanvasOpacity)
             {
                 inkCanvasOpacity = value;
