@@ -14,6 +14,10 @@ namespace com.evritra.writeanywhere.app
             :base(owner,nextStepWindow)
         {
             InitializeComponent();
+            HeaderMessage.Text = Resource.OnBoarding_ToolbarHeader;
+            WritingDetails.Text = Resource.OnBoarding_WritingDetails;
+            TrashDetails.Text = Resource.OnBoarding_TrashDetails;
+            OpacityDetails.Text = Resource.OnBoarding_OpacityDetails;
 
             double wWidth = 0.0;
             double wHeight = 0.0;
