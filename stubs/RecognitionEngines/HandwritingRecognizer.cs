@@ -1,5 +1,6 @@
 // Stand-in for the handwriting recognition engines behind the page controller (Windows Ink,
-// MyScript, Hanvon...), which are hosts: it reads no text from ink, and offers every RecoLanguage.
+// MyScript, Hanvon...), which are hosts (compiled into com.evritra.rallazo.pil.model): it reads no
+// text from ink, and offers every RecoLanguage.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

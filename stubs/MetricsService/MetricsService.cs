@@ -1,12 +1,10 @@
+// Stand-in for the metrics service, the host that WRITEit's usage events go to (compiled into
+// com.evritra.utilities): each event is written to the program's log (DesktopLogger) as one line, e.g.
+// "Metrics event ObjectClick: ObjectName=Trash_Tool_Button, DeviceMode=Desktop".
 using System.Text;
 
 namespace com.evritra.utilities.writeit.metrics
 {
-    /// <summary>
-    /// Stand-in for the metrics service, the host that WRITEit's usage events go to: each event is
-    /// written to the program's log (DesktopLogger) as one line, e.g.
-    /// "Metrics event ObjectClick: ObjectName=Trash_Tool_Button, DeviceMode=Desktop".
-    /// </summary>
     internal static class MetricsService
     {
         /// <param name="namesAndValues">Each value follows its name.</param>
