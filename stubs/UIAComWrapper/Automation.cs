@@ -603,28 +603,18 @@ namespace System.Windows.Automation
         }
     }
 
-    /// <summary>
-    /// The text of an element as one box per character, with its selection. No element of this
-    /// desktop has text, so elements offer no TextPattern.
-    /// </summary>
+    /// <summary>The text of an element. No element of this desktop has text, so none offers a TextPattern.</summary>
     public class TextPattern
     {
         public static readonly AutomationPattern Pattern = new AutomationPattern(10014, "TextPatternIdentifiers.Pattern");
 
-        private readonly UIA.Rect[] _characterBoxes;
-        private readonly int _selectionStart;
-        private readonly int _selectionEnd;
-
-        internal TextPattern(UIA.Rect[] characterBoxes, int selectionStart, int selectionEnd)
+        private TextPattern()
         {
-            _characterBoxes = characterBoxes;
-            _selectionStart = selectionStart;
-            _selectionEnd = selectionEnd;
         }
 
         public Text.TextPatternRange[] GetSelection()
         {
-            return new[] { new Text.TextPatternRange(_characterBoxes, _selectionStart, _selectionEnd) };
+            return new Text.TextPatternRange[0];
         }
     }
 }
@@ -641,63 +631,20 @@ namespace System.Windows.Automation.Text
         Character = 0
     }
 
-    /// <summary>The characters from start up to end of a text; a degenerate range (start = end) has no bounds.</summary>
     public class TextPatternRange
     {
-        private readonly UIA.Rect[] _characterBoxes;
-        private int _start;
-        private int _end;
-
-        internal TextPatternRange(UIA.Rect[] characterBoxes, int start, int end)
+        private TextPatternRange()
         {
-            _characterBoxes = characterBoxes;
-            _start = start;
-            _end = end;
         }
 
-        /// <summary>One rectangle per line of the range: the union of its characters' boxes that share a top.</summary>
         public UIA.Rect[] GetBoundingRectangles()
         {
-            List<UIA.Rect> lines = new List<UIA.Rect>();
-            for (int i = _start; i < _end; i++)
-            {
-                UIA.Rect box = _characterBoxes[i];
-                int line = lines.FindIndex(r => r.Top == box.Top);
-                if (line < 0)
-                {
-                    lines.Add(box);
-                    continue;
-                }
-                UIA.Rect r0 = lines[line];
-                double left = Math.Min(r0.Left, box.Left), right = Math.Max(r0.Left + r0.Width, box.Left + box.Width);
-                lines[line] = new UIA.Rect(left, r0.Top, right - left, Math.Max(r0.Height, box.Height));
-            }
-            return lines.ToArray();
+            return new UIA.Rect[0];
         }
 
-        /// <summary>
-        /// Moves one end by count characters, within the text; the other end follows where they
-        /// would cross. Returns how far it moved.
-        /// </summary>
         public int MoveEndpointByUnit(TextPatternRangeEndpoint endpoint, TextUnit unit, int count)
         {
-            if (unit != TextUnit.Character)
-            {
-                throw new NotSupportedException("The text moves by characters only.");
-            }
-            int from = endpoint == TextPatternRangeEndpoint.Start ? _start : _end;
-            int to = Math.Max(0, Math.Min(_characterBoxes.Length, from + count));
-            if (endpoint == TextPatternRangeEndpoint.Start)
-            {
-                _start = to;
-                _end = Math.Max(_end, to);
-            }
-            else
-            {
-                _end = to;
-                _start = Math.Min(_start, to);
-            }
-            return to - from;
+            return 0;
         }
     }
 }

@@ -8,10 +8,9 @@
 //   Notification.xml  the signed news: <Notification><Message Language="en"><Header/><Text/><Link/></Message></Notification>
 // Usage: mono UpdateServer.exe [port] [folder] [version package]
 // It serves the folder (default: "updates" beside it, port 0: a free one) and prints its address. With a
-// version and a package file of the folder it writes Update.xml for them; when Notification.xml is
-// missing it writes one. Every unsigned .xml of the folder is then signed with the folder's publisher
-// key (publisher.key, made when missing and never served), and the public key is printed for the
-// program's "TrustedPublisherKey" app setting.
+// version and a package file of the folder it writes Update.xml for them. Every unsigned .xml of the
+// folder is then signed with the folder's publisher key (publisher.key, made when missing and never
+// served), and the public key is printed for the program's "TrustedPublisherKey" app setting.
 using System;
 using System.IO;
 using System.Linq;
@@ -128,12 +127,6 @@ namespace UpdateServer
             if (args.Length > 3)
             {
                 FileServer.Describe(folder, args[2], args[3]).Save(Path.Combine(folder, "Update.xml"));
-            }
-            if (!File.Exists(Path.Combine(folder, "Notification.xml")))
-            {
-                File.WriteAllText(Path.Combine(folder, "Notification.xml"),
-                    "<Notification><Message Language=\"en\"><Header>News from Evritra</Header><Text>A new version of WRITEit is out. " +
-                    "<Link>https://www.evritra.example/</Link></Text></Message></Notification>");
             }
             string keyFile = Path.Combine(folder, "publisher.key");
             RSA key = new RSACryptoServiceProvider(2048);
