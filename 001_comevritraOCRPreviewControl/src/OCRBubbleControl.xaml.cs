@@ -33,6 +33,7 @@ namespace com.evritra.OCRPreviewControl
         private BoundingRegion _inkRegion;
         private string _gestureName;
         private bool _showPreview;
+        private bool _textEndsWithQuote;
         private bool _showOutlay;
         private bool _isPinned;
         private bool _isOCRPreviewEnabled = true;
@@ -129,13 +130,16 @@ namespace com.evritra.OCRPreviewControl
         }
 
         /// <summary>
-        /// Shows the words of the line. A line ending with a quote shows it as the last word, before
-        /// the word it opens. Reading the words throws InvalidOperationException while the page
-        /// changes the line at the same time; the callers catch it and update again later.
+        /// Shows the words of the line. A line ending with an open quote (textEndsWithQuote) keeps
+        /// its words until the word the quote opens comes, so the quote is shown as the last word
+        /// on top of the MaxWordsViewedInPreview words before it. Reading the words throws
+        /// InvalidOperationException while the page changes the line at the same time; the callers
+        /// catch it and update again later.
         /// </summary>
         public void UpdateItemsUsingLine(TextLine line, bool enableOCRPreview, bool textEndsWithQuote)
         {
             _words = line.getWords();
+            _textEndsWithQuote = textEndsWithQuote;
             _inkRegion = line.GetBoundingRegion();
             _gestureName = null;
             _showPreview = enableOCRPreview;
@@ -219,8 +223,9 @@ namespace com.evritra.OCRPreviewControl
         private void Refresh()
         {
             List<string> texts = _words.Select(word => word.GetText()).ToList();
-            string text = string.Join(" ", texts.Skip(Math.Max(0, texts.Count - MaxWordsViewedInPreview)));
-            if (texts.Count > MaxWordsViewedInPreview)
+            int shown = _textEndsWithQuote ? MaxWordsViewedInPreview + 1 : MaxWordsViewedInPreview;
+            string text = string.Join(" ", texts.Skip(Math.Max(0, texts.Count - shown)));
+            if (texts.Count > shown)
             {
                 text = "… " + text;
             }

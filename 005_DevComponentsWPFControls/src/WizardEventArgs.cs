@@ -27,7 +27,15 @@ namespace DevComponents.WPF.Controls
         public WizardEventArgs(RoutedEvent routedEvent, object source, object item, bool userInitiated)
             : base(routedEvent, source)
         {
+            Item = item;
+            UserInitiated = userInitiated;
         }
+
+        /// <summary>The wizard's item the request is about: its selected item, or for a move the item it leaves.</summary>
+        public object Item { get; private set; }
+
+        /// <summary>True when a wizard button raised the request, false when code called Back, Next, Finish, Cancel or Help.</summary>
+        public bool UserInitiated { get; private set; }
 
         protected override void InvokeEventHandler(Delegate genericHandler, object genericTarget)
         {
