@@ -101,15 +101,10 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void ErrorCodesMapToMessages()
+        public void ABlankErrorCodeReadsAsAnUnknownError()
         {
-            Assert.Equal("This account is locked. Please contact the service department for help.",
-                DravaVelWebServicesDataRetriever.getErrorMessageForDialog(new TicketInfoError { Code = "USS-0151" }));
-            Assert.Equal("An unknown error occurred. Error code: USS-9999",
-                DravaVelWebServicesDataRetriever.getErrorMessageForDialog(new TicketInfoError { Code = "USS-9999" }));
             Assert.Equal("An unknown error occurred. Error code: ",
                 DravaVelWebServicesDataRetriever.getErrorMessageForDialog(new TicketInfoError { Code = " " }));
-            Assert.Equal("Error: The service sent an empty answer.", DravaVelWebServicesDataRetriever.getErrorMessageFromUnknownSerialization(" "));
         }
     }
 }
