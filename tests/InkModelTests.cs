@@ -40,6 +40,7 @@ namespace WRITEit.Tests
             settings.StrokeHoldTimerThresholdMilliseconds = 200;
             settings.StrokeHoldDistanceSquaredThreshold = 1;
             settings.StrokeHoldStrokeLengthSquaredMinimum = 10;
+            settings.EraserPen = new Pen();
             typeof(Settings).GetField("singleInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, settings);
         }
 
@@ -53,7 +54,18 @@ namespace WRITEit.Tests
             return stroke;
         }
 
-                private static void Draw(StrokeBuilder builder, InputMode mode, params double[] xy)
+        /// <summary>A stroke builder joined to the page controller as MainWindow joins them.</summary>
+        private static StrokeBuilder Joined(PageController controller)
+        {
+            StrokeBuilder builder = new StrokeBuilder();
+            builder.CommandStrokeCollected += controller.AddStrokeNodeAsGesture;
+            builder.OnErase += controller.OnErase;
+            builder.EndErase += controller.EndErase;
+            builder.InkStrokeCollected += controller.AddStrokeNode;
+            return builder;
+        }
+
+        private static void Draw(StrokeBuilder builder, InputMode mode, params double[] xy)
         {
             builder.StartStroke(MotionEvent.SourceType.Pen, mode, new StrokePoint(xy[0], xy[1]));
             for (int i = 2; i < xy.Length - 2; i += 2)
@@ -117,8 +129,7 @@ namespace WRITEit.Tests
         {
             PageController controller = new PageController();
             controller.RegisterObserver(this, null);
-            StrokeBuilder builder = new StrokeBuilder();
-            builder.InkStrokeCollected += controller.AddStrokeNode;
+            StrokeBuilder builder = Joined(controller);
 
             Draw(builder, InputMode.Ink, 0, 0, 10, 20);
             Draw(builder, InputMode.Ink, 12, 0, 20, 20);
@@ -148,11 +159,13 @@ namespace WRITEit.Tests
         public void PixelEraserSplitsTheStrokeItCrosses()
         {
             PageController controller = new PageController();
-            controller.AddStrokeNode(new StrokeNode(NewStroke(Enumerable.Range(0, 21).SelectMany(i => new double[] { i * 5, 100 }).ToArray()), true));
-            Stroke eraser = NewStroke(50, 90, 50, 110);
-            eraser.InputMode = InputMode.PixelEraser;
+            StrokeBuilder builder = Joined(controller);
+            Draw(builder, InputMode.Ink, Enumerable.Range(0, 21).SelectMany(i => new double[] { i * 5, 100 }).ToArray());
 
-            controller.OnErase(new StrokeNode(eraser, false));
+            // A second start while the eraser is down is refused: the eraser stroke goes on.
+            builder.StartStroke(MotionEvent.SourceType.Pen, InputMode.PixelEraser, new StrokePoint(50, 90));
+            builder.StartStroke(MotionEvent.SourceType.Pen, InputMode.Ink, new StrokePoint(0, 0));
+            builder.EndStroke(new StrokePoint(50, 110));
 
             List<StrokeNode> strokes = controller.GetAllNodes().OfType<StrokeNode>().ToList();
             Assert.Equal(new[] { 9, 9 }, strokes.Select(s => s.GetStroke().getPointCount()));
@@ -201,9 +214,7 @@ namespace WRITEit.Tests
         public void CommandStrokesAreReadAsGesturesAndStrikeThroughOnlyErases()
         {
             PageController controller = new PageController();
-            StrokeBuilder builder = new StrokeBuilder();
-            builder.CommandStrokeCollected += controller.AddStrokeNodeAsGesture;
-            builder.InkStrokeCollected += controller.AddStrokeNode;
+            StrokeBuilder builder = Joined(controller);
             List<GestureType> read = new List<GestureType>();
             bool finished = false;
             controller.OnNewCommandRecognized += packet => read.Add(packet.GestureType);
