@@ -67,6 +67,15 @@ namespace WRITEit.Tests
             return (string)args[0];
         }
 
+        static void RemoveSignature(string path)
+        {
+            XmlDocument document = new XmlDocument { PreserveWhitespace = true };
+            document.Load(path);
+            XmlNode signature = document.GetElementsByTagName("Signature", "http://www.w3.org/2000/09/xmldsig#")[0];
+            signature.ParentNode.RemoveChild(signature);
+            document.Save(path);
+        }
+
         [Fact]
         public void ANewerNotificationIsDownloadedAndReadInTheUsersLanguageOrEnglish()
         {
@@ -82,6 +91,10 @@ namespace WRITEit.Tests
             Assert.Equal("News", Header("fr-FR", out messages));
             MultiCustomMessage text = Assert.IsType<MultiCustomMessage>(Assert.Single(messages));
             Assert.Equal("http://127.0.0.1/news", Assert.IsType<CustomLink>(text.Parts[1]).Text);
+
+            RemoveSignature(file);
+            File.SetLastWriteTimeUtc(file, new DateTime(2024, 7, 1, 12, 0, 0, DateTimeKind.Utc));
+            Assert.False((bool)Call("CheckAndDownloadNotification"));
         }
 
         [Fact]
@@ -99,6 +112,9 @@ namespace WRITEit.Tests
             Assert.True((bool)Call("CheckAndDownloadNotification"));
             List<CustomMessageBase> messages;
             Assert.Equal("News", Header("en-US", out messages));
+
+            RemoveSignature(cached.Replace('\\', '/'));
+            Assert.False((bool)Call("CheckAndDownloadNotification"));
         }
     }
 }

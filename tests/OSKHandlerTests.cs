@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Threading;
 using com.evritra.writeanywhere.Core;
@@ -54,10 +55,24 @@ namespace WRITEit.Tests
             }
         }
 
-        [Fact]
-        public void AStopIsRequestedAtMostOnceIn800Milliseconds()
+        // After a start request the handler polls until the service reports the start.
+        static bool StartIsPending()
         {
+            bool pending = false;
+            DispatcherTimer poll = (DispatcherTimer)typeof(OSKHandler).GetField("EnableOSKPendingTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Handler);
+            OnUiThread(() => pending = poll.IsEnabled);
+            return pending;
+        }
+
+        [Fact]
+        public void AStartIsRequestedAndAStopWhileItIsPendingEndsItAtMostOnceIn800Milliseconds()
+        {
+            OnUiThread(Handler.EnableOSKNowIfStopped);
+            Assert.Equal(1, Entries(1077));
+            Assert.True(StartIsPending());
+
             OnUiThread(Handler.DisableOSKIfRunning);
+            Assert.False(StartIsPending());
             OnUiThread(Handler.DisableOSKIfRunning);
             Assert.Equal(1, Entries(1072));
 
@@ -68,13 +83,6 @@ namespace WRITEit.Tests
                 OnUiThread(Handler.DisableOSKIfRunning);
             }
             Assert.Equal(2, Entries(1072));
-        }
-
-        [Fact]
-        public void EnableOSKNowIfStoppedRequestsAStart()
-        {
-            OnUiThread(Handler.EnableOSKNowIfStopped);
-            Assert.Equal(1, Entries(1077));
         }
     }
 }
