@@ -270,22 +270,38 @@ namespace com.evritra.OCRPreviewControl
 
         private void TextInsertButton_Click(object sender, RoutedEventArgs e)
         {
-            TextCommand?.Invoke(this, e);
+            EventHandler textCommand = TextCommand;
+            if (textCommand != null)
+            {
+                textCommand(this, e);
+            }
         }
 
         private void ImageInsertButton_Click(object sender, RoutedEventArgs e)
         {
-            ImageCommand?.Invoke(this, e);
+            EventHandler imageCommand = ImageCommand;
+            if (imageCommand != null)
+            {
+                imageCommand(this, e);
+            }
         }
 
         private void Bubble_MouseEnter(object sender, MouseEventArgs e)
         {
-            PointerEnter?.Invoke(this, e);
+            EventHandler pointerEnter = PointerEnter;
+            if (pointerEnter != null)
+            {
+                pointerEnter(this, e);
+            }
         }
 
         private void Bubble_MouseLeave(object sender, MouseEventArgs e)
         {
-            PointerLeave?.Invoke(this, e);
+            EventHandler pointerLeave = PointerLeave;
+            if (pointerLeave != null)
+            {
+                pointerLeave(this, e);
+            }
         }
     }
 }

@@ -18,7 +18,7 @@ namespace com.evritra.writeanywhere.view
             Order = order;
         }
 
-        public Zorder Order { get; }
+        public Zorder Order { get; private set; }
 
         /// <summary>
         /// Draws a node that was added or changed; nodes of kinds the renderer does not draw are left.

@@ -87,7 +87,7 @@ namespace com.evritra.writeanywhere.view
             strokeBuilder.RegisterPageUpdateObserver(this);
         }
 
-        public WAVisualHost WAVisualHost { get; }
+        public WAVisualHost WAVisualHost { get; private set; }
 
         /// <summary>
         /// Strokes erase the strokes they pass over instead of writing; so does a pen's eraser end.

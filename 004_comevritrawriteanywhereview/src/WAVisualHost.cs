@@ -14,7 +14,7 @@ namespace com.evritra.writeanywhere.view
             IsHitTestVisible = false;
         }
 
-        public VisualCollection Children { get; }
+        public VisualCollection Children { get; private set; }
 
         protected override int VisualChildrenCount
         {

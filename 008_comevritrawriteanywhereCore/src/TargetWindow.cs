@@ -65,24 +65,24 @@ namespace com.evritra.writeanywhere.Core
         }
 
         /// <summary>A window the pen can write over: not WRITEit's overlay, nor the taskbar, desktop, Start, Action Center or a jump list.</summary>
-        public bool IsSupported { get; }
+        public bool IsSupported { get; private set; }
         /// <summary>A Windows 8 Store (Metro) app's window.</summary>
-        public bool IsMetroApp { get; }
+        public bool IsMetroApp { get; private set; }
         /// <summary>A Windows 10 app in its frame window.</summary>
-        public bool IsUniversalApp { get; }
-        public bool IsBrowser { get; }
-        public bool IsChromeBrowser { get; }
-        public bool IsWin10MailApp { get; }
-        public bool IsWeatherApp { get; }
-        public bool IsWordpad { get; }
-        public bool IsNotepad { get; }
+        public bool IsUniversalApp { get; private set; }
+        public bool IsBrowser { get; private set; }
+        public bool IsChromeBrowser { get; private set; }
+        public bool IsWin10MailApp { get; private set; }
+        public bool IsWeatherApp { get; private set; }
+        public bool IsWordpad { get; private set; }
+        public bool IsNotepad { get; private set; }
         /// <summary>An Office program (Word, Excel, PowerPoint, Outlook, OneNote), whose text boxes need the special copy and paste keys in some languages.</summary>
-        public bool IsOfficeTextbox { get; }
-        public bool IsFacebookPage { get; }
+        public bool IsOfficeTextbox { get; private set; }
+        public bool IsFacebookPage { get; private set; }
         /// <summary>Lenovo REACHit.</summary>
-        public bool IsReachItApp { get; }
+        public bool IsReachItApp { get; private set; }
         /// <summary>A window of WRITEit itself, such as its settings.</summary>
-        public bool IsWriteItSettingsWindow { get; }
+        public bool IsWriteItSettingsWindow { get; private set; }
 
         /// <summary>The window's UI Automation element; null when UI Automation cannot reach it.</summary>
         public AutomationElementWrapper CurrentWindowAutomationElement { get; private set; }

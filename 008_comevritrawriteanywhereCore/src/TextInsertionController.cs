@@ -15,7 +15,7 @@ namespace com.evritra.writeanywhere.Core
         private readonly object _lock = new object();
         private Task _last = Task.FromResult(true);
 
-        public static TextInsertionController Instance { get; } = new TextInsertionController();
+        public static TextInsertionController Instance { get; private set; } = new TextInsertionController();
 
         private TextInsertionController()
         {

@@ -134,7 +134,11 @@ namespace com.evritra.writeanywhere.Settings
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(key.ToString()));
+                PropertyChangedEventHandler propertyChanged = PropertyChanged;
+                if (propertyChanged != null)
+                {
+                    propertyChanged(this, new PropertyChangedEventArgs(key.ToString()));
+                }
             }
         }
     }

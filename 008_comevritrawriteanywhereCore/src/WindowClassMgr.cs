@@ -6,7 +6,7 @@ namespace com.evritra.writeanywhere.Core
     /// </summary>
     public sealed class WindowClassMgr
     {
-        public static WindowClassMgr Instance { get; } = new WindowClassMgr();
+        public static WindowClassMgr Instance { get; private set; } = new WindowClassMgr();
 
         private WindowClassMgr()
         {

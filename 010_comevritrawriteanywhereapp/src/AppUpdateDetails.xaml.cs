@@ -25,7 +25,11 @@ namespace com.evritra.writeanywhere.app
         private void OnboardingButton_Click(object sender, RoutedEventArgs e)
         {
             Close();
-            OnboardingButtonClick?.Invoke(sender, e);
+            RoutedEventHandler onboardingButtonClick = OnboardingButtonClick;
+            if (onboardingButtonClick != null)
+            {
+                onboardingButtonClick(sender, e);
+            }
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)

@@ -94,7 +94,11 @@ namespace com.evritra.writeanywhere.app
             link.Click += (sender, e) =>
             {
                 Process.Start(part.Text);
-                OnHyperlinkClick?.Invoke();
+                Action onHyperlinkClick = OnHyperlinkClick;
+                if (onHyperlinkClick != null)
+                {
+                    onHyperlinkClick();
+                }
             };
             return link;
         }

@@ -35,7 +35,11 @@ namespace com.evritra.writeanywhere.app
             {
                 Process.Start(SaveLocationText.Text);
             }
-            SaveLocationClick?.Invoke(sender, e);
+            RoutedEventHandler saveLocationClick = SaveLocationClick;
+            if (saveLocationClick != null)
+            {
+                saveLocationClick(sender, e);
+            }
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

@@ -21,7 +21,7 @@ namespace com.evritra.utilities
         private static StreamWriter _writer;
         private static DEBUG_LEVEL _level;
 
-        public static string LogFilePath { get; } = Path.Combine(
+        public static string LogFilePath { get; private set; } = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "Evritra", "Logs", System.Diagnostics.Process.GetCurrentProcess().ProcessName + ".log");
 
@@ -77,7 +77,10 @@ namespace com.evritra.utilities
         {
             lock (_lock)
             {
-                _writer?.Flush();
+                if (_writer != null)
+                {
+                    _writer.Flush();
+                }
             }
         }
     }

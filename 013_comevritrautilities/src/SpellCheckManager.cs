@@ -13,7 +13,7 @@ namespace com.evritra.utilities.Hunspell
             Language = language;
         }
 
-        public string Language { get; }
+        public string Language { get; private set; }
 
         public static SpellCheckManager Instance(string language)
         {

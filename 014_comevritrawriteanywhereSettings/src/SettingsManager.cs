@@ -31,7 +31,7 @@ namespace com.evritra.writeanywhere.Settings
         private readonly string _iniFile = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evritra", "WRITEit", "WRITEit.ini");
 
-        public static SettingsManager Instance { get; } = new SettingsManager();
+        public static SettingsManager Instance { get; private set; } = new SettingsManager();
 
         /// <summary>Raised by Reload and ForceReload, so that readers take the stored values again.</summary>
         public event Action ReloadSettings;
@@ -97,7 +97,7 @@ namespace com.evritra.writeanywhere.Settings
             IFormattable formattable = value as IFormattable;
             string text = formattable != null
                 ? formattable.ToString(value is double || value is float ? "R" : null, CultureInfo.InvariantCulture)
-                : value?.ToString();
+                : value == null ? null : value.ToString();
             bool written = true;
             foreach (SettingsLocation store in Stores.Where(s => (location & s) != 0))
             {
@@ -115,7 +115,11 @@ namespace com.evritra.writeanywhere.Settings
 
         public void Reload()
         {
-            ReloadSettings?.Invoke();
+            Action reloadSettings = ReloadSettings;
+            if (reloadSettings != null)
+            {
+                reloadSettings();
+            }
         }
 
         /// <summary>The stores are read at every Get, so reloading a location only tells the readers.</summary>
@@ -159,7 +163,7 @@ namespace com.evritra.writeanywhere.Settings
             {
                 using (RegistryKey key = RegistryRoot(store).OpenSubKey(RegistryPath))
                 {
-                    object stored = key?.GetValue(name);
+                    object stored = key == null ? null : key.GetValue(name);
                     text = stored == null ? null : Convert.ToString(stored, CultureInfo.InvariantCulture);
                 }
             }

@@ -19,8 +19,8 @@ namespace System.Windows.Automation
             ProgrammaticName = programmaticName;
         }
 
-        public int Id { get; }
-        public string ProgrammaticName { get; }
+        public int Id { get; private set; }
+        public string ProgrammaticName { get; private set; }
     }
 
     public class AutomationProperty : AutomationIdentifier
@@ -30,7 +30,7 @@ namespace System.Windows.Automation
             DefaultValue = defaultValue;
         }
 
-        internal object DefaultValue { get; }
+        internal object DefaultValue { get; private set; }
     }
 
     public class AutomationPattern : AutomationIdentifier
@@ -82,7 +82,7 @@ namespace System.Windows.Automation
 
         public PropertyCondition(AutomationProperty property, object value, PropertyConditionFlags flags)
         {
-            _property = property ?? throw new ArgumentNullException(nameof(property));
+            _property = property;
             _value = value;
             _flags = flags;
         }
@@ -223,10 +223,10 @@ namespace System.Windows.Automation
         {
             _values = element._values;
             _runtimeId = element._runtimeId;
-            _cache = request?.Fetch(element);
+            _cache = request == null ? null : request.Fetch(element);
         }
 
-        public static AutomationElement RootElement { get; } = new AutomationElement(new Dictionary<AutomationIdentifier, object>
+        public static AutomationElement RootElement { get; private set; } = new AutomationElement(new Dictionary<AutomationIdentifier, object>
         {
             { NameProperty, "Desktop" },
             { ClassNameProperty, "#32769" },
@@ -248,7 +248,7 @@ namespace System.Windows.Automation
         /// <summary>The element of a window: none here, as the desktop has no windows.</summary>
         public static AutomationElement FromHandle(IntPtr hwnd)
         {
-            throw new ArgumentException("No UI Automation element has this window handle.", nameof(hwnd));
+            throw new ArgumentException("No UI Automation element has this window handle.", "hwnd");
         }
 
         /// <summary>The element at a screen point: the desktop, which covers every point.</summary>
@@ -260,10 +260,6 @@ namespace System.Windows.Automation
         /// <summary>An element for an MSAA object or one of its children, read through its LegacyIAccessible pattern.</summary>
         public static AutomationElement FromIAccessible(IAccessible accessible, int childId)
         {
-            if (accessible == null)
-            {
-                throw new ArgumentNullException(nameof(accessible));
-            }
             return new AutomationElement(new Dictionary<AutomationIdentifier, object>
             {
                 { NameProperty, accessible.get_accName(childId) ?? "" },
@@ -464,7 +460,7 @@ namespace System.Windows.Automation
         {
             lock (FocusHandlers)
             {
-                FocusHandlers.Add(eventHandler ?? throw new ArgumentNullException(nameof(eventHandler)));
+                FocusHandlers.Add(eventHandler);
             }
         }
 
@@ -481,7 +477,7 @@ namespace System.Windows.Automation
         {
             lock (PropertyHandlers)
             {
-                PropertyHandlers.Add(eventHandler ?? throw new ArgumentNullException(nameof(eventHandler)));
+                PropertyHandlers.Add(eventHandler);
             }
         }
 
@@ -524,12 +520,12 @@ namespace System.Windows.Automation
         {
         }
 
-        public ValuePatternInformation Current { get; }
+        public ValuePatternInformation Current { get; private set; }
 
         public struct ValuePatternInformation
         {
-            public string Value { get; }
-            public bool IsReadOnly { get; }
+            public string Value { get; private set; }
+            public bool IsReadOnly { get; private set; }
         }
     }
 
@@ -541,12 +537,12 @@ namespace System.Windows.Automation
         {
         }
 
-        public ScrollPatternInformation Current { get; }
+        public ScrollPatternInformation Current { get; private set; }
 
         public struct ScrollPatternInformation
         {
-            public bool HorizontallyScrollable { get; }
-            public bool VerticallyScrollable { get; }
+            public bool HorizontallyScrollable { get; private set; }
+            public bool VerticallyScrollable { get; private set; }
         }
     }
 

@@ -24,10 +24,10 @@ namespace Windows.Devices.Input
 
     public class PointerDevice
     {
-        public PointerDeviceType PointerDeviceType { get; }
+        public PointerDeviceType PointerDeviceType { get; private set; }
 
         /// <summary>The screen area the device maps to.</summary>
-        public Windows.Foundation.Rect ScreenRect { get; }
+        public Windows.Foundation.Rect ScreenRect { get; private set; }
 
         /// <summary>The pointer devices attached: none here.</summary>
         public static IReadOnlyList<PointerDevice> GetPointerDevices()

@@ -16,9 +16,9 @@ namespace Windows.Foundation
 
     public struct Rect
     {
-        public double Left { get; }
-        public double Top { get; }
-        public double Right { get; }
-        public double Bottom { get; }
+        public double Left { get; private set; }
+        public double Top { get; private set; }
+        public double Right { get; private set; }
+        public double Bottom { get; private set; }
     }
 }

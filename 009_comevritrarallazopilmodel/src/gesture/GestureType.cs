@@ -25,9 +25,9 @@ namespace com.evritra.rallazo.pil.gesture
             DuplicateInkStrokes = duplicateInkStrokes;
         }
 
-        public GestureType GestureType { get; }
-        public List<StrokeNode> StrokeCollection { get; }
-        public bool OverInk { get; }
-        public bool DuplicateInkStrokes { get; }
+        public GestureType GestureType { get; private set; }
+        public List<StrokeNode> StrokeCollection { get; private set; }
+        public bool OverInk { get; private set; }
+        public bool DuplicateInkStrokes { get; private set; }
     }
 }

@@ -18,10 +18,10 @@ namespace com.evritra.rallazo.pil.gesture
             PenButtonPressed = penButtonPressed;
         }
 
-        public Point Location { get; }
-        public int TapCount { get; }
-        public int TapDegree { get; }
-        public bool PenButtonPressed { get; }
+        public Point Location { get; private set; }
+        public int TapCount { get; private set; }
+        public int TapDegree { get; private set; }
+        public bool PenButtonPressed { get; private set; }
     }
 
     /// <summary>
@@ -82,7 +82,11 @@ namespace com.evritra.rallazo.pil.gesture
                 if (m_strokeHeld)
                 {
                     m_strokeHeld = false;
-                    onStrokeHoldCanceled?.Invoke(this, e);
+                    EventHandler<MotionEvent> strokeHoldCanceled = onStrokeHoldCanceled;
+                    if (strokeHoldCanceled != null)
+                    {
+                        strokeHoldCanceled(this, e);
+                    }
                 }
             }
             if (e.Action == MotionEvent.ActionType.Move)
@@ -90,12 +94,20 @@ namespace com.evritra.rallazo.pil.gesture
                 if (!isStroke && !m_held && IsEnabled(GestureType.HOLD) && e.EventTime - m_down.EventTime >= settings.HoldTimerThresholdMilliseconds)
                 {
                     m_held = true;
-                    onHold?.Invoke(this, e);
+                    EventHandler<MotionEvent> hold = onHold;
+                    if (hold != null)
+                    {
+                        hold(this, e);
+                    }
                 }
                 else if (isStroke && !m_strokeHeld && IsEnabled(GestureType.STROKE_HOLD) && e.EventTime - m_still.EventTime >= settings.StrokeHoldTimerThresholdMilliseconds)
                 {
                     m_strokeHeld = true;
-                    onStrokeHold?.Invoke(this, e);
+                    EventHandler<MotionEvent> strokeHold = onStrokeHold;
+                    if (strokeHold != null)
+                    {
+                        strokeHold(this, e);
+                    }
                 }
                 return;
             }
@@ -103,23 +115,39 @@ namespace com.evritra.rallazo.pil.gesture
             if (isStroke && !m_strokeHeld && IsEnabled(GestureType.STROKE_HOLD) && e.EventTime - m_still.EventTime >= settings.StrokeHoldTimerThresholdMilliseconds)
             {
                 m_strokeHeld = true;
-                onStrokeHold?.Invoke(this, e);
+                EventHandler<MotionEvent> strokeHold = onStrokeHold;
+                if (strokeHold != null)
+                {
+                    strokeHold(this, e);
+                }
             }
             bool isTap = !isStroke && !m_held && !m_strokeHeld && IsEnabled(GestureType.TAP) && e.EventTime - m_down.EventTime <= settings.TapTimerThresholdMilliseconds;
             if (m_held)
             {
-                onHoldCompleted?.Invoke(this, e);
+                EventHandler<MotionEvent> holdCompleted = onHoldCompleted;
+                if (holdCompleted != null)
+                {
+                    holdCompleted(this, e);
+                }
             }
             else if (m_strokeHeld)
             {
-                onStrokeHoldCompleted?.Invoke(this, e);
+                EventHandler<MotionEvent> strokeHoldCompleted = onStrokeHoldCompleted;
+                if (strokeHoldCompleted != null)
+                {
+                    strokeHoldCompleted(this, e);
+                }
             }
             else if (isTap)
             {
                 bool again = m_lastTap != null && m_down.EventTime - m_lastTap.EventTime <= settings.MultiTapTimerThresholdMilliseconds
                     && Distance2(m_lastTap, m_down) <= settings.MultiTapMovementThreshold * settings.MultiTapMovementThreshold;
                 m_tapCount = again ? m_tapCount + 1 : 1;
-                onTap?.Invoke(this, new TapData(new Point(m_down.X, m_down.Y), m_tapCount, m_degree, m_down.ButtonPressed || e.ButtonPressed));
+                EventHandler<TapData> tap = onTap;
+                if (tap != null)
+                {
+                    tap(this, new TapData(new Point(m_down.X, m_down.Y), m_tapCount, m_degree, m_down.ButtonPressed || e.ButtonPressed));
+                }
             }
             m_lastTap = isTap ? e : null;
             m_down = null;

@@ -20,11 +20,11 @@ namespace com.evritra.rallazo.pil.model
             ButtonPressed = buttonPressed;
         }
 
-        public ActionType Action { get; }
-        public double X { get; }
-        public double Y { get; }
-        public long EventTime { get; }
-        public int PointerCount { get; }
-        public bool ButtonPressed { get; }
+        public ActionType Action { get; private set; }
+        public double X { get; private set; }
+        public double Y { get; private set; }
+        public long EventTime { get; private set; }
+        public int PointerCount { get; private set; }
+        public bool ButtonPressed { get; private set; }
     }
 }

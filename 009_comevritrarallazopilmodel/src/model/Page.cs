@@ -20,8 +20,8 @@ namespace com.evritra.rallazo.pil.model
             Layout = layout;
         }
 
-        public string PageCreateTime { get; }
-        internal NodeLayout Layout { get; }
+        public string PageCreateTime { get; private set; }
+        internal NodeLayout Layout { get; private set; }
 
         /// <summary>
         /// A new list holding the layout, so it still holds the ink after the page is cleared.

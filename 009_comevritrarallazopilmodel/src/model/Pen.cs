@@ -25,9 +25,9 @@ namespace com.evritra.rallazo.pil.model
         {
         }
 
-        public Color RGBcolor { get; }
-        public double LineWidth { get; }
-        public string CustomizedProperty { get; }
+        public Color RGBcolor { get; private set; }
+        public double LineWidth { get; private set; }
+        public string CustomizedProperty { get; private set; }
 
         public int IntColor
         {

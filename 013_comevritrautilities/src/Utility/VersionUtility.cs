@@ -9,7 +9,7 @@ namespace com.evritra.utilities.Utility
     /// </summary>
     public class VersionUtility
     {
-        public static VersionUtility Instance { get; } = new VersionUtility();
+        public static VersionUtility Instance { get; private set; } = new VersionUtility();
 
         private readonly Version _version;
 

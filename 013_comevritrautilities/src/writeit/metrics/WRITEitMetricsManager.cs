@@ -10,7 +10,7 @@ namespace com.evritra.utilities.writeit.metrics
     /// </summary>
     public class WRITEitMetricsManager
     {
-        public static WRITEitMetricsManager Instance { get; } = new WRITEitMetricsManager();
+        public static WRITEitMetricsManager Instance { get; private set; } = new WRITEitMetricsManager();
 
         /// <summary>True once the user has opted in; false before they answer and after they opt out.</summary>
         public bool IsEnabled
