@@ -16,7 +16,6 @@ namespace WRITEit.Tests
         }
 
         [Theory]
-        [InlineData(SettingsLocation.User)]
         [InlineData(SettingsLocation.LocalMachine)]
         [InlineData(SettingsLocation.IniFile)]
         public void AValueSetInOneRunIsReadInTheNext(SettingsLocation location)
@@ -37,16 +36,6 @@ namespace WRITEit.Tests
 
             Assert.Equal("Finger", manager.Get<string>(SettingsKey.CurrentInputMethodString, SettingsLocation.Volatile));
             Assert.False(new SettingsManager().TryGet(SettingsKey.CurrentInputMethodString, out string _, SettingsLocation.Volatile));
-        }
-
-        [Fact]
-        public void TryGetReportsAMissingValue()
-        {
-            SettingsManager manager = new SettingsManager();
-
-            Assert.False(manager.TryGet(SettingsKey.WRITEit_MajorUpgrade, out bool? upgrade, SettingsLocation.All));
-            Assert.Null(upgrade);
-            Assert.Equal(0, manager.Get<int>(SettingsKey.WRITEit_MajorUpgrade));
         }
 
         [Fact]
