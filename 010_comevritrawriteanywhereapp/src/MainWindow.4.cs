@@ -458,7 +458,7 @@ namespace com.evritra.writeanywhere.app
                 double fixedOpacity = 0.0;
                 if (mOnionSkinWindow != null)
                 {
-                    lastOpacity = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<double>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.OnionSkinOpacity, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
+                    lastOpacity = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<double>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.Transparency_Percentage, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.User);
                     // A stored opacity of zero or less, including an unset setting, falls back to
                     // 0.75 so the canvas never opens fully transparent.
                     if (lastOpacity <= 0.0)

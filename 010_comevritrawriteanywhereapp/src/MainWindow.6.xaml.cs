@@ -777,7 +777,7 @@ namespace com.evritra.writeanywhere.app
             {
                 this.m_inkCanvas.Background.Opacity = e;
                 // OnionSkin_Start reads it back when the canvas opens again.
-                SettingsManager.Instance.Set(SettingsKey.OnionSkinOpacity, e, SettingsLocation.User);
+                SettingsManager.Instance.Set(SettingsKey.Transparency_Percentage, e, SettingsLocation.User);
             }
         }
 
