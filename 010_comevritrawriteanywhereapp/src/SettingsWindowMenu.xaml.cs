@@ -199,6 +199,12 @@ namespace com.evritra.writeanywhere.app
             OnOptionCompleted?.Invoke();
         }
 
+        /// <summary>The scaling factor, in a window of its own over the settings.</summary>
+        private void AdvancedButton_Click(object sender, RoutedEventArgs e)
+        {
+            new AdvancedSettings() { Owner = this }.Show();
+        }
+
         private void TutorialButton_Click(object sender, RoutedEventArgs e)
         {
             TutorialLanuch?.Invoke();
