@@ -107,6 +107,28 @@ namespace WRITEit.Tests
         }
 
         [Fact]
+        public void CheckIsNotStartedAgainWhileOneRuns()
+        {
+            // The timer or a tray click while a background check offers its update: no second check, no second prompt.
+            Publish(Describe(new Version(99, 1)), Publisher);
+            int checks = 0;
+            ManualResetEvent done = new ManualResetEvent(false);
+            OnCheckCompleted handler = (source, r) =>
+            {
+                if (checks++ == 0)
+                {
+                    UpdateManager.Instance.Start(this, true);
+                }
+                done.Set();
+            };
+            UpdateManager.Instance.CheckCompleted += handler;
+            UpdateManager.Instance.StartAsync(this, false);
+            Assert.True(done.WaitOne(20000));
+            UpdateManager.Instance.CheckCompleted -= handler;
+            Assert.Equal(1, checks);
+        }
+
+        [Fact]
         public void NewerVersionIsFoundDownloadedAndVerified()
         {
             Publish(Describe(new Version(99, 1)), Publisher);
@@ -197,7 +219,6 @@ namespace WRITEit.Tests
             LanguageUpdateManager.Instance.IsApprovedToRun = true;
             int progressEvents;
             Assert.Equal(ReturnType.UPDATE_DOWNLOAD_COMPLETED, Download(out progressEvents).LanguageUpdateResult);
-            UpdateManager.Instance.ResetState(); // as MainWindow does at launch before it closes for the install
             Assert.Equal(ReturnType.UPDATE_INSTALL_STARTED, UpdateManager.Instance.RunUpdate(this).LanguageUpdateResult);
             string installed = Path.Combine(LanguageUpdateManager.LanguageFolder, "de_DE.res");
             Assert.False(File.Exists(installed));

@@ -834,17 +834,11 @@ namespace com.evritra.writeanywhere.app
                 try
                 {
                     DesktopLogger.WriteLine("App.UpdateManager_DownloadCompleted : Application and/or Language Upgrade download completed in AppEx_Updates.cs");
-                    // The download viewer is closed and cleared before anything else so a later
-                    // check creates a fresh one.
-                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        _updateDownloadViewer.CloseControl();
-                        _updateDownloadViewer = null;
-                    }, System.Windows.Threading.DispatcherPriority.Normal);
-                    // Installing needs both the earlier approval and a Completed download.
-                    // Anything else falls through to cleanup and, for a user who did not cancel,
-                    // an error message.
-                    if (AutoUpdateManager.Instance.IsApprovedToRun && AutoUpdateManager.Instance.State == UpdateState.Completed)
+                    // Installing needs both the earlier approval and a Completed download, of the
+                    // application or of the language packs. Anything else falls through to cleanup
+                    // and, for a user who did not cancel, an error message.
+                    if ((AutoUpdateManager.Instance.IsApprovedToRun && AutoUpdateManager.Instance.State == UpdateState.Completed)
+                        || (LanguageUpdateManager.Instance.IsApprovedToRun && LanguageUpdateManager.Instance.State == UpdateState.Completed))
                     {
 
                         if (!UpdateManager.Instance.IsTriggeredByUser)
@@ -855,7 +849,7 @@ namespace com.evritra.writeanywhere.app
                         if (GetControlTypeByAprroval(ref controlType))
                         {
                             string headerMessage = String.Empty;
-                            if (AutoUpdateManager.Instance.State == UpdateState.Completed)
+                            if (AutoUpdateManager.Instance.State == UpdateState.Completed || LanguageUpdateManager.Instance.State == UpdateState.Completed)
                             {
                                 headerMessage = Resource.AutoUpdate_DownloadSuccessMessage;
                             }
@@ -913,6 +907,17 @@ namespace com.evritra.writeanywhere.app
                 }
                 finally
                 {
+                    // The download viewer is closed and cleared once the install was offered, so a
+                    // later check creates a fresh one. At launch its dialog holds WRITEit open until
+                    // then: MainWindow closes for the installer only after this.
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        if (_updateDownloadViewer != null)
+                        {
+                            _updateDownloadViewer.CloseControl();
+                            _updateDownloadViewer = null;
+                        }
+                    }, System.Windows.Threading.DispatcherPriority.Normal);
                     // Runs on every completion path, after the download and its reporting are
                     // finished.
                     UnRegisterUpdateEvents();

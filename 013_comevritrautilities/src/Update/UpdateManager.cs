@@ -27,6 +27,7 @@ namespace com.evritra.utilities.Update
 
         private object _source;
         private bool _withLanguages;
+        private bool _checking;
 
         public static UpdateManager Instance { get; } = new UpdateManager();
 
@@ -64,18 +65,31 @@ namespace com.evritra.utilities.Update
         /// <summary>Checks on this thread; CheckCompleted is raised before this returns.</summary>
         public void Start(object source, bool isTriggeredByUser)
         {
-            Begin(source, isTriggeredByUser, false);
-            Check();
+            if (Begin(source, isTriggeredByUser, false))
+            {
+                Check();
+            }
         }
 
         public void StartAsync(object source, bool isTriggeredByUser)
         {
-            Begin(source, isTriggeredByUser, true);
-            new Thread(Check) { IsBackground = true }.Start();
+            if (Begin(source, isTriggeredByUser, true))
+            {
+                new Thread(Check) { IsBackground = true }.Start();
+            }
         }
 
-        private void Begin(object source, bool isTriggeredByUser, bool isAsync)
+        /// <summary>
+        /// False, and nothing changes, while a check runs: from its start until its CheckCompleted
+        /// handlers have returned.
+        /// </summary>
+        private bool Begin(object source, bool isTriggeredByUser, bool isAsync)
         {
+            if (_checking)
+            {
+                return false;
+            }
+            _checking = true;
             _source = source;
             IsTriggeredByUser = isTriggeredByUser;
             IsAsync = isAsync;
@@ -87,6 +101,7 @@ namespace com.evritra.utilities.Update
                 State = UpdateState.CheckingForUpdate;
             }
             AutoUpdateManager.Instance.AutoUpdateLastCheck = DateTime.Now;
+            return true;
         }
 
         private void Check()
@@ -132,6 +147,7 @@ namespace com.evritra.utilities.Update
             {
                 CheckCompleted(_source, Results);
             }
+            _checking = false;
         }
 
         /// <summary>
@@ -194,13 +210,13 @@ namespace com.evritra.utilities.Update
             }
         }
 
-        /// <summary>
-        /// Only the manager's own state: a download that completed at launch keeps its state, so the
-        /// install offered as WRITEit closes for it still runs (Cleanup forgets the rest).
-        /// </summary>
         public void ResetState()
         {
             State = UpdateState.NotStarted;
+            foreach (Updater updater in Updaters)
+            {
+                updater.State = UpdateState.NotStarted;
+            }
         }
 
         /// <summary>Forgets the last check, its approvals and its source, and deletes the downloads.</summary>

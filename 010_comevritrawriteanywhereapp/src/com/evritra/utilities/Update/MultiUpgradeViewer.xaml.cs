@@ -8,7 +8,8 @@ namespace com.evritra.utilities.Update
     /// <summary>
     /// The application and language updates side by side. CheckUpdate: the available updates can be
     /// ticked, and OK approves the ticked ones for download. DownLoadUpdate: progress of each download;
-    /// Cancel stops it, and closing only hides the window until CloseControl. RunUpdate: OK installs.
+    /// Cancel stops it, and closing only hides the window (not the dialog at launch) until CloseControl.
+    /// RunUpdate: OK installs.
     /// </summary>
     public partial class MultiUpgradeViewer : Window
     {
@@ -104,7 +105,12 @@ namespace com.evritra.utilities.Update
             if (_mode == ControlMode.DownLoadUpdate && !_closing)
             {
                 e.Cancel = true;
-                Hide();
+                // The dialog of the check at launch stays up: hiding it would end the dialog, and
+                // WRITEit would close before the download is installed.
+                if (UpdateManager.Instance.IsAsync)
+                {
+                    Hide();
+                }
             }
         }
     }
