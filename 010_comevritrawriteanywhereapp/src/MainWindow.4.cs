@@ -171,12 +171,11 @@ namespace com.evritra.writeanywhere.app
         private void TrayIcon_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             // Only one progress tip is shown per hover; TrayIcon_BalloonTipClosed clears this flag
-            // so the next mouse move can show an updated percentage.
+            // when the tip closes, so the next mouse move can show an updated percentage.
             if (!showingBalloonTip)
             {
                 if ( (UpdateManager.Instance.State == UpdateState.Downloading) )
                 {
-                    showingBalloonTip = true;
                     string updateString = "";
                     // When both downloads are running, both percentages go into one message.
                     // Otherwise only the active download's line is added, and with neither running
@@ -203,6 +202,9 @@ namespace com.evritra.writeanywhere.app
                         // The third argument is the literal resource key name, while the text
                         // passed with it is the already-built message with its percentages.
                         ShowTrayIconBalloonTip(ts_touch_DEFAULT_delay_ms, Constants.Application.Name, "AutoUpdate_DownloadProgressMessage", updateString, ToolTipIcon.Info);
+                        // Set once the tip shows: showing it closes the notice before it, and that
+                        // closing clears the flag.
+                        showingBalloonTip = true;
                     }
                 }
             }
@@ -232,7 +234,8 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// Action handler for the BalloonTipClosed event.
+        /// Action handler for the BalloonTipClosed event, and for the closing of a notice shown
+        /// through ToastMaster.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>

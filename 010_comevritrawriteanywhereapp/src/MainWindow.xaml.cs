@@ -851,6 +851,9 @@ namespace com.evritra.writeanywhere.app
         {
             ToastMaster.Instance.OnNotificationMessageClick += OnNotficationMessageClick;
             ToastMaster.Instance.OnNotificationUserDismissal += OnNotificationUserDismissal;
+            // The tray's own balloon is not used: the download-progress tip is a notice, and its
+            // closing lets the next hover show it again.
+            ToastMaster.Instance.OnNotificationClosed += TrayIcon_BalloonTipClosed;
         }
 
         public bool OnNotificationUserDismissal()

@@ -9,6 +9,7 @@ namespace com.evritra.utilities
     /// text, which closes by itself after its time (5 s for none). A click on the text raises
     /// OnNotificationMessageClick with the notice's key and link; its close button asks
     /// OnNotificationUserDismissal whether notices are to stop, and on yes they stay off until Reset.
+    /// OnNotificationClosed is raised when a notice's window closes, whatever closed it.
     /// </summary>
     public class ToastMaster
     {
@@ -16,6 +17,7 @@ namespace com.evritra.utilities
 
         public event Action<string, string> OnNotificationMessageClick;
         public event Func<bool> OnNotificationUserDismissal;
+        public event EventHandler OnNotificationClosed;
 
         private Form _toast;
         private bool _disabled;
@@ -36,7 +38,15 @@ namespace com.evritra.utilities
             toast.Location = new Point(area.Right - toast.Width - 8, area.Bottom - toast.Height - 8);
             Timer timer = new Timer { Interval = timeout > 0 ? timeout : 5000 };
             timer.Tick += (sender, e) => { if (_toast == toast) Close(); };
-            toast.FormClosed += (sender, e) => timer.Dispose();
+            toast.FormClosed += (sender, e) =>
+            {
+                timer.Dispose();
+                EventHandler closed = OnNotificationClosed;
+                if (closed != null)
+                {
+                    closed(this, EventArgs.Empty);
+                }
+            };
             body.Click += (sender, e) =>
             {
                 Close();
