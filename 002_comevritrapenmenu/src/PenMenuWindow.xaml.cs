@@ -36,20 +36,29 @@ namespace com.evritra.writeanywhere.app
         {
             InitializeComponent();
             _penMenu.MoveCursorToNeutralCanvas = MoveCursorToNeutralCanvas;
-            _penMenu.DelegateSettings = (sender, e) => SettingsItemClick?.Invoke(sender, e);
-            _penMenu.DelegateEraser = (sender, e) => EraserItemClick?.Invoke(sender, e);
-            _penMenu.DelegateInkingTool = (sender, e) => InkingToolClick?.Invoke(sender, e);
-            _penMenu.DelegateHighlighterTool = (sender, e) => HighlighterToolClick?.Invoke(sender, e);
-            _penMenu.DelegateTextEdit = (sender, e) => TextEditorToolClick?.Invoke(sender, e);
-            _penMenu.DelegateInkChange = (sender, e) => InkChange?.Invoke(sender, e);
-            _penMenu.DelegateCut = (sender, e) => Cut?.Invoke(sender, e);
-            _penMenu.DelegateCopy = (sender, e) => Copy?.Invoke(sender, e);
-            _penMenu.DelegatePaste = (sender, e) => Paste?.Invoke(sender, e);
-            _penMenu.DelegateSliderChanged = (sender, e) => OpacityChanged?.Invoke(this, e.NewValue);
-            _penMenu.DelegateTrashClicked = (sender, e) => Trash_OnPenu_Clicked?.Invoke(sender, e);
-            _penMenu.DelegateUndoClicked = (sender, e) => UndoItemClick?.Invoke(sender, e);
-            _penMenu.DelegateActivateNonFlyoutClick = (sender, e) => PenMenuNonFlyoutClick?.Invoke(sender, e);
-            _penMenu.DelegateHideOnCloseClick = (sender, e) => PenMenuHideOnClosedClick?.Invoke(sender, e);
+            _penMenu.DelegateSettings = (sender, e) => Raise(SettingsItemClick, sender, e);
+            _penMenu.DelegateEraser = (sender, e) => Raise(EraserItemClick, sender, e);
+            _penMenu.DelegateInkingTool = (sender, e) => Raise(InkingToolClick, sender, e);
+            _penMenu.DelegateHighlighterTool = (sender, e) => Raise(HighlighterToolClick, sender, e);
+            _penMenu.DelegateTextEdit = (sender, e) => Raise(TextEditorToolClick, sender, e);
+            _penMenu.DelegateInkChange = (sender, e) => Raise(InkChange, sender, e);
+            _penMenu.DelegateCut = (sender, e) => Raise(Cut, sender, e);
+            _penMenu.DelegateCopy = (sender, e) => Raise(Copy, sender, e);
+            _penMenu.DelegatePaste = (sender, e) => Raise(Paste, sender, e);
+            _penMenu.DelegateSliderChanged = (sender, e) => Raise(OpacityChanged, this, e.NewValue);
+            _penMenu.DelegateTrashClicked = (sender, e) => Raise(Trash_OnPenu_Clicked, sender, e);
+            _penMenu.DelegateUndoClicked = (sender, e) => Raise(UndoItemClick, sender, e);
+            _penMenu.DelegateActivateNonFlyoutClick = (sender, e) => Raise(PenMenuNonFlyoutClick, sender, e);
+            _penMenu.DelegateHideOnCloseClick = (sender, e) => Raise(PenMenuHideOnClosedClick, sender, e);
+        }
+
+        /// <summary>Hands a click of the menu on to the program's handler, where it has one.</summary>
+        private static void Raise<T>(EventHandler<T> handler, object sender, T e)
+        {
+            if (handler != null)
+            {
+                handler(sender, e);
+            }
         }
 
         public StackPanel SettingsPanel { get { return _penMenu.SettingsPanel; } }
@@ -124,7 +133,11 @@ namespace com.evritra.writeanywhere.app
 
         private void PenMenuWindow_Closing(object sender, CancelEventArgs e)
         {
-            PenMenuClosing?.Invoke(this, e);
+            EventHandler<CancelEventArgs> penMenuClosing = PenMenuClosing;
+            if (penMenuClosing != null)
+            {
+                penMenuClosing(this, e);
+            }
         }
 
         /// <summary>

@@ -24,22 +24,22 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>Shown as the save location when the container is set on the window.</summary>
-        public string BackupFolder { get; }
+        public string BackupFolder { get; private set; }
 
         /// <summary>Called after a setting was written.</summary>
-        public Action SettingsUpdated { get; }
+        public Action SettingsUpdated { get; private set; }
 
         /// <summary>Called with the new state of the handwriting toggle.</summary>
-        public Action<bool> EnableWriteChanged { get; }
+        public Action<bool> EnableWriteChanged { get; private set; }
 
         /// <summary>Called by the onboarding (tour) button.</summary>
-        public Action OnboardingEngaged { get; }
+        public Action OnboardingEngaged { get; private set; }
 
-        public Action<bool> AttachToWordsEnabled { get; }
+        public Action<bool> AttachToWordsEnabled { get; private set; }
 
-        public Action<bool> DisplayInkingInPendingText { get; }
+        public Action<bool> DisplayInkingInPendingText { get; private set; }
 
         /// <summary>Called by the tips button with the window that owns the settings window.</summary>
-        public Action<Window> LaunchOnboardingComm { get; }
+        public Action<Window> LaunchOnboardingComm { get; private set; }
     }
 }

@@ -84,7 +84,11 @@ namespace com.evritra.writeanywhere.app
         public void CloseSettingsWindow(RoutedEventArgs e)
         {
             HideSettings(false);
-            OnCloseButtonClick?.Invoke();
+            Action onCloseButtonClick = OnCloseButtonClick;
+            if (onCloseButtonClick != null)
+            {
+                onCloseButtonClick();
+            }
         }
 
         /// <summary>Sets the toggle without reporting it: the caller has already switched WRITEit.</summary>
@@ -145,58 +149,85 @@ namespace com.evritra.writeanywhere.app
         private void HandwritingToggle_Click(object sender, RoutedEventArgs e)
         {
             bool enabled = HandwritingToggle.IsChecked == true;
-            Container?.EnableWriteChanged?.Invoke(enabled);
+            if (Container != null && Container.EnableWriteChanged != null)
+            {
+                Container.EnableWriteChanged(enabled);
+            }
         }
 
         private void AttachToWordsCheck_Click(object sender, RoutedEventArgs e)
         {
-            WriteSetting(SettingsKey.AttachToWordsEnabled, AttachToWordsCheck.IsChecked == true, Container?.AttachToWordsEnabled);
+            WriteSetting(SettingsKey.AttachToWordsEnabled, AttachToWordsCheck.IsChecked == true, Container == null ? null : Container.AttachToWordsEnabled);
             SettingsChanged();
         }
 
         private void InkingInPendingTextCheck_Click(object sender, RoutedEventArgs e)
         {
-            WriteSetting(SettingsKey.DisplayInkingInPendingText, InkingInPendingTextCheck.IsChecked == true, Container?.DisplayInkingInPendingText);
+            WriteSetting(SettingsKey.DisplayInkingInPendingText, InkingInPendingTextCheck.IsChecked == true, Container == null ? null : Container.DisplayInkingInPendingText);
             SettingsChanged();
         }
 
         private static void WriteSetting(SettingsKey key, bool value, Action<bool> callback)
         {
             SettingsManager.Instance.Set(key, value);
-            callback?.Invoke(value);
+            if (callback != null)
+            {
+                callback(value);
+            }
         }
 
         private void SettingsChanged()
         {
-            Container?.SettingsUpdated?.Invoke();
+            if (Container != null && Container.SettingsUpdated != null)
+            {
+                Container.SettingsUpdated();
+            }
         }
 
         /// <summary>The settings this window sets go back to their defaults: off, and no chosen save location.</summary>
         private void RestoreDefaults_Click(object sender, RoutedEventArgs e)
         {
             AttachToWordsCheck.IsChecked = InkingInPendingTextCheck.IsChecked = false;
-            WriteSetting(SettingsKey.AttachToWordsEnabled, false, Container?.AttachToWordsEnabled);
-            WriteSetting(SettingsKey.DisplayInkingInPendingText, false, Container?.DisplayInkingInPendingText);
+            WriteSetting(SettingsKey.AttachToWordsEnabled, false, Container == null ? null : Container.AttachToWordsEnabled);
+            WriteSetting(SettingsKey.DisplayInkingInPendingText, false, Container == null ? null : Container.DisplayInkingInPendingText);
             SettingsManager.Instance.Set<string>(SettingsKey.DefaultSaveLocation, null, SettingsLocation.All);
             SettingsChanged();
-            RestoredDefaultSettings?.Invoke(sender, e);
+            RoutedEventHandler restoredDefaultSettings = RestoredDefaultSettings;
+            if (restoredDefaultSettings != null)
+            {
+                restoredDefaultSettings(sender, e);
+            }
         }
 
         private void SaveLocation_Click(object sender, RoutedEventArgs e)
         {
-            SaveLocationClicked?.Invoke(sender, e);
+            RoutedEventHandler saveLocationClicked = SaveLocationClicked;
+            if (saveLocationClicked != null)
+            {
+                saveLocationClicked(sender, e);
+            }
         }
 
         private void OnboardingButton_Click(object sender, RoutedEventArgs e)
         {
-            Container?.OnboardingEngaged?.Invoke();
+            if (Container != null && Container.OnboardingEngaged != null)
+            {
+                Container.OnboardingEngaged();
+            }
         }
 
         /// <summary>The tips are shown over the owner, and the settings are done with.</summary>
         private void TipsButton_Click(object sender, RoutedEventArgs e)
         {
-            Container?.LaunchOnboardingComm?.Invoke(Owner);
-            OnOptionCompleted?.Invoke();
+            if (Container != null && Container.LaunchOnboardingComm != null)
+            {
+                Container.LaunchOnboardingComm(Owner);
+            }
+            Action onOptionCompleted = OnOptionCompleted;
+            if (onOptionCompleted != null)
+            {
+                onOptionCompleted();
+            }
         }
 
         /// <summary>The scaling factor, in a window of its own over the settings.</summary>
@@ -207,7 +238,11 @@ namespace com.evritra.writeanywhere.app
 
         private void TutorialButton_Click(object sender, RoutedEventArgs e)
         {
-            TutorialLanuch?.Invoke();
+            Action tutorialLanuch = TutorialLanuch;
+            if (tutorialLanuch != null)
+            {
+                tutorialLanuch();
+            }
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -224,25 +259,41 @@ namespace com.evritra.writeanywhere.app
 
         private void Window_Deactivated(object sender, EventArgs e)
         {
-            OnSettingsDeactivated?.Invoke();
+            Action onSettingsDeactivated = OnSettingsDeactivated;
+            if (onSettingsDeactivated != null)
+            {
+                onSettingsDeactivated();
+            }
         }
 
         private void Window_IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (!IsKeyboardFocusWithin)
             {
-                OnSettingsLostFocus?.Invoke();
+                Action onSettingsLostFocus = OnSettingsLostFocus;
+                if (onSettingsLostFocus != null)
+                {
+                    onSettingsLostFocus();
+                }
             }
         }
 
         private void Window_MouseEnter(object sender, MouseEventArgs e)
         {
-            PointerEnter?.Invoke(sender, e);
+            EventHandler pointerEnter = PointerEnter;
+            if (pointerEnter != null)
+            {
+                pointerEnter(sender, e);
+            }
         }
 
         private void Window_MouseLeave(object sender, MouseEventArgs e)
         {
-            PointerLeave?.Invoke(sender, e);
+            EventHandler pointerLeave = PointerLeave;
+            if (pointerLeave != null)
+            {
+                pointerLeave(sender, e);
+            }
         }
 
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -13,7 +13,7 @@ namespace com.evritra.utilities
     /// </summary>
     public class ToastMaster
     {
-        public static ToastMaster Instance { get; } = new ToastMaster();
+        public static ToastMaster Instance { get; private set; } = new ToastMaster();
 
         public event Action<string, string> OnNotificationMessageClick;
         public event Func<bool> OnNotificationUserDismissal;
@@ -50,7 +50,11 @@ namespace com.evritra.utilities
             body.Click += (sender, e) =>
             {
                 Close();
-                OnNotificationMessageClick?.Invoke(key, link);
+                Action<string, string> onNotificationMessageClick = OnNotificationMessageClick;
+                if (onNotificationMessageClick != null)
+                {
+                    onNotificationMessageClick(key, link);
+                }
             };
             close.Click += (sender, e) =>
             {

@@ -25,7 +25,7 @@ namespace com.evritra.utilities.Update
         private string _arguments;
         private string _package;
 
-        public static AutoUpdateManager Instance { get; } = new AutoUpdateManager();
+        public static AutoUpdateManager Instance { get; private set; } = new AutoUpdateManager();
 
         /// <summary>Start of the last check: in an earlier run as the program stored it (AutoUpdate_LastChecked), DateTime.MinValue before the first.</summary>
         public DateTime AutoUpdateLastCheck { get; internal set; } = LastChecked();
@@ -38,7 +38,7 @@ namespace com.evritra.utilities.Update
         }
 
         /// <summary>Hours between scheduled checks, from the "AutoUpdateIntervalHours" app setting.</summary>
-        public int AutoUpdateIntervalHours { get; } = int.Parse(ConfigurationManager.AppSettings["AutoUpdateIntervalHours"] ?? "24");
+        public int AutoUpdateIntervalHours { get; private set; } = int.Parse(ConfigurationManager.AppSettings["AutoUpdateIntervalHours"] ?? "24");
 
         /// <summary>The running version and, once a check found one, the offered one: "1.0.0.0 to 1.1.0.0".</summary>
         public string VersionInfo

@@ -25,7 +25,7 @@ namespace com.evritra.utilities.Update
         private List<LanguageUpdateDetail> _packs = new List<LanguageUpdateDetail>();
         private LanguageUpdateDetail _current;
 
-        public static LanguageUpdateManager Instance { get; } = new LanguageUpdateManager();
+        public static LanguageUpdateManager Instance { get; private set; } = new LanguageUpdateManager();
 
         public string ConfiguredLanguage { get; set; }
         public string CurrentOSLanguage { get; set; }

@@ -29,7 +29,7 @@ namespace com.evritra.utilities.Update
         private bool _withLanguages;
         private bool _checking;
 
-        public static UpdateManager Instance { get; } = new UpdateManager();
+        public static UpdateManager Instance { get; private set; } = new UpdateManager();
 
         public event OnCheckCompleted CheckCompleted;
         public event OnDownloadProgressChanged DownloadProgressChanged;
