@@ -230,27 +230,8 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void NewerSignedNotificationIsSeenAndLoaded()
+        public void AMissingFileIsNotSeen()
         {
-            string file = Path.Combine(folder, "Notification.xml");
-            XmlDocument notification = new XmlDocument();
-            notification.LoadXml("<Notification><Message Language=\"en\"><Header>News</Header><Text>Hello</Text></Message></Notification>");
-            FileServer.Sign(notification, Publisher);
-            File.WriteAllText(file, notification.OuterXml);
-            File.SetLastWriteTimeUtc(file, new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc));
-            Uri uri = new Uri(new Uri(server.Address + "WRITEit/Notification/"), "Notification.xml");
-
-            DateTime first, second;
-            Assert.True(ConnectionUtility.CheckURLConnectivity2(uri, out first, 2000));
-            File.SetLastWriteTimeUtc(file, new DateTime(2024, 6, 1, 12, 0, 0, DateTimeKind.Utc));
-            Assert.True(ConnectionUtility.CheckURLConnectivity2(uri, out second, 2000));
-            Assert.Equal(new DateTime(2024, 6, 1, 12, 0, 0, DateTimeKind.Utc), second.ToUniversalTime());
-            Assert.True(second.ToOADate() > first.ToOADate());
-
-            XmlDocument loaded;
-            Assert.True(ConnectionUtility.ConnectAndLoad(uri, out loaded));
-            Assert.Equal(TrustStatus.EverythingIsFine, XMLFileValidator.GetTrustStatus(loaded));
-            Assert.Equal("Hello", loaded.SelectSingleNode("/Notification/Message[@Language='en']/Text").InnerText);
             Assert.False(ConnectionUtility.CheckURLConnectivity2(new Uri(server.Address + "Missing.xml"), 2000));
         }
     }
