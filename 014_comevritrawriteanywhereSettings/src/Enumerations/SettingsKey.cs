@@ -48,7 +48,6 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         OCRPreviewEnabled,
         OCRPreviewMaxWords,
         OCRPreviewOrientation,
-        OnionSkinOpacity,
         OptInTime,
         OptIn_Date,
         OptOutPasswordNotification,
