@@ -20,21 +20,21 @@ namespace DravaVelService
 {
     public class SignInServer
     {
-        class User
+        private class User
         {
             public long Uid;
             public string Name, Password, FirstName, LastName, Email;
         }
 
-        static readonly User[] Users =
+        private static readonly User[] Users =
         {
             new User { Uid = 1001, Name = "ada", Password = "lovelace", FirstName = "Ada", LastName = "Lovelace", Email = "ada@dravavel.test" },
             new User { Uid = 1002, Name = "alan", Password = "turing", FirstName = "Alan", LastName = "Turing", Email = "alan@dravavel.test" },
             new User { Uid = 1003, Name = "grace", Password = "hopper", FirstName = "Grace", LastName = "Hopper", Email = "grace@dravavel.test" },
         };
 
-        readonly Dictionary<string, User> tokens = new Dictionary<string, User>();
-        HttpListener listener;
+        private readonly Dictionary<string, User> _tokens = new Dictionary<string, User>();
+        private HttpListener _listener;
 
         public string Address { get; private set; }
 
@@ -48,24 +48,30 @@ namespace DravaVelService
                 probe.Stop();
             }
             Address = "http://127.0.0.1:" + port + "/";
-            listener = new HttpListener();
-            listener.Prefixes.Add(Address);
-            listener.Start();
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(Address);
+            _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
         public void Stop()
         {
-            listener.Close();
+            _listener.Close();
         }
 
-        void Serve()
+        private void Serve()
         {
             while (true)
             {
                 HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (Exception) { return; }
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
                 NameValueCollection form = new NameValueCollection();
                 using (StreamReader reader = new StreamReader(context.Request.InputStream))
                 {
@@ -77,7 +83,7 @@ namespace DravaVelService
                 }
                 int status = 200;
                 XElement answer;
-                lock (tokens)
+                lock (_tokens)
                 {
                     answer = Answer(context.Request.Url.AbsolutePath.TrimEnd('/'), context.Request.QueryString, form, ref status);
                 }
@@ -90,17 +96,21 @@ namespace DravaVelService
             }
         }
 
-        XElement Answer(string path, NameValueCollection query, NameValueCollection form, ref int status)
+        private XElement Answer(string path, NameValueCollection query, NameValueCollection form, ref int status)
         {
             if (path.EndsWith("/signin"))
             {
                 User user = Users.FirstOrDefault(u => u.Name == form["username"]);
                 if (user == null)
+                {
                     return Error("USS-0103", "No such account");
+                }
                 if (user.Password != form["password"])
+                {
                     return Error("USS-0101", "Wrong password");
+                }
                 string token = Guid.NewGuid().ToString("N");
-                tokens[token] = user;
+                _tokens[token] = user;
                 return new XElement("TicketInfos", new XElement("TicketInfo",
                     new XElement("Realm", form["realm"]), new XElement("Name", "lpsust"), new XElement("Value", token),
                     new XElement("TTL", "86400"), new XElement("verfied", 1)));
@@ -109,13 +119,17 @@ namespace DravaVelService
             {
                 string token = path.EndsWith("/get") ? query["lpsust"] : form["lpsust"];
                 if (string.IsNullOrEmpty(token))
+                {
                     return Error("USS-0542", "Token not offered");
+                }
                 User user;
-                if (!tokens.TryGetValue(token, out user))
+                if (!_tokens.TryGetValue(token, out user))
+                {
                     return Error("USS-0540", "Token is invalid");
+                }
                 if (path.EndsWith("/clientlogout"))
                 {
-                    tokens.Remove(token);
+                    _tokens.Remove(token);
                     return null;
                 }
                 return new XElement("userkeyinfo", new XElement("oneuser",
@@ -127,15 +141,15 @@ namespace DravaVelService
             return null;
         }
 
-        static XElement Error(string code, string message)
+        private static XElement Error(string code, string message)
         {
             return new XElement("Error", new XElement("Code", code), new XElement("TimeStamp", DateTime.UtcNow.ToString("o")), new XElement("Message", message));
         }
     }
 
-    class Program
+    internal class Program
     {
-        static void Main(string[] args)
+        private static void Main(string[] args)
         {
             SignInServer server = new SignInServer();
             server.Start(args.Length > 0 ? int.Parse(args[0]) : 0);

@@ -25,7 +25,7 @@ namespace UpdateServer
 {
     public class FileServer
     {
-        HttpListener listener;
+        private HttpListener _listener;
 
         public string Address { get; private set; }
         public string Folder { get; private set; }
@@ -41,24 +41,30 @@ namespace UpdateServer
                 probe.Stop();
             }
             Address = "http://127.0.0.1:" + port + "/";
-            listener = new HttpListener();
-            listener.Prefixes.Add(Address);
-            listener.Start();
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(Address);
+            _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
         public void Stop()
         {
-            listener.Close();
+            _listener.Close();
         }
 
-        void Serve()
+        private void Serve()
         {
             while (true)
             {
                 HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (Exception) { return; }
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
                 // Only the file name counts: ".../WRITEit/Update/Update.xml" is the folder's Update.xml.
                 string path = Path.Combine(Folder, Path.GetFileName(Uri.UnescapeDataString(context.Request.Url.AbsolutePath)));
                 try
@@ -118,9 +124,9 @@ namespace UpdateServer
         }
     }
 
-    class Program
+    internal class Program
     {
-        static void Main(string[] args)
+        private static void Main(string[] args)
         {
             string folder = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates");
             Directory.CreateDirectory(folder);
