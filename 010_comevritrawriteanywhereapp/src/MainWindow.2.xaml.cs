@@ -549,8 +549,8 @@ namespace com.evritra.writeanywhere.app
                     (mPenMenuWindow._penMenu.PenMode != default(PenMenu.PEN_MODE)
                     && mPenMenuWindow._penMenu.PenModeBeforeErase == PenMenu.PEN_MODE.INK)))
                 {
-                    initialInkColor = manager.Get<string>(SettingsKey.PenSettingsCurrentStyleColor);
-                    initialInkThickness = manager.Get<double>(SettingsKey.PenSettingsCurrentStrokeThickness);
+                    initialInkColor = manager.Get<string>(SettingsKey.Ink_Tool_Color);
+                    initialInkThickness = manager.Get<double>(SettingsKey.Ink_Tool_Thickness);
                 }
                 else
                 {

@@ -58,8 +58,6 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         PenMenu_EnableGesturesForCanvas,
         PenMenu_TemporaryInkThickness,
         PenSettingsCommandStrokeColor,
-        PenSettingsCurrentStrokeThickness,
-        PenSettingsCurrentStyleColor,
         PenSettingsDefaultStrokeThickness,
         PenSettingsDefaultStyleColor,
         PenSettingsIgnorePenButton,
