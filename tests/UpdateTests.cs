@@ -220,6 +220,7 @@ namespace WRITEit.Tests
             int progressEvents;
             Assert.Equal(ReturnType.UPDATE_DOWNLOAD_COMPLETED, Download(out progressEvents).LanguageUpdateResult);
             Assert.Equal(ReturnType.UPDATE_INSTALL_STARTED, UpdateManager.Instance.RunUpdate(this).LanguageUpdateResult);
+            Assert.Equal(UpdateState.NotStarted, UpdateManager.Instance.State);
             string installed = Path.Combine(LanguageUpdateManager.LanguageFolder, "de_DE.res");
             Assert.False(File.Exists(installed));
 

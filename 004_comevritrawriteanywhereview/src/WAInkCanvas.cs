@@ -248,6 +248,13 @@ namespace com.evritra.writeanywhere.view
             }
         }
 
+        /// <summary>Ends the stroke of a pen or finger that the window lost before it was lifted.</summary>
+        public void PointerLost(int id)
+        {
+            Abandon(id);
+            m_touches.Remove(id);
+        }
+
         // Mouse events that WPF raises for a pen or a finger carry its stylus device and are left out.
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {

@@ -31,6 +31,7 @@ namespace com.evritra.writeanywhere.app
         private const int WM_POINTERUPDATE = 0x0245;
         private const int WM_POINTERDOWN = 0x0246;
         private const int WM_POINTERUP = 0x0247;
+        private const int WM_POINTERCAPTURECHANGED = 0x024C;
         private const int WM_POWERBROADCAST = 0x0218;
         private const int PBT_POWERSETTINGCHANGE = 0x8013;
         private const int WM_DRAWCLIPBOARD = 0x0308;
@@ -566,6 +567,14 @@ namespace com.evritra.writeanywhere.app
                 case WM_POINTERUP:
                     handled = mInitialized && OnPointer(msg, (uint)(wParam.ToInt64() & 0xFFFF));
                     break;
+                case WM_POINTERCAPTURECHANGED:
+                    // A contact whose lift goes to another window: its stroke ends where it was.
+                    uint lostPointerId = (uint)(wParam.ToInt64() & 0xFFFF);
+                    if (lostPointerId == m_writingPointerId)
+                        m_writingPointerId = uint.MaxValue;
+                    if (m_inkCanvas != null)
+                        m_inkCanvas.PointerLost((int)lostPointerId);
+                    break;
                 case WM_INPUT:
                     bool inRange, tipDown;
                     int contacts;
@@ -579,7 +588,8 @@ namespace com.evritra.writeanywhere.app
         /// <summary>
         /// Pen and finger contacts come as pointer messages (WPF's tablet support is off): the canvas
         /// takes each one with its source, eraser end and barrel button. The first contact going down
-        /// picks the field under it, and its writing stretches the edit bubble. The mouse, hovering,
+        /// picks the field under it and tells MouseTouchHelper whether a finger taps, and its writing
+        /// stretches the edit bubble. The mouse, hovering,
         /// and contacts that go down while the canvas is not shown go on as mouse input.
         /// </summary>
         private bool OnPointer(int msg, uint pointerId)
@@ -598,6 +608,7 @@ namespace com.evritra.writeanywhere.app
             if (action == MotionEvent.ActionType.Down && m_writingPointerId == uint.MaxValue)
             {
                 m_writingPointerId = pointerId;
+                MouseTouchHelper.PointerWentDown(!pen);
                 TouchDownActiveWriteableIndicatorEnablement(point);
             }
             if (pointerId == m_writingPointerId)

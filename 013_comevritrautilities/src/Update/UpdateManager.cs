@@ -15,7 +15,7 @@ namespace com.evritra.utilities.Update
     /// for newer language packs; downloads and installs what was approved. Events carry the source
     /// that started the check, so each subscriber can tell its own.
     /// States: NotStarted, CheckingForUpdate, then CheckUpdateComplete (an update was found) or
-    /// CheckUpdateFailed, Downloading, Completed or Failed, Running (installation started).
+    /// CheckUpdateFailed, Downloading, Completed or Failed, Running (the application's installer started).
     /// ResetState and Cleanup return to NotStarted.
     /// </summary>
     public class UpdateManager
@@ -198,6 +198,13 @@ namespace com.evritra.utilities.Update
                     State = updater.State = UpdateState.Running;
                     updater.Result = updater.Run();
                 }
+            }
+            // A language pack is only set aside for the next start: unless the application's
+            // installer runs, the updates are idle again.
+            if (LanguageUpdateManager.Instance.State == UpdateState.Running)
+            {
+                LanguageUpdateManager.Instance.State = UpdateState.NotStarted;
+                State = AutoUpdateManager.Instance.State == UpdateState.Running ? UpdateState.Running : UpdateState.NotStarted;
             }
             return Results;
         }
