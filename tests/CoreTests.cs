@@ -26,7 +26,7 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void TargetWindowTellsTheApplicationFromClassTitleAndProgram()
+        public void TargetWindowTellsTheApplicationAndWhetherWRITEitWritesOverIt()
         {
             TargetWindow facebook = Target("Chrome_WidgetWin_1", "Facebook - Google Chrome", "chrome.exe");
             Assert.True(facebook.IsBrowser && facebook.IsChromeBrowser && facebook.IsFacebookPage);
@@ -37,16 +37,13 @@ namespace WRITEit.Tests
             Assert.False(mail.IsBrowser || mail.IsMetroApp);
 
             Assert.True(Target("WordPadClass", "Document - WordPad", "wordpad.exe").IsWordpad);
-            Assert.True(Target("Notepad", "Untitled - Notepad", "notepad.exe").IsNotepad);
+            TargetWindow notepad = Target("Notepad", "Untitled - Notepad", "notepad.exe");
+            Assert.True(notepad.IsNotepad && notepad.IsSupported);
             Assert.True(Target("OpusApp", "Document1 - Word", "WINWORD.EXE").IsOfficeTextbox);
             Assert.True(Target("ApplicationFrameWindow", "Weather", "ApplicationFrameHost.exe", "Microsoft.Msn.Weather.exe").IsWeatherApp);
             Assert.False(Target("MozillaWindowClass", "Facebook", "notes.exe").IsFacebookPage);
-        }
 
-        [Fact]
-        public void TargetWindowIsNotSupportedOverTheShellOrItself()
-        {
-            Assert.True(Target("Notepad", "Untitled - Notepad", "notepad.exe").IsSupported);
+            // Not over the shell or WRITEit itself.
             Assert.False(Target("Shell_TrayWnd", "", "explorer.exe").IsSupported);
             Assert.False(Target("Windows.UI.Core.CoreWindow", "Start", "StartMenuExperienceHost.exe").IsSupported);
             Assert.False(Target("Windows.UI.Core.CoreWindow", "Action center", "ShellExperienceHost.exe").IsSupported);

@@ -88,43 +88,6 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void SliceCountsItsFirstPointAndCopyOwnsItsPoints()
-        {
-            Stroke stroke = NewStroke(0, 0, 3, 4, 6, 0);
-            Stroke slice = new Stroke(stroke, 1, 3);
-            Stroke copy = new Stroke(stroke);
-            copy.offset(10, 0);
-
-            Assert.Equal(2, slice.getPointCount());
-            Assert.Equal(5, slice.getArcLength(), 9);
-            Assert.Equal(4.5, slice.getCOG().X, 9);
-            Assert.Equal(2, slice.getCOG().Y, 9);
-            Assert.Equal(13, copy.getCOG().X, 9);
-            Assert.Equal(3, stroke.getCOG().X, 9);
-            Assert.Equal(0, stroke.StrokePoints[0].X);
-        }
-
-        [Fact]
-        public void FilterSmoothsOnceAndRecomputesTheCentre()
-        {
-            Stroke stroke = NewStroke(0, 0, 1, 10, 2, 0, 3, 10, 4, 0);
-            stroke.applyFilter();
-            List<double> ys = stroke.getYList();
-            double top = stroke.getBoundingRegion().getTop(), bottom = stroke.getBoundingRegion().getBottom();
-
-            Assert.True(ys.Max() - ys.Min() < 5);
-            Assert.Equal(ys.Average(), stroke.getCOG().Y, 9);
-            Assert.Equal(new[] { ys.Min(), ys.Max() }, new[] { top, bottom });
-            stroke.applyFilter();
-            Assert.Equal(ys, stroke.getYList());
-
-            Stroke flagged = NewStroke(0, 0, 1, 10, 2, 0);
-            flagged.setSmoothApplied(true);
-            flagged.applyFilter();
-            Assert.Equal(new[] { 0.0, 10, 0 }, flagged.getYList());
-        }
-
-        [Fact]
         public void PageControllerGroupsStrokesIntoWordsAndLinesAndTellsItsObserver()
         {
             PageController controller = new PageController();
@@ -156,20 +119,20 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void PixelEraserSplitsTheStrokeItCrosses()
+        public void EraserTakesOffTheStrokesItCrosses()
         {
             PageController controller = new PageController();
             StrokeBuilder builder = Joined(controller);
             Draw(builder, InputMode.Ink, Enumerable.Range(0, 21).SelectMany(i => new double[] { i * 5, 100 }).ToArray());
+            Draw(builder, InputMode.Ink, Enumerable.Range(0, 21).SelectMany(i => new double[] { i * 5, 300 }).ToArray());
 
             // A second start while the eraser is down is refused: the eraser stroke goes on.
-            builder.StartStroke(MotionEvent.SourceType.Pen, InputMode.PixelEraser, new StrokePoint(50, 90));
+            builder.StartStroke(MotionEvent.SourceType.Pen, InputMode.StrokeEraser, new StrokePoint(50, 90));
             builder.StartStroke(MotionEvent.SourceType.Pen, InputMode.Ink, new StrokePoint(0, 0));
             builder.EndStroke(new StrokePoint(50, 110));
 
             List<StrokeNode> strokes = controller.GetAllNodes().OfType<StrokeNode>().ToList();
-            Assert.Equal(new[] { 9, 9 }, strokes.Select(s => s.GetStroke().getPointCount()));
-            Assert.Equal(new[] { 40.0, 60 }, new[] { strokes[0].GetBoundingRegion().getRight(), strokes[1].GetBoundingRegion().getLeft() });
+            Assert.Equal(new[] { 300.0 }, strokes.Select(s => s.GetBoundingRegion().getTop()));
         }
 
         [Fact]

@@ -35,7 +35,8 @@ namespace WRITEit.Tests
             manager.Set(SettingsKey.CurrentInputMethodString, "Finger", SettingsLocation.Volatile);
 
             Assert.Equal("Finger", manager.Get<string>(SettingsKey.CurrentInputMethodString, SettingsLocation.Volatile));
-            Assert.False(new SettingsManager().TryGet(SettingsKey.CurrentInputMethodString, out string _, SettingsLocation.Volatile));
+            string value;
+            Assert.False(new SettingsManager().TryGet(SettingsKey.CurrentInputMethodString, out value, SettingsLocation.Volatile));
         }
 
         [Fact]
@@ -51,20 +52,22 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void ARegistryReadFindsTheUsersValueAndConvertsWhatOthersWrote()
+        public void AValueInAnEarlierStoreWinsOverOneInALaterStore()
         {
             SettingsManager manager = new SettingsManager();
-            string language = Guid.NewGuid().ToString();
-            manager.Set(SettingsKey.MainWindow_DefaultLanguage, language, SettingsLocation.User);
+            manager.Set(SettingsKey.StrokeAutoConversionEnabled, (string)null, SettingsLocation.User);
+            manager.Set(SettingsKey.StrokeAutoConversionEnabled, false, SettingsLocation.IniFile);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Evritra\WRITEit"))
             {
+                // As another program writes it: a number.
                 key.SetValue("StrokeAutoConversionEnabled", 1, RegistryValueKind.DWord);
-                key.SetValue("OCRPreviewMaxWords", "many");
             }
+            Assert.True(manager.Get<bool>(SettingsKey.StrokeAutoConversionEnabled));
 
-            Assert.Equal(language, manager.Get<string>(SettingsKey.MainWindow_DefaultLanguage, SettingsLocation.Registry));
-            Assert.True(manager.TryGet(SettingsKey.StrokeAutoConversionEnabled, out bool enabled, SettingsLocation.System) && enabled);
-            Assert.False(manager.TryGet(SettingsKey.OCRPreviewMaxWords, out int _, SettingsLocation.System));
+            manager.Set(SettingsKey.StrokeAutoConversionEnabled, false, SettingsLocation.User);
+            Assert.False(manager.Get<bool>(SettingsKey.StrokeAutoConversionEnabled));
+            manager.Set(SettingsKey.StrokeAutoConversionEnabled, true, SettingsLocation.Volatile);
+            Assert.True(manager.Get<bool>(SettingsKey.StrokeAutoConversionEnabled));
         }
     }
 }

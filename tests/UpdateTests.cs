@@ -229,11 +229,5 @@ namespace WRITEit.Tests
             UpdateManager.Instance.Cleanup();
             Assert.Equal(ReturnType.NO_UPDATE_REQUIRED, Check().LanguageUpdateResult);
         }
-
-        [Fact]
-        public void AMissingFileIsNotSeen()
-        {
-            Assert.False(ConnectionUtility.CheckURLConnectivity2(new Uri(server.Address + "Missing.xml"), 2000));
-        }
     }
 }

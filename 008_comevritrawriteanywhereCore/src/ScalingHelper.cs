@@ -15,6 +15,7 @@ namespace com.evritra.writeanywhere.Core
 
         private ScalingHelper()
         {
+            ManualScalingFactor = 1f;
             RefreshFactors(Rect.Empty);
         }
 
@@ -23,8 +24,8 @@ namespace com.evritra.writeanywhere.Core
             return _instance ?? (_instance = new ScalingHelper());
         }
 
-        public double SystemXDPI { get; private set; } = DefaultDpi;
-        public double SystemYDPI { get; private set; } = DefaultDpi;
+        public double SystemXDPI { get; private set; }
+        public double SystemYDPI { get; private set; }
 
         /// <summary>Device pixels per WPF unit: 1.5 at 144 DPI.</summary>
         public double SystemWideDPIScaleFactor
@@ -33,7 +34,7 @@ namespace com.evritra.writeanywhere.Core
         }
 
         /// <summary>The user's correction (0.75 to 1.25) for positions in Metro apps; 1 unless set.</summary>
-        public float ManualScalingFactor { get; set; } = 1f;
+        public float ManualScalingFactor { get; set; }
 
         /// <summary>Device pixels to WPF units: 150 becomes 100 at 144 DPI.</summary>
         public double DPIValueConvert(double value)

@@ -176,7 +176,7 @@ namespace com.evritra.writeanywhere.Core
         private static bool IsTextField(AutomationElementWrapper element)
         {
             if (element == null || element.Element == null || !element.IsKeyboardFocusable
-                || !(element.GetCurrentPropertyValue(AutomationElement.IsEnabledProperty) is bool enabled && enabled))
+                || !true.Equals(element.GetCurrentPropertyValue(AutomationElement.IsEnabledProperty)))
             {
                 return false;
             }

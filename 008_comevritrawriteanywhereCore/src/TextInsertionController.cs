@@ -15,7 +15,12 @@ namespace com.evritra.writeanywhere.Core
         private readonly object _lock = new object();
         private Task _last = Task.FromResult(true);
 
-        public static TextInsertionController Instance { get; private set; } = new TextInsertionController();
+        private static TextInsertionController _instance = new TextInsertionController();
+
+        public static TextInsertionController Instance
+        {
+            get { return _instance; }
+        }
 
         private TextInsertionController()
         {

@@ -6,7 +6,12 @@ namespace com.evritra.writeanywhere.Core
     /// </summary>
     public sealed class WindowClassMgr
     {
-        public static WindowClassMgr Instance { get; private set; } = new WindowClassMgr();
+        private static WindowClassMgr _instance = new WindowClassMgr();
+
+        public static WindowClassMgr Instance
+        {
+            get { return _instance; }
+        }
 
         private WindowClassMgr()
         {

@@ -21,6 +21,6 @@ namespace com.evritra.writeanywhere.app
     /// <summary>A line made of text and links, in order.</summary>
     public class MultiCustomMessage : CustomMessageBase
     {
-        public List<CustomMessageBase> Parts { get; private set; } = new List<CustomMessageBase>();
+        public List<CustomMessageBase> Parts = new List<CustomMessageBase>();
     }
 }

@@ -21,7 +21,7 @@ namespace com.evritra.utilities
         private static StreamWriter _writer;
         private static DEBUG_LEVEL _level;
 
-        public static string LogFilePath { get; private set; } = Path.Combine(
+        public static readonly string LogFilePath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "Evritra", "Logs", System.Diagnostics.Process.GetCurrentProcess().ProcessName + ".log");
 

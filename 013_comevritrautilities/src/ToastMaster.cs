@@ -13,7 +13,12 @@ namespace com.evritra.utilities
     /// </summary>
     public class ToastMaster
     {
-        public static ToastMaster Instance { get; private set; } = new ToastMaster();
+        private static ToastMaster _instance = new ToastMaster();
+
+        public static ToastMaster Instance
+        {
+            get { return _instance; }
+        }
 
         public event Action<string, string> OnNotificationMessageClick;
         public event Func<bool> OnNotificationUserDismissal;

@@ -31,7 +31,12 @@ namespace com.evritra.writeanywhere.Settings
         private readonly string _iniFile = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evritra", "WRITEit", "WRITEit.ini");
 
-        public static SettingsManager Instance { get; private set; } = new SettingsManager();
+        private static SettingsManager _instance = new SettingsManager();
+
+        public static SettingsManager Instance
+        {
+            get { return _instance; }
+        }
 
         /// <summary>Raised by Reload and ForceReload, so that readers take the stored values again.</summary>
         public event Action ReloadSettings;

@@ -135,7 +135,7 @@ namespace System.Windows.Automation
         private static Stack<CacheRequest> _active;
         private readonly List<AutomationIdentifier> _items = new List<AutomationIdentifier>();
 
-        public TreeScope TreeScope { get; set; } = TreeScope.Element;
+        public TreeScope TreeScope { get; set; }
 
         internal static CacheRequest Current
         {
@@ -226,7 +226,7 @@ namespace System.Windows.Automation
             _cache = request == null ? null : request.Fetch(element);
         }
 
-        public static AutomationElement RootElement { get; private set; } = new AutomationElement(new Dictionary<AutomationIdentifier, object>
+        public static readonly AutomationElement RootElement = new AutomationElement(new Dictionary<AutomationIdentifier, object>
         {
             { NameProperty, "Desktop" },
             { ClassNameProperty, "#32769" },
@@ -450,11 +450,11 @@ namespace System.Windows.Automation
         private static readonly List<AutomationFocusChangedEventHandler> FocusHandlers = new List<AutomationFocusChangedEventHandler>();
         private static readonly List<AutomationPropertyChangedEventHandler> PropertyHandlers = new List<AutomationPropertyChangedEventHandler>();
 
-        /// <summary>Milliseconds a connection to a provider may take; 5 seconds unless set.</summary>
-        public static int ConnectionTimeout { get; set; } = 5000;
+        /// <summary>Milliseconds a connection to a provider may take.</summary>
+        public static int ConnectionTimeout { get; set; }
 
-        /// <summary>Milliseconds one call to a provider may take; 2 seconds unless set.</summary>
-        public static int TransactionTimeout { get; set; } = 2000;
+        /// <summary>Milliseconds one call to a provider may take.</summary>
+        public static int TransactionTimeout { get; set; }
 
         public static void AddAutomationFocusChangedEventHandler(AutomationFocusChangedEventHandler eventHandler)
         {

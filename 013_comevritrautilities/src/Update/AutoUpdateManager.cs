@@ -25,20 +25,25 @@ namespace com.evritra.utilities.Update
         private string _arguments;
         private string _package;
 
-        public static AutoUpdateManager Instance { get; private set; } = new AutoUpdateManager();
+        private static AutoUpdateManager _instance = new AutoUpdateManager();
+
+        public static AutoUpdateManager Instance
+        {
+            get { return _instance; }
+        }
 
         /// <summary>Start of the last check: in an earlier run as the program stored it (AutoUpdate_LastChecked), DateTime.MinValue before the first.</summary>
-        public DateTime AutoUpdateLastCheck { get; internal set; } = LastChecked();
+        public DateTime AutoUpdateLastCheck { get; internal set; }
 
-        private static DateTime LastChecked()
+        private AutoUpdateManager()
         {
             DateTime time;
             DateTime.TryParse(SettingsManager.Instance.Get<string>(SettingsKey.AutoUpdate_LastChecked, SettingsLocation.User), out time);
-            return time;
+            AutoUpdateLastCheck = time;
         }
 
         /// <summary>Hours between scheduled checks, from the "AutoUpdateIntervalHours" app setting.</summary>
-        public int AutoUpdateIntervalHours { get; private set; } = int.Parse(ConfigurationManager.AppSettings["AutoUpdateIntervalHours"] ?? "24");
+        public readonly int AutoUpdateIntervalHours = int.Parse(ConfigurationManager.AppSettings["AutoUpdateIntervalHours"] ?? "24");
 
         /// <summary>The running version and, once a check found one, the offered one: "1.0.0.0 to 1.1.0.0".</summary>
         public string VersionInfo

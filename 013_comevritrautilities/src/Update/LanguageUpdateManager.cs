@@ -25,7 +25,12 @@ namespace com.evritra.utilities.Update
         private List<LanguageUpdateDetail> _packs = new List<LanguageUpdateDetail>();
         private LanguageUpdateDetail _current;
 
-        public static LanguageUpdateManager Instance { get; private set; } = new LanguageUpdateManager();
+        private static LanguageUpdateManager _instance = new LanguageUpdateManager();
+
+        public static LanguageUpdateManager Instance
+        {
+            get { return _instance; }
+        }
 
         public string ConfiguredLanguage { get; set; }
         public string CurrentOSLanguage { get; set; }

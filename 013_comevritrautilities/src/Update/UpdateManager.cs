@@ -29,7 +29,12 @@ namespace com.evritra.utilities.Update
         private bool _withLanguages;
         private bool _checking;
 
-        public static UpdateManager Instance { get; private set; } = new UpdateManager();
+        private static UpdateManager _instance = new UpdateManager();
+
+        public static UpdateManager Instance
+        {
+            get { return _instance; }
+        }
 
         public event OnCheckCompleted CheckCompleted;
         public event OnDownloadProgressChanged DownloadProgressChanged;

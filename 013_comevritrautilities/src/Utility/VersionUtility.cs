@@ -9,7 +9,12 @@ namespace com.evritra.utilities.Utility
     /// </summary>
     public class VersionUtility
     {
-        public static VersionUtility Instance { get; private set; } = new VersionUtility();
+        private static VersionUtility _instance = new VersionUtility();
+
+        public static VersionUtility Instance
+        {
+            get { return _instance; }
+        }
 
         private readonly Version _version;
 

@@ -10,7 +10,12 @@ namespace com.evritra.utilities.writeit.metrics
     /// </summary>
     public class WRITEitMetricsManager
     {
-        public static WRITEitMetricsManager Instance { get; private set; } = new WRITEitMetricsManager();
+        private static WRITEitMetricsManager _instance = new WRITEitMetricsManager();
+
+        public static WRITEitMetricsManager Instance
+        {
+            get { return _instance; }
+        }
 
         /// <summary>True once the user has opted in; false before they answer and after they opt out.</summary>
         public bool IsEnabled
