@@ -589,8 +589,8 @@ namespace com.evritra.writeanywhere.app
         /// Pen and finger contacts come as pointer messages (WPF's tablet support is off): the canvas
         /// takes each one with its source, eraser end and barrel button. The first contact going down
         /// picks the field under it and tells MouseTouchHelper whether a finger taps, and its writing
-        /// stretches the edit bubble. The mouse, hovering,
-        /// and contacts that go down while the canvas is not shown go on as mouse input.
+        /// stretches the edit bubble. The mouse, hovering, and contacts that go down while the canvas
+        /// is not shown go on as mouse input.
         /// </summary>
         private bool OnPointer(int msg, uint pointerId)
         {
