@@ -6,7 +6,7 @@ namespace DevComponents.WPF.Controls
 
     /// <summary>
     /// Represents converter that either adds parameter to integer or double or does first parameter concatenation if the value is string.
-    /// The string concatenation is done only if value parameter has has method named like so: <c>public static string op_Add(string s1, object s2)</c>
+    /// The string concatenation is done only if value parameter has has method named like so: <c>public static string op_Addition(string s1, object s2)</c>
     /// </summary>
     public class AdditionConverter : ValueConverterBase<AdditionConverter>
     {
@@ -70,8 +70,8 @@ namespace DevComponents.WPF.Controls
             }
 
 
-            string addOperatorName = "op_Add";
-            // Any type with a public static op_Add (a user-defined + operator) is a fallback.
+            string addOperatorName = "op_Addition";
+            // Any type with a public static op_Addition (a user-defined + operator) is a fallback.
             var addOperator = valueType.GetMethod(addOperatorName, BindingFlags.Static | BindingFlags.Public);
             if (addOperator != null)
             {

@@ -27,10 +27,14 @@ namespace DevComponents.WPF.Controls
         protected override Size MeasureOverride(Size constraint)
         {
 
-            // The excess is measured only along the width, even in vertical orientation.
+            // The excess is measured along the panel's orientation.
             Size res = base.MeasureOverride(constraint);
+            bool horizontal = this.Orientation == System.Windows.Controls.Orientation.Horizontal;
             //size of ToolBar must be not less, than size of the items
-            double excess = constraint.Width - res.Width; //if size of ToolBar is less, than a their size
+            double excess = horizontal ? constraint.Width - res.Width : constraint.Height - res.Height; //if size of ToolBar is less, than a their size
+            // Cleared on every pass too, so one with an unbounded constraint keeps no stretching
+            // from an earlier pass.
+            this._StretchingElementMap = null;
             // Under an infinite constraint (unbounded) nothing stretches. An excess below 1 pixel
             // is ignored.
             if (!double.IsInfinity(excess) && excess >= 1)
@@ -45,15 +49,17 @@ namespace DevComponents.WPF.Controls
                         if (stretch > 0)
                         {
                             FrameworkElement element = (this.InternalChildren[i] as FrameworkElement);
-                            // Each child's growth is capped at its MaxWidth, so the desired size
-                            // only counts space that is really usable.
-                            if (element.DesiredSize.Width + stretch > element.MaxWidth)
+                            // Each child's growth is capped at its MaxWidth (MaxHeight when vertical),
+                            // so the desired size only counts space that is really usable.
+                            double length = horizontal ? element.DesiredSize.Width : element.DesiredSize.Height;
+                            double maxLength = horizontal ? element.MaxWidth : element.MaxHeight;
+                            if (length + stretch > maxLength)
                             {
-                                resStretch -= element.DesiredSize.Width + stretch - element.MaxWidth;
+                                resStretch -= length + stretch - maxLength;
                             }
                         }
                     }
-                    // In vertical orientation the width excess is added to the height.
+                    // In vertical orientation the excess is added to the height.
                     if (this.Orientation == System.Windows.Controls.Orientation.Horizontal)
                         res.Width += resStretch;
                     else

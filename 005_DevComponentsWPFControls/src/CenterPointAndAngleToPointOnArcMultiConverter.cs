@@ -11,8 +11,10 @@ namespace DevComponents.WPF.Controls
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Anything other than a Point in the first slot gives the origin.
-            if (values[0] == null || values[0].GetType() != typeof(Point))
+            // Anything other than a Point in the first slot, or other than a double in the others
+            // (a binding not yet resolved gives DependencyProperty.UnsetValue), gives the origin.
+            if (values[0] == null || values[0].GetType() != typeof(Point)
+                || !(values[1] is double) || (values.Length > 2 && !(values[2] is double)))
                 return new Point(0, 0);
             Point centerPoint = (Point)values[0];
 

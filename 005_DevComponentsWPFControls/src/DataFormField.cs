@@ -557,14 +557,14 @@ namespace DevComponents.WPF.Controls {
 		}
 
 		/// <summary>
-		/// Direction is 1 or -1. Going forward from an expanded field enters its first sub field.
-		/// Going back from a first sub field returns the parent, and going forward from a last sub
-		/// field climbs to the parent's next sibling, recursively.
+		/// Direction is 1 or -1. Going forward from an expanded field enters its first sub field,
+		/// unless enterSubFields is false. Going back from a first sub field returns the parent, and
+		/// going forward from a last sub field climbs to the parent's next sibling, recursively.
 		/// </summary>
-		private DataFormField GetAdjacentField (int direction) {
+		private DataFormField GetAdjacentField (int direction, bool enterSubFields = true) {
 
 			// if the field is expanded (has a first sub field), use that
-			if (direction > 0 && HasItems && IsExpanded)
+			if (enterSubFields && direction > 0 && HasItems && IsExpanded)
 				return ItemContainerGenerator.ContainerFromIndex (0) as DataFormField;
 
 			// A top-level field has no ParentField, so its siblings are the items of the form.
@@ -584,7 +584,7 @@ namespace DevComponents.WPF.Controls {
 
 			// moving forward from last subfield, move to next field of parent
 			if (ParentField != null)
-				return ParentField.GetAdjacentField (1);
+				return ParentField.GetAdjacentField (1, false);
 
 			return null;
 		}

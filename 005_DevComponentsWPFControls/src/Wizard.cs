@@ -144,10 +144,10 @@ namespace DevComponents.WPF.Controls
 		#region Dependency Properties
 
 		/// <summary>
-		/// Attached to template buttons. A change calls ApplyButtonState, so the value must be a
-		/// WizardButtonState.
+		/// Attached to template buttons. A change calls ApplyButtonState; a button where it was
+		/// never set, or where it was cleared, reads Auto.
 		/// </summary>
-		public static readonly DependencyProperty ButtonStateProperty = DependencyProperty.RegisterAttached("ButtonState", typeof(object), typeof(Wizard), new PropertyMetadata(null, (s, e) =>
+		public static readonly DependencyProperty ButtonStateProperty = DependencyProperty.RegisterAttached("ButtonState", typeof(WizardButtonState), typeof(Wizard), new PropertyMetadata(WizardButtonState.Auto, (s, e) =>
 		{
 			ApplyButtonState((Button)s, (WizardButtonState)e.NewValue);
 		}));

@@ -512,7 +512,7 @@ namespace com.evritra.writeanywhere.view.graphic
                     false);
 
                 geometryContext.PolyBezierTo(
-                    m_renderingLiveStrokePoints,
+                    m_renderingLiveStrokePoints.GetRange(1, m_renderingLiveStrokePoints.Count - 1),
                     true,
                     true);
             }
