@@ -79,6 +79,8 @@ namespace WRITEit.Tests
         [Fact]
         public void ANewerNotificationIsDownloadedAndReadInTheUsersLanguageOrEnglish()
         {
+            // A day-first culture reads the kept time of 1 May as it was written.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-GB");
             File.SetLastWriteTimeUtc(file, new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc));
             Assert.True((bool)Call("CheckAndDownloadNotification"));
             Assert.False((bool)Call("CheckAndDownloadNotification"));

@@ -591,9 +591,9 @@ namespace com.evritra.writeanywhere.app
                 {
                     try
                     {
-                        // Parsed with the current culture. If that fails the value is MinValue and
-                        // the file is downloaded again.
-                        lastModifiedTime = Convert.ToDateTime(lastModifiedTimeString);
+                        // Parsed in the invariant form SetModificationDate writes. If that fails the
+                        // value is MinValue and the file is downloaded again.
+                        lastModifiedTime = DateTime.ParseExact(lastModifiedTimeString, "MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture);
                     }
                     catch
                     {
@@ -620,7 +620,12 @@ namespace com.evritra.writeanywhere.app
                 {
                     try
                     {
-                        lastCheckedTime = Convert.ToDateTime(lastCheckedTimeString);
+                        // A time stored before it was written in the invariant form was written in
+                        // the current culture's format, and is read in that one.
+                        if (!DateTime.TryParseExact(lastCheckedTimeString, "MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.None, out lastCheckedTime))
+                        {
+                            lastCheckedTime = Convert.ToDateTime(lastCheckedTimeString);
+                        }
                     }
                     catch
                     {
@@ -648,9 +653,8 @@ namespace com.evritra.writeanywhere.app
 
         private void SetNotificationCheckTime(DateTime notificationCheckTime)
         {
-            // Written in the current culture's format, which GetLastCheckTime reads back with
-            // Convert.ToDateTime. Both need the same culture.
-            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastCheckedTime, notificationCheckTime.ToString(), SettingsLocation.Common);
+            // Written in the same invariant form as the modification time, so any culture reads it.
+            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastCheckedTime, notificationCheckTime.ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture), SettingsLocation.Common);
         }
 
         private void SetReminder(bool reminderValue)
