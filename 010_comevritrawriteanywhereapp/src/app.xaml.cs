@@ -184,6 +184,8 @@ namespace com.evritra.writeanywhere.app
             if (OnShowNotification != null)
             {
                 MessageBoxResult result = OnShowNotification(header, messages);
+                // A notice that was left with None earlier no longer waits once this one is answered.
+                _enableReshow = false;
 
                 // Yes ends the reminder cycle, and so does Cancel on the last remaining attempt.
                 // With one attempt left, SetReminder(true) would drop the count to 0 anyway, so
