@@ -760,10 +760,10 @@ namespace com.evritra.writeanywhere.app
                     foreach (var x in Enum.GetValues(typeof(RecoLanguage)))
                     {
                         s = x.ToString();
-                        if (s != lang)
+                        // Default names no culture, so it is never a match.
+                        if (s != lang && (RecoLanguage)x != RecoLanguage.Default)
                         {
-                            // Enum names use underscores, but CultureInfo needs hyphens. A name
-                            // that is not a valid culture throws here and leaves this method.
+                            // Enum names use underscores, but CultureInfo needs hyphens.
                             s = s.Replace('_', '-'); // for culture info
                             ci = new CultureInfo(s);
                             if ((null != defaultCultureInfo)
