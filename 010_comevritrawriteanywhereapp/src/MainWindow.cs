@@ -455,10 +455,10 @@ namespace com.evritra.writeanywhere.app
             hasKey = SettingsManager.Instance.TryGet(SettingsKey.NormalFingerInkReady, out mTextConvertTimeoutNormalFinger, SettingsLocation.System);
             this.mTextConvertTimeoutNormalFinger = hasKey ? mTextConvertTimeoutNormalFinger : 3000;
 
-            hasKey = SettingsManager.Instance.TryGet(SettingsKey.NormalPenInkReady, out mTextConvertTimeoutShortPen, SettingsLocation.System);
+            hasKey = SettingsManager.Instance.TryGet(SettingsKey.ShortPenInkReady, out mTextConvertTimeoutShortPen, SettingsLocation.System);
             this.mTextConvertTimeoutShortPen = hasKey ? mTextConvertTimeoutShortPen : 600;
 
-            hasKey = SettingsManager.Instance.TryGet(SettingsKey.NormalPenInkReady, out mTextConvertTimeoutShortFinger, SettingsLocation.System);
+            hasKey = SettingsManager.Instance.TryGet(SettingsKey.ShortFingerInkReady, out mTextConvertTimeoutShortFinger, SettingsLocation.System);
             this.mTextConvertTimeoutShortFinger = hasKey ? mTextConvertTimeoutShortFinger : ts_touch_DEFAULT_delay_ms;
 
             hasKey = SettingsManager.Instance.TryGet(SettingsKey.SendKeyInputTimeDelay, out _sendKeyInputTimeDelay, SettingsLocation.System);

@@ -67,6 +67,8 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         ScalingExtension,
         SelectedUILanguage,
         SendKeyInputTimeDelay,
+        ShortFingerInkReady,
+        ShortPenInkReady,
         ShowFingerModeInSettings,
         StrokeAutoConversionEnabled,
         StrokeHoldDistanceSquaredThreshold,
