@@ -1142,8 +1142,7 @@ namespace com.evritra.writeanywhere.app
                 foreach (WriteableIndicator indicator in writeableCanvasIndicators)
                 {
                     // Indicators are compared by reference. If lastActiveWriteableIndicator is
-                    // null, all of them are removed and the list ends up holding one null entry,
-                    // which the lookup methods skip.
+                    // null, all of them are removed and the list is left empty.
                     if (indicator != lastActiveWriteableIndicator)
                     {
                         indicator.Destroy();
@@ -1151,7 +1150,8 @@ namespace com.evritra.writeanywhere.app
                 }
 
                 writeableCanvasIndicators.Clear();
-                writeableCanvasIndicators.Add(lastActiveWriteableIndicator);
+                if (lastActiveWriteableIndicator != null)
+                    writeableCanvasIndicators.Add(lastActiveWriteableIndicator);
             }
         }
 
