@@ -1184,12 +1184,21 @@ namespace com.evritra.writeanywhere.app
             string settingColor = SettingsManager.Instance.Get<string>(SettingsKey.WriteableIndicatorBrushColor, SettingsLocation.IniFile);
             Color myFieldColor;
 
-            // An empty or missing colour gives green. A string that ColorConverter cannot parse
-            // throws here inside the static constructor, so the type cannot be used at all.
+            // An empty, missing or unparsable colour gives green, as a thickness that cannot be
+            // read gives its default below.
             if (string.IsNullOrEmpty(settingColor))
                 myFieldColor = Colors.Green;
             else
-                myFieldColor = (Color)ColorConverter.ConvertFromString(settingColor);
+            {
+                try
+                {
+                    myFieldColor = (Color)ColorConverter.ConvertFromString(settingColor);
+                }
+                catch (Exception)
+                {
+                    myFieldColor = Colors.Green;
+                }
+            }
 
             // One colour feeds both the border and the fill. Visibility comes only from the
             // opacities set in State.
