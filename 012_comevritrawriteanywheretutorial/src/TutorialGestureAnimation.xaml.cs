@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using com.evritra.utilities.Resources.Strings;
 using System.IO;
 using System.Diagnostics;
+using System.Reflection;
 
 namespace com.evritra.writeanywhere.tutorial
 {
@@ -35,10 +36,10 @@ namespace com.evritra.writeanywhere.tutorial
 
         private void TutorialGestureClick(object sender, RoutedEventArgs e)
         {
-            // The command line with quotes stripped is cut at its last backslash to find the
-            // program folder; for C:\App\t.exe that folder is C:\App, and without a backslash
-            // it is the current folder.
-            string adPath = Environment.CommandLine;
+            // The program's own path with quotes stripped is cut at its last backslash to find
+            // the program folder; for C:\App\t.exe that folder is C:\App, and without a
+            // backslash it is the current folder.
+            string adPath = Assembly.GetExecutingAssembly().Location;
             adPath = adPath.Replace("\"", "");
             if (!String.IsNullOrEmpty(adPath))
             {
