@@ -531,6 +531,7 @@ namespace com.evritra.writeanywhere.app
         /// <param name="saveIfBlankCanvas">boolean parameter to trigger save for onion skin when the canvas has nothing on it</param>
         private void Save_OnionSkin(bool saveToClipboard, bool saveInBackground = true, bool userClickedSave = false, bool saveIfBlankCanvas = false)
         {
+            bool isPenWindowVisible = false;
             try
             {
                 if (m_pageController != null)
@@ -551,11 +552,11 @@ namespace com.evritra.writeanywhere.app
                         }
 
                         //hide the pen menu window before saving the image..
-                        bool isPenWindowVisible = (this.mPenMenuWindow != null) ? this.mPenMenuWindow.IsVisible : false;
+                        isPenWindowVisible = (this.mPenMenuWindow != null) ? this.mPenMenuWindow.IsVisible : false;
                         HidePenMenuWindow(false);
 
-                        //save it
-                        mOnionSkinWindow.SaveScreen(
+                        //save it; null means the capture or the save failed, and then no notice says it was done
+                        string savedFileName = mOnionSkinWindow.SaveScreen(
                             saveToClipboard ? String.Empty : null,
                             saveToClipboard,
                             saveInBackground);
@@ -563,24 +564,18 @@ namespace com.evritra.writeanywhere.app
                         // Notify user when new image is added to save folder.
                         string newFileFullName = OnionSkinWindow.GetSaveLocationFromSettings();
 
-                        if ((!saveToClipboard) && (!string.IsNullOrWhiteSpace(newFileFullName)))
+                        if ((!saveToClipboard) && (savedFileName != null) && (!string.IsNullOrWhiteSpace(newFileFullName)))
                         {
                             string message = Resource.SaveNotificationSavedTo + newFileFullName;
                             string title = Resource.WRITEit;
                             ToastMaster.Instance.Show(2000, title, "SaveNotificationSavedTo", message, newFileFullName);
                         }
-                        else if (saveToClipboard)
+                        else if (saveToClipboard && (savedFileName != null))
                         {
                             string message = Resource.OnionSkinCopiedToClipBoardMessage;
                             string title = Resource.WRITEit;
 
                             ToastMaster.Instance.Show(2000, title, "OnionSkinCopiedToClipBoardMessage", message, null);
-                        }
-
-                        //show the pen menu window again and update its position
-                        if (isPenWindowVisible)
-                        {
-                            ShowPenMenuWindow(false);
                         }
                     }
                     else if (m_pageController.IsPageEmpty())
@@ -599,7 +594,18 @@ namespace com.evritra.writeanywhere.app
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DesktopLogger.WriteLine("Save_OnionSkin Exception", ex);
+            }
+            finally
+            {
+                //show the pen menu window again and update its position
+                if (isPenWindowVisible)
+                {
+                    ShowPenMenuWindow(false);
+                }
+            }
         }
 
         // Extracts Excerpt from full file path.
