@@ -50,7 +50,10 @@ namespace com.evritra.writeanywhere.lockscreen
                     ignoreMouseInput = false;
                 }
             }
-            catch { }
+            catch
+            {
+                ignoreMouseInput = false;
+            }
         }
 
         public int MaxNumberOfSaves
