@@ -377,6 +377,9 @@ namespace com.evritra.writeanywhere.lockscreen
 
         private void Save_OnionSkin_Click(object sender, RoutedEventArgs e)
         {
+            // The pen menu is hidden during capture so it is not in the saved full-screen image,
+            // then restored, also when the save fails.
+            bool restorePenMenu = false;
             try
             {
                 if (mOnionSkinWindow != null)
@@ -385,25 +388,18 @@ namespace com.evritra.writeanywhere.lockscreen
                     // since auto-save paths reach this method without the button.
                     if (saveLocationIsLocal && 0 < maxNumberOfSaves)
                     {
-                        // The pen menu is hidden during capture so it is not in the saved
-                        // full-screen image, then restored.
-                        bool restorePenMenu = false;
                         if(mPenMenuWindow != null && mPenMenuWindow.IsVisible)
                         {
                             restorePenMenu = true;
                             HidePenMenuWindow();
                         }
 
-                        mOnionSkinWindow.SaveFullScreen(null, false, false);
-
-                        needToSaveCanvas = false;
-                        // Counts down only after SaveFullScreen returns; an exception skips both
-                        // the decrement and the dirty-flag reset.
-                        maxNumberOfSaves--;
-
-                        if (restorePenMenu)
+                        // SaveFullScreen gives null when the capture or the save failed; that, like an
+                        // exception, skips both the decrement and the dirty-flag reset.
+                        if (mOnionSkinWindow.SaveFullScreen(null, false, false) != null)
                         {
-                            ShowPenMenuOnShowOnionSkin();
+                            needToSaveCanvas = false;
+                            maxNumberOfSaves--;
                         }
                     }
 
@@ -417,14 +413,22 @@ namespace com.evritra.writeanywhere.lockscreen
             {
                 DesktopLogger.WriteLine("Fullscreen Save exception? : ", exp);
             }
+            finally
+            {
+                if (restorePenMenu)
+                {
+                    ShowPenMenuOnShowOnionSkin();
+                }
+            }
         }
 
         private void NewCanvas_OnionSkin_Click(object sender, RoutedEventArgs e)
         {
-            // Saves first, if allowed, so the ink is kept before the strokes are cleared.
+            // Saves first, if allowed, so the ink is kept before the strokes are cleared. A save
+            // that was allowed but failed leaves the canvas dirty, and its strokes are kept.
             Save_OnionSkin_Click(sender, e);    // Auto-save before clearing canvas
 
-            if (Canvas != null)
+            if (Canvas != null && !(needToSaveCanvas && saveLocationIsLocal && 0 < maxNumberOfSaves))
             {
                 Canvas.Strokes.Clear();
 
