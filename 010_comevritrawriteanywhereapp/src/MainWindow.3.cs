@@ -761,8 +761,6 @@ namespace com.evritra.writeanywhere.app
             {
                 adjustedYCoordinate = applicationWindowTop + height;
             }
-            // We don't want to set the adjustedPenMenuYCoordinate smaller than the yCoordinate that came into this method
-            adjustedYCoordinate = Math.Max(yCoordinate, adjustedYCoordinate);
 
             return adjustedYCoordinate;
         }

@@ -672,8 +672,7 @@ namespace com.evritra.writeanywhere.lockscreen
         /// <summary>
         /// Pulls the menu up if its bottom passes the primary screen height measured from the
         /// work-area top. If that puts it above the top, it moves below the onion skin (at least
-        /// 40). The final Math.Max means the result is never higher than the requested y, so the
-        /// upward correction never takes effect.
+        /// 40).
         /// </summary>
         private double AdjustPenMenuTopForApplicationWindow(double yCoordinate)
         {
@@ -701,8 +700,6 @@ namespace com.evritra.writeanywhere.lockscreen
             {
                 newYCoordinate = topOfDisplay + onionSkinWindowsHeight;
             }
-
-            newYCoordinate = Math.Max(yCoordinate, newYCoordinate);
 
             return newYCoordinate;
         }
