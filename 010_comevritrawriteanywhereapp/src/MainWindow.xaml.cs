@@ -708,10 +708,9 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         private void EngageOnboardingSequence(Action<Window> launchMethod)
         {
-            OnBoardingManager.Begin();
-
             if ((m_inkCanvas != null) && (mOnionSkinWindow != null))
             {
+                OnBoardingManager.Begin();
                 try
                 {
                     SetStartRestorOnionSkinState();
