@@ -346,7 +346,7 @@ namespace com.evritra.writeanywhere.app
                         {
                             if (isCurrentWordDoubledQuote)
                             {
-                                if (_doubleSinglesList.FindIndex(x => x == i) <= 0)
+                                if (_doubleSinglesList.FindIndex(x => x == i) < 0)
                                 {
                                     _doubleSinglesList.Add(i);
                                 }
