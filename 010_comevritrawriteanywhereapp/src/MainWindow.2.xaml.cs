@@ -185,10 +185,10 @@ namespace com.evritra.writeanywhere.app
             contextMenuStrip.Items.Add(Menu_Item_AppUpdates);
             contextMenuStrip.Items.Add(Menu_Separator);
 
-            System.Windows.Forms.ToolStripMenuItem Menu_Item_Sugg = new System.Windows.Forms.ToolStripMenuItem();
-            Menu_Item_Sugg.Text = Resource.Menu_Feedback;
-            Menu_Item_Sugg.Click += Menu_Feedback_Click;
-            contextMenuStrip.Items.Add(Menu_Item_Sugg);
+            Menu_Item_Feedback = new System.Windows.Forms.ToolStripMenuItem();
+            Menu_Item_Feedback.Text = Resource.Menu_Feedback;
+            Menu_Item_Feedback.Click += Menu_Feedback_Click;
+            contextMenuStrip.Items.Add(Menu_Item_Feedback);
             contextMenuStrip.Items.Add(Menu_Separator);
 
             Menu_Item_About = new System.Windows.Forms.ToolStripMenuItem();
