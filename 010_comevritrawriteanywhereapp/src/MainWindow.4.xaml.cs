@@ -348,9 +348,12 @@ namespace com.evritra.writeanywhere.app
                         {
                             _targetWindow = new TargetWindow(activeWin, this.m_hWnd);
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            // No matter what, a target window is either currently intercepting or it isn't
+                            // No matter what, a target window is either currently intercepting or it isn't;
+                            // the previous window's target is dropped, so this one counts as no target window
+                            DesktopLogger.WriteLine("Rebuild Rects, target window: ", ex);
+                            _targetWindow = null;
                         }
 
                         bool isCurrentlyIntercepting = true;
