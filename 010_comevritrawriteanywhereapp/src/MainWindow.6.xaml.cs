@@ -97,8 +97,9 @@ namespace com.evritra.writeanywhere.app
                     catch (Exception ex)
                     {
                         // Other exceptions leave retry true, so the loop ends here. selectedPath
-                        // may still hold the chosen folder and then gets saved even though the
-                        // probe write failed.
+                        // is cleared, as on denial, so the folder that failed the probe write is
+                        // not saved.
+                        selectedPath = "";
                         DesktopLogger.WriteLine(" UnhandledException trying to change the save location for OnionSkin ", ex);
                     }
                 } while (!retry);
