@@ -42,7 +42,7 @@ namespace com.evritra.writeanywhere.app
         /// Rebuilds the settings window after a restore, keeping its position, owner and onboarding
         /// state. If a culture was configured before the restore, the OCR language is cleared and a
         /// restart is requested in the finally block. Any exception during the rebuild is
-        /// swallowed.
+        /// logged.
         /// </summary>
         private void SettingsRestored(object sender, RoutedEventArgs e)
         {
@@ -92,8 +92,9 @@ namespace com.evritra.writeanywhere.app
 
                 ChangeStyleForInputMode(TouchMode.FINGER);
             }
-            catch
+            catch (Exception ex)
             {
+                DesktopLogger.WriteLine("SettingsRestored Exception", ex);
             }
             finally
             {
