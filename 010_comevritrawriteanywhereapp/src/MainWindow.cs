@@ -42,7 +42,7 @@ namespace com.evritra.writeanywhere.app
         /// Rebuilds the settings window after a restore, keeping its position, owner and onboarding
         /// state. If a culture was configured before the restore, the OCR language is cleared and a
         /// restart is requested in the finally block. Any exception during the rebuild is
-        /// swallowed.
+        /// logged.
         /// </summary>
         private void SettingsRestored(object sender, RoutedEventArgs e)
         {
@@ -92,8 +92,9 @@ namespace com.evritra.writeanywhere.app
 
                 ChangeStyleForInputMode(TouchMode.FINGER);
             }
-            catch
+            catch (Exception ex)
             {
+                DesktopLogger.WriteLine("SettingsRestored Exception", ex);
             }
             finally
             {
@@ -455,10 +456,10 @@ namespace com.evritra.writeanywhere.app
             hasKey = SettingsManager.Instance.TryGet(SettingsKey.NormalFingerInkReady, out mTextConvertTimeoutNormalFinger, SettingsLocation.System);
             this.mTextConvertTimeoutNormalFinger = hasKey ? mTextConvertTimeoutNormalFinger : 3000;
 
-            hasKey = SettingsManager.Instance.TryGet(SettingsKey.NormalPenInkReady, out mTextConvertTimeoutShortPen, SettingsLocation.System);
+            hasKey = SettingsManager.Instance.TryGet(SettingsKey.ShortPenInkReady, out mTextConvertTimeoutShortPen, SettingsLocation.System);
             this.mTextConvertTimeoutShortPen = hasKey ? mTextConvertTimeoutShortPen : 600;
 
-            hasKey = SettingsManager.Instance.TryGet(SettingsKey.NormalPenInkReady, out mTextConvertTimeoutShortFinger, SettingsLocation.System);
+            hasKey = SettingsManager.Instance.TryGet(SettingsKey.ShortFingerInkReady, out mTextConvertTimeoutShortFinger, SettingsLocation.System);
             this.mTextConvertTimeoutShortFinger = hasKey ? mTextConvertTimeoutShortFinger : ts_touch_DEFAULT_delay_ms;
 
             hasKey = SettingsManager.Instance.TryGet(SettingsKey.SendKeyInputTimeDelay, out _sendKeyInputTimeDelay, SettingsLocation.System);

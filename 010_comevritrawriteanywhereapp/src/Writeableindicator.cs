@@ -1142,8 +1142,7 @@ namespace com.evritra.writeanywhere.app
                 foreach (WriteableIndicator indicator in writeableCanvasIndicators)
                 {
                     // Indicators are compared by reference. If lastActiveWriteableIndicator is
-                    // null, all of them are removed and the list ends up holding one null entry,
-                    // which the lookup methods skip.
+                    // null, all of them are removed and the list is left empty.
                     if (indicator != lastActiveWriteableIndicator)
                     {
                         indicator.Destroy();
@@ -1151,7 +1150,8 @@ namespace com.evritra.writeanywhere.app
                 }
 
                 writeableCanvasIndicators.Clear();
-                writeableCanvasIndicators.Add(lastActiveWriteableIndicator);
+                if (lastActiveWriteableIndicator != null)
+                    writeableCanvasIndicators.Add(lastActiveWriteableIndicator);
             }
         }
 
@@ -1184,12 +1184,21 @@ namespace com.evritra.writeanywhere.app
             string settingColor = SettingsManager.Instance.Get<string>(SettingsKey.WriteableIndicatorBrushColor, SettingsLocation.IniFile);
             Color myFieldColor;
 
-            // An empty or missing colour gives green. A string that ColorConverter cannot parse
-            // throws here inside the static constructor, so the type cannot be used at all.
+            // An empty, missing or unparsable colour gives green, as a thickness that cannot be
+            // read gives its default below.
             if (string.IsNullOrEmpty(settingColor))
                 myFieldColor = Colors.Green;
             else
-                myFieldColor = (Color)ColorConverter.ConvertFromString(settingColor);
+            {
+                try
+                {
+                    myFieldColor = (Color)ColorConverter.ConvertFromString(settingColor);
+                }
+                catch (Exception)
+                {
+                    myFieldColor = Colors.Green;
+                }
+            }
 
             // One colour feeds both the border and the fill. Visibility comes only from the
             // opacities set in State.
