@@ -98,6 +98,8 @@ namespace WRITEit.Tests
             Draw(builder, InputMode.Ink, 12, 0, 20, 20);
             Draw(builder, InputMode.Ink, 100, 0, 110, 20);
             Draw(builder, InputMode.Ink, 0, 100, 10, 120);
+            // A second end of the last stroke collects nothing.
+            builder.EndStroke(new StrokePoint(10, 120));
 
             NodeLayout layout = (NodeLayout)controller.GetCurrentPage().GetNodeList()[0];
             Assert.Equal(new[] { 2, 1 }, layout.GetLines().Select(l => l.getWords().Count));

@@ -110,10 +110,9 @@ namespace com.evritra.rallazo.pil.model
          * The collected stroke is handed to the listeners for its input mode, and the building state is set to false.
          */
         public void EndStroke(StrokePoint sp) {
-            // Adds nothing when not building. The m_stroke check below passes for any previously
-            // built stroke, so a repeated EndStroke re-emits the last stroke.
+            // Adds nothing when not building, and a repeated EndStroke collects nothing again.
             AddStrokePoint(sp);  //add the last point
-            if (m_stroke != null) {
+            if (m_isBuilding) {
 
                 if ( Settings.GetInstance().StrokeApplyFilterFlag )
                 {
