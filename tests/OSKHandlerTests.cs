@@ -83,6 +83,12 @@ namespace WRITEit.Tests
                 OnUiThread(Handler.DisableOSKIfRunning);
             }
             Assert.Equal(2, Entries(1072));
+
+            // A stop within the 800 ms of a delayed start cancels that start.
+            OnUiThread(Handler.EnableOSKIfStopped);
+            OnUiThread(Handler.DisableOSKIfRunning);
+            Thread.Sleep(2000);
+            Assert.Equal(1, Entries(1077));
         }
     }
 }

@@ -184,10 +184,11 @@ namespace com.evritra.writeanywhere.Core
         
         /// <summary>
         /// The running DisableOSKTimer acts as a debounce, so repeated calls within 800 ms send
-        /// only one stop request.
+        /// only one stop request. A delayed enable that has not run yet is cancelled.
         /// </summary>
         public void DisableOSKIfRunning()
         {
+            TimerManager.StopTimer(this.EnableOSKTimer);
             if (null != this.DisableOSKTimer && !this.DisableOSKTimer.IsEnabled)
             {
                 this.DisableOSKNowIfRunning();
