@@ -340,10 +340,9 @@ namespace com.evritra.writeanywhere.Core
         private void UpdateCachedElement()
         {
             // Replaces _element with the refreshed copy. If the refresh fails, GetUpdatedCache
-            // returns null, _element stays null from then on, and every later call on this wrapper
-            // takes its fallback path.
+            // returns null and _element is kept, so later calls on this wrapper still reach it.
             if (null != _element)
-                _element = GetUpdatedCache(_cacheRequest); // We are using GetUpdatedCache because GetCachedPropertyValue always retrieves Value of the default property from the Cache
+                _element = GetUpdatedCache(_cacheRequest) ?? _element; // We are using GetUpdatedCache because GetCachedPropertyValue always retrieves Value of the default property from the Cache
         }
 
         public AutomationElementCollection FindAll(TreeScope scope, Condition condition)
@@ -887,7 +886,7 @@ namespace com.evritra.writeanywhere.Core
 
                                 }
                                 else
-                                    allFields.RemoveAll(e => e.Current.Name.Contains(target.Name));
+                                    allFields.RemoveAll(e => e.Name.Contains(target.Name));
                             }
                         }
                     }
