@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using com.evritra.writeanywhere.dravavel;
 using com.evritra.writeanywhere.dravavel.DataSerialization;
@@ -56,6 +57,12 @@ namespace WRITEit.Tests
             Assert.Equal(1001, user.uid);
             Assert.Equal(token, user.token);
             Assert.Equal("ada@dravavel.test", user.emails[0].email);
+
+            // A second sign-in reads its answers without building another serializer assembly.
+            Func<int> built = () => AppDomain.CurrentDomain.GetAssemblies().Count(a => a.GetName().Name == "Microsoft.GeneratedCode");
+            int before = built();
+            UserInfo(DravaVelWebServicesDataRetriever.GetDravaVelToken(SignIn("ada", "lovelace"), out error), out error, out user);
+            Assert.Equal(before, built());
         }
 
         [Fact]

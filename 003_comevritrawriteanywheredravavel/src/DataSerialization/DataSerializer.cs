@@ -12,6 +12,12 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
     /// </summary>
     public class DataSerializer
     {
+        // One serializer for each answer's root, built once: each new serializer given a root
+        // builds an assembly of its own that is never unloaded.
+        private static readonly XmlSerializer TicketInfosSerializer = new XmlSerializer(typeof(TicketInfos), new XmlRootAttribute("TicketInfos"));
+        private static readonly XmlSerializer UserKeyInfoSerializer = new XmlSerializer(typeof(UserKeyInfo), new XmlRootAttribute("userkeyinfo"));
+        private static readonly XmlSerializer TicketInfoErrorSerializer = new XmlSerializer(typeof(TicketInfoError), new XmlRootAttribute("Error"));
+
         /// <summary>
         /// Throws when the XML is malformed or the root is not "TicketInfos". Callers depend on
         /// that throw to switch to error parsing. A well-formed answer with no TicketInfo children
@@ -21,9 +27,9 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         {
             TicketInfos userKeyInfo = new TicketInfos();
             string s = " BEGINNGINGGG ";
-            // The root name is given here rather than on the class, so it must stay "TicketInfos"
-            // to match the service answer.
-            XmlSerializer serializer = new XmlSerializer(typeof(TicketInfos), new XmlRootAttribute("TicketInfos"));
+            // The root name is given with the serializer rather than on the class, so it must stay
+            // "TicketInfos" to match the service answer.
+            XmlSerializer serializer = TicketInfosSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
                 using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
@@ -57,7 +63,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
             OneUser userKeyInfo = new OneUser();
             string s = " BEGINNGINGGG ";
             // Expects the root "userkeyinfo" and throws on any other root or on malformed XML.
-            XmlSerializer serializer = new XmlSerializer(typeof(UserKeyInfo), new XmlRootAttribute("userkeyinfo"));
+            XmlSerializer serializer = UserKeyInfoSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
                 using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
@@ -93,7 +99,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
             string s = " TicketInfoError BEGINNGINGGG ";
             // The root must be "Error". Any other root throws, which callers catch as an
             // unrecognised response.
-            XmlSerializer serializer = new XmlSerializer(typeof(TicketInfoError), new XmlRootAttribute("Error"));
+            XmlSerializer serializer = TicketInfoErrorSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
                 using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
