@@ -105,12 +105,12 @@ namespace com.evritra.writeanywhere.dravavel
                 {
                     userInfo.token = token;
 
-                    if (!string.IsNullOrEmpty(userInfo.lastname))
+                    if (!string.IsNullOrEmpty(userInfo.firstname))
                     {
                         returningString += userInfo.firstname;
                     }
 
-                    if (!string.IsNullOrEmpty(userInfo.firstname))
+                    if (!string.IsNullOrEmpty(userInfo.lastname))
                     {
                         if (!string.IsNullOrWhiteSpace(returningString))
                         {
