@@ -8,13 +8,13 @@ namespace WRITEit.Tests
     public class DisableOSKCommandTests
     {
         [Fact]
-        public void SetsTheKeyboardServiceStartTypeToDisabledAndExitsNormally()
+        public void SetsTheKeyboardServiceStartTypeToDisabledAndFailsOnTheStopMonoCannotMake()
         {
             string registry = MonoProcess.NewFolder();
             int exitCode = MonoProcess.Run("DisableOSKCommand.exe",
                 new Dictionary<string, string> { { "MONO_REGISTRY_PATH", registry } }, out string output);
 
-            Assert.Equal(0, exitCode);
+            Assert.Equal(1, exitCode);
             Assert.Equal("", output);
             string values = Path.Combine(registry, "LocalMachine", "system", "currentcontrolset", "services", "tabletinputservice", "values.xml");
             XElement start = XDocument.Load(values).Root.Element("value");

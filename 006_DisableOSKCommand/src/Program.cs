@@ -15,12 +15,13 @@ namespace DisableOSKCommand
             // disable OSK
             try
             {
-                // Any exception from disabling the keyboard is swallowed, so the tool always exits
-                // normally and reports nothing.
+                // A failure to disable the keyboard is told on the error output and in the exit code.
                 com.evritra.utilities.WindowsServiceManagement.OnScreenKeyboardManagement.DisableOSK();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.Error.WriteLine("Disabling the on-screen keyboard service failed: " + ex.Message);
+                Environment.ExitCode = 1;
             }
 
             return;
