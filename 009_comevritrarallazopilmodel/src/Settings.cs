@@ -109,35 +109,38 @@ namespace com.evritra.rallazo.pil.model
         /// </summary>
         public void SetCurrentPenSet(Windows.UI.Color color, double width, string customizedproperty = "Default")
         {
-            if (m_availablePens == null)
+            lock (this)
             {
-                m_availablePens = new List<Settings.Pens>();
-            }
-            Boolean Found = false;
-            if (0 < m_availablePens.Count)
-            {
-                foreach (Settings.Pens pairs in m_availablePens)
+                if (m_availablePens == null)
                 {
-                    // Widths are compared with exact double equality, so 2.0 and 2.0000001 count
-                    // as different pens and produce separate pairs.
-                    if ((pairs.pen.RGBcolor == color) && (pairs.pen.LineWidth == width) && (pairs.pen.CustomizedProperty == customizedproperty))
+                    m_availablePens = new List<Settings.Pens>();
+                }
+                Boolean Found = false;
+                if (0 < m_availablePens.Count)
+                {
+                    foreach (Settings.Pens pairs in m_availablePens)
                     {
-                        m_currentPen = pairs;
-                        Found = true;
-                        break;
+                        // Widths are compared with exact double equality, so 2.0 and 2.0000001 count
+                        // as different pens and produce separate pairs.
+                        if ((pairs.pen.RGBcolor == color) && (pairs.pen.LineWidth == width) && (pairs.pen.CustomizedProperty == customizedproperty))
+                        {
+                            m_currentPen = pairs;
+                            Found = true;
+                            break;
+                        }
                     }
                 }
-            }
-            // When there is no match, the new pair both becomes current and is stored, so a later
-            // call with the same values finds it instead of adding a duplicate.
-            if (!Found)
-            {
-                m_currentPen = new Settings.Pens()
+                // When there is no match, the new pair both becomes current and is stored, so a later
+                // call with the same values finds it instead of adding a duplicate.
+                if (!Found)
                 {
-                    pen = new Pen(color, width, customizedproperty, MotionEvent.SourceType.Pen),
-                    finger = new Pen(color, width, customizedproperty,MotionEvent.SourceType.Finger)
-                };
-                m_availablePens.Add(m_currentPen);
+                    m_currentPen = new Settings.Pens()
+                    {
+                        pen = new Pen(color, width, customizedproperty, MotionEvent.SourceType.Pen),
+                        finger = new Pen(color, width, customizedproperty,MotionEvent.SourceType.Finger)
+                    };
+                    m_availablePens.Add(m_currentPen);
+                }
             }
         }
 
@@ -240,53 +243,56 @@ namespace com.evritra.rallazo.pil.model
         /// </summary>
         public void AddPen(Pen pen, MotionEvent.SourceType source)
         {
-            if (pen != null) {
-                if (m_availablePens == null) {
-                    m_availablePens = new List<Settings.Pens>();
-                }
-                Boolean Found = false;
-                if (0 < m_availablePens.Count)
-                {
-                    if (MotionEvent.SourceType.Finger == source)
+            lock (this)
+            {
+                if (pen != null) {
+                    if (m_availablePens == null) {
+                        m_availablePens = new List<Settings.Pens>();
+                    }
+                    Boolean Found = false;
+                    if (0 < m_availablePens.Count)
                     {
-                        foreach (Settings.Pens pairs in m_availablePens)
+                        if (MotionEvent.SourceType.Finger == source)
                         {
-                            if ((pairs.finger.RGBcolor == pen.RGBcolor) && (pairs.finger.LineWidth == pen.LineWidth) && (pairs.finger.CustomizedProperty == pen.CustomizedProperty))
+                            foreach (Settings.Pens pairs in m_availablePens)
                             {
-                                Found = true;
-                                break;
+                                if ((pairs.finger.RGBcolor == pen.RGBcolor) && (pairs.finger.LineWidth == pen.LineWidth) && (pairs.finger.CustomizedProperty == pen.CustomizedProperty))
+                                {
+                                    Found = true;
+                                    break;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            foreach (Settings.Pens pairs in m_availablePens)
+                            {
+                                if ((pairs.pen.RGBcolor == pen.RGBcolor) && (pairs.pen.LineWidth == pen.LineWidth) && (pairs.pen.CustomizedProperty == pen.CustomizedProperty))
+                                {
+                                    Found = true;
+                                    break;
+                                }
                             }
                         }
                     }
-                    else
+                    if (!Found)
                     {
-                        foreach (Settings.Pens pairs in m_availablePens)
+                        if (MotionEvent.SourceType.Finger == source)
                         {
-                            if ((pairs.pen.RGBcolor == pen.RGBcolor) && (pairs.pen.LineWidth == pen.LineWidth) && (pairs.pen.CustomizedProperty == pen.CustomizedProperty))
+                            m_availablePens.Add(new Settings.Pens()
                             {
-                                Found = true;
-                                break;
-                            }
+                                pen = new Pen(pen.RGBcolor, pen.LineWidth, pen.CustomizedProperty, MotionEvent.SourceType.Pen),
+                                finger = pen
+                            });
                         }
-                    }
-                }
-                if (!Found)
-                {
-                    if (MotionEvent.SourceType.Finger == source)
-                    {
-                        m_availablePens.Add(new Settings.Pens()
+                        else
                         {
-                            pen = new Pen(pen.RGBcolor, pen.LineWidth, pen.CustomizedProperty, MotionEvent.SourceType.Pen),
-                            finger = pen
-                        });
-                    }
-                    else
-                    {
-                        m_availablePens.Add(new Settings.Pens()
-                        {
-                            pen = pen,
-                            finger = new Pen(pen.RGBcolor, pen.LineWidth, pen.CustomizedProperty, MotionEvent.SourceType.Finger)
-                        });
+                            m_availablePens.Add(new Settings.Pens()
+                            {
+                                pen = pen,
+                                finger = new Pen(pen.RGBcolor, pen.LineWidth, pen.CustomizedProperty, MotionEvent.SourceType.Finger)
+                            });
+                        }
                     }
                 }
             }
