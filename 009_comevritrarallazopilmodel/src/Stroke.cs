@@ -305,19 +305,17 @@ namespace com.evritra.rallazo.pil.model {
             mPressure.Add(sp.Pressure);
             m_PointCount++;
 
-            // The stored bounds are narrowed to float precision, while the X and Y lists keep full
-            // doubles.
             if ( sp.X > maxX)  {
-                maxX = (float)sp.X;
+                maxX = sp.X;
             }
             if ( sp.Y > maxY)  {
-                maxY = (float)sp.Y;
+                maxY = sp.Y;
             }
             if ( sp.X < minX)  {
-                minX = (float)sp.X;
+                minX = sp.X;
             }
             if ( sp.Y < minY)  {
-                minY = (float)sp.Y;
+                minY = sp.Y;
             }
             x_tot += sp.X;
             y_tot += sp.Y;
