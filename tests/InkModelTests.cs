@@ -85,6 +85,17 @@ namespace WRITEit.Tests
             Assert.Equal(10, stroke.getArcLength(), 9);
             Assert.Equal(3, stroke.getCOG().X, 9);
             Assert.Equal(4.0 / 3, stroke.getCOG().Y, 9);
+
+            // A slice counts its first point; a filtered stroke's centre is that of its filtered points.
+            Assert.Equal(4.5, new Stroke(stroke, 1, 3).getCOG().X, 9);
+            stroke.applyFilter();
+            Assert.Equal(stroke.getXList().Average(), stroke.getCOG().X, 9);
+
+            // A stroke marked as smoothed is not smoothed again.
+            Stroke smoothed = NewStroke(0, 0, 3, 4, 6, 0);
+            smoothed.setSmoothApplied(true);
+            smoothed.applyFilter();
+            Assert.Equal(new[] { 0.0, 4, 0 }, smoothed.getYList());
         }
 
         [Fact]
