@@ -42,6 +42,8 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         private string _notificationBaseUrl = "https://notifications.example/WRITEit/Notification/";
         private string _notificationFileName = "Notification.xml";
+        // The one form, read with the invariant culture, in which the kept news times are written and read.
+        private const string TimeFormat = "MM/dd/yyyy HH:mm:ss.fff";
         //hours
         private int _defaultSceduleIntervalHours = 168;
         /// <summary>
@@ -595,7 +597,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         // Parsed in the invariant form SetModificationDate writes. If that fails the
                         // value is MinValue and the file is downloaded again.
-                        lastModifiedTime = DateTime.ParseExact(lastModifiedTimeString, "MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture);
+                        lastModifiedTime = DateTime.ParseExact(lastModifiedTimeString, TimeFormat, CultureInfo.InvariantCulture);
                     }
                     catch
                     {
@@ -624,7 +626,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         // A time stored before it was written in the invariant form was written in
                         // the current culture's format, and is read in that one.
-                        if (!DateTime.TryParseExact(lastCheckedTimeString, "MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.None, out lastCheckedTime))
+                        if (!DateTime.TryParseExact(lastCheckedTimeString, TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastCheckedTime))
                         {
                             lastCheckedTime = Convert.ToDateTime(lastCheckedTimeString);
                         }
@@ -650,13 +652,13 @@ namespace com.evritra.writeanywhere.app
 
         private void SetModificationDate(DateTime modifiedTime)
         {
-            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastModifiedTime, modifiedTime.ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture), SettingsLocation.Common);
+            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastModifiedTime, modifiedTime.ToString(TimeFormat, CultureInfo.InvariantCulture), SettingsLocation.Common);
         }
 
         private void SetNotificationCheckTime(DateTime notificationCheckTime)
         {
             // Written in the same invariant form as the modification time, so any culture reads it.
-            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastCheckedTime, notificationCheckTime.ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture), SettingsLocation.Common);
+            SettingsManager.Instance.Set<string>(SettingsKey.NotificationLastCheckedTime, notificationCheckTime.ToString(TimeFormat, CultureInfo.InvariantCulture), SettingsLocation.Common);
         }
 
         private void SetReminder(bool reminderValue)
