@@ -73,8 +73,8 @@ namespace com.evritra.writeanywhere.view.graphic
 
         private void drawRectangle(double x, double y, double width, double height, Color color, WAInkCanvas canvas, String text = null)
         {
-            double xx = ConvertXToRelative(x, canvas);
-            double yy = ConvertYToRelative(y, canvas);
+            double left = ConvertXToRelative(x, canvas);
+            double top = ConvertYToRelative(y, canvas);
 
             // Negative sizes come from insetting small boxes; Rect does not accept a negative
             // width or height.
@@ -91,7 +91,7 @@ namespace com.evritra.writeanywhere.view.graphic
             Brush brush = new SolidColorBrush(color);
             brush.Opacity = 0.5;
             Pen p = new Pen(brush, 0.6);
-            Rect rect = new Rect(xx, yy, width, height);
+            Rect rect = new Rect(left, top, width, height);
             using (DrawingContext dc = visual.RenderOpen())
             {
                 dc.DrawRectangle(null, p, rect);
@@ -110,7 +110,7 @@ namespace com.evritra.writeanywhere.view.graphic
                     10,
                     brush);
                 // The label sits 12 above the bottom edge to fit the 10-point text inside the box.
-                Point point = new Point(xx + 1, yy + height - 12);
+                Point point = new Point(left + 1, top + height - 12);
                 using (DrawingContext dc = visual1.RenderOpen())
                 {
                     dc.DrawText(formattedText, point);
