@@ -100,7 +100,7 @@ namespace com.evritra.writeanywhere.view.graphic
 
             if (text != null)
             {
-                DrawingVisual visual1 = new DrawingVisual();
+                DrawingVisual textVisual = new DrawingVisual();
                 // Create formatted text.
                 FormattedText formattedText = new FormattedText(
                     text,
@@ -111,11 +111,11 @@ namespace com.evritra.writeanywhere.view.graphic
                     brush);
                 // The label sits 12 above the bottom edge to fit the 10-point text inside the box.
                 Point point = new Point(left + 1, top + height - 12);
-                using (DrawingContext dc = visual1.RenderOpen())
+                using (DrawingContext dc = textVisual.RenderOpen())
                 {
                     dc.DrawText(formattedText, point);
                 }
-                m_DrawingElementList.Add(visual1);
+                m_DrawingElementList.Add(textVisual);
             }
         }
     }
