@@ -23,7 +23,7 @@ namespace com.evritra.OCRPreviewControl
         private const double DEFAULTHEIGHT = 70d;
         private const double DEFAULTWIDTH = 300d;
         private const double DEFAULTGRIDHEADERROWHEIGHT = 25d;
-        private const double DRFAULTBUBBLEROWHEIGHT = 45d;
+        private const double DEFAULTBUBBLEROWHEIGHT = 45d;
         private const double DEFAULTGRIDROWHEIGHT = 45d;
         private const double DEFAULTGRIDROWWIDTH = 30d;
         private const double DEFAULTCOMBOHEIGHT = 42d;
@@ -67,7 +67,7 @@ namespace com.evritra.OCRPreviewControl
         private double _cbWidth = DEFAULTCOMBOWIDTH;
         private double _cbItemHeight = DEFAULTCOMBOITEMHEIGHT;
         private double _gridHeaderRowHeight = DEFAULTGRIDHEADERROWHEIGHT;
-        private double _bubbleRowHeight = DRFAULTBUBBLEROWHEIGHT;
+        private double _bubbleRowHeight = DEFAULTBUBBLEROWHEIGHT;
         private double _gridHeaderRowWidth = DEFAULTGRIDROWWIDTH;
         private double _gridRowHeight = DEFAULTGRIDROWHEIGHT;
         private int _cbFontSize = DEFAULTCBFONTSIZE;
@@ -699,7 +699,7 @@ namespace com.evritra.OCRPreviewControl
             this.CBWidth = ScalingHelper.getInstance().DPIValueConvertReverse(DEFAULTCOMBOWIDTH * _factor);
             this.GridHeaderRowHeight = ScalingHelper.getInstance().DPIValueConvertReverse(DEFAULTGRIDHEADERROWHEIGHT * _factor);
             this.GridHeaderRowWidth = ScalingHelper.getInstance().DPIValueConvertReverse(DEFAULTGRIDROWWIDTH * _factor);
-            this.BubbleRowHeight = ScalingHelper.getInstance().DPIValueConvertReverse(DRFAULTBUBBLEROWHEIGHT * _factor);
+            this.BubbleRowHeight = ScalingHelper.getInstance().DPIValueConvertReverse(DEFAULTBUBBLEROWHEIGHT * _factor);
             this.GridRowHeight = ScalingHelper.getInstance().DPIValueConvertReverse(DEFAULTGRIDROWHEIGHT * _factor);
             this.CBItemHeight = ScalingHelper.getInstance().DPIValueConvertReverse(DEFAULTCOMBOITEMHEIGHT * _factor);
             // The int cast truncates toward zero after the conversion rather than rounding.
@@ -761,7 +761,7 @@ namespace com.evritra.OCRPreviewControl
             this.CBWidth = DEFAULTCOMBOWIDTH * _factor;
             this.GridHeaderRowHeight = DEFAULTGRIDHEADERROWHEIGHT * _factor;
             this.GridHeaderRowWidth = DEFAULTGRIDROWWIDTH * _factor;
-            this.BubbleRowHeight = DRFAULTBUBBLEROWHEIGHT * _factor;
+            this.BubbleRowHeight = DEFAULTBUBBLEROWHEIGHT * _factor;
             this.GridRowHeight = DEFAULTGRIDROWHEIGHT * _factor;
             this.CBItemHeight = DEFAULTCOMBOITEMHEIGHT * _factor;
             // Truncating cast: with factor 1.2 the combo font is (int)19.2 = 19 and the item font
