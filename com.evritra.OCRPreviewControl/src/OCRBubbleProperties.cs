@@ -75,7 +75,7 @@ namespace com.evritra.OCRPreviewControl
         private double _buttonWidth = DEFAULTBUTTONWIDTH;
         private double _buttonHeight = DEFAULTBUTTONHEIGHT;
         /// <summary>
-        /// Starts as the integer 50 widened to double. No shown code multiplies it by the factor.
+        /// Starts as the integer 50 widened to double. Nothing here multiplies it by the factor.
         /// </summary>
         private double _ocrBubbleOffset = DEFAULTOCRBUBBLEOFFSET;
         private double _borderThickness = DEFAULTOCRBUBBLEBORDERTHICKNESS;
