@@ -580,7 +580,7 @@ namespace com.evritra.penmenu {
             MoveCursorToNeutralCanvas(this.InkingTool, this.InkingCanvas, CLEAR_ACTION.NONE);
         }
 
-        private void TestEditorClick(object sender, RoutedEventArgs e) {
+        private void TextEditorClick(object sender, RoutedEventArgs e) {
             this._penMenuMode = PEN_MODE.EDIT;
             this.InkingSubmenu.IsOpen = false;
             this.PenSubmenu.IsOpen = false;
