@@ -419,7 +419,7 @@ namespace com.evritra.penmenu {
                         styleObj = this.TryFindResource("55FFFF00_HighlighterToolButtonStyle");
                         if (styleObj != null) {
                             this.HighlighterTool.Style = styleObj as Style;
-                            this._highlighterColor = this.GetColorFromButtonName("#55FFFF00", true);
+                            this._highlighterColor = this.GetColorFromHex("#55FFFF00", true);
                             SettingsManager.Instance.Set<string>(SettingsKey.Highlighter_Tool_Color, "#55FFFF00");
                         } else {
                             DesktopLogger.WriteLine("SetHighlighterToolButtonStyle - No default style found!", new Exception("Highlighter color not found"));
@@ -646,7 +646,7 @@ namespace com.evritra.penmenu {
                 if (string.IsNullOrWhiteSpace(colorHexString) || thisIsAnInvalidColorHex(colorHexString)) {
                     colorHexString = "#FF000000";
                 }
-                color = this.GetColorFromButtonName(colorHexString);
+                color = this.GetColorFromHex(colorHexString);
             } catch (Exception ex) {
                 color = Colors.Black;
                 DesktopLogger.WriteLine(" To Color? . Color- " + colorHexString, ex);
@@ -676,7 +676,7 @@ namespace com.evritra.penmenu {
                 if (string.IsNullOrWhiteSpace(colorHexString) || thisIsAnInvalidColorHex(colorHexString)) {
                     colorHexString = "#55FFFF00";
                 }
-                color = this.GetColorFromButtonName(colorHexString, true);
+                color = this.GetColorFromHex(colorHexString, true);
             } catch (Exception ex) {
                 color = Colors.Yellow;
                 DesktopLogger.WriteLine(" To Highlighter Color? . Color- " + colorHexString, ex);
@@ -899,7 +899,7 @@ namespace com.evritra.penmenu {
             if (String.IsNullOrWhiteSpace(colorRGBHex) || thisIsAnInvalidColorHex(colorRGBHex)) {
                 colorRGBHex = "#FF000000";
             }
-            _color = GetColorFromButtonName(colorRGBHex);
+            _color = GetColorFromHex(colorRGBHex);
             this.SetPenStyles(sender, e);
             this.SaveInkToolToSettingsAndMetrics();
         }
@@ -909,12 +909,12 @@ namespace com.evritra.penmenu {
             if (String.IsNullOrWhiteSpace(colorRGBHex) || thisIsAnInvalidColorHex(colorRGBHex)) {
                 colorRGBHex = "#55FFFF00";
             }
-            _highlighterColor = GetColorFromButtonName(colorRGBHex, true);
+            _highlighterColor = GetColorFromHex(colorRGBHex, true);
             this.SetPenStyles(sender, e);
             this.SaveInkToolToSettingsAndMetrics();
         }
 
-        private Color GetColorFromButtonName(String colorHex, bool isHighlighter = false) {
+        private Color GetColorFromHex(String colorHex, bool isHighlighter = false) {
             Color color = Colors.Black;
             if (isHighlighter) {
                 color = Colors.Yellow;
