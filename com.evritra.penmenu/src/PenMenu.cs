@@ -186,7 +186,7 @@ namespace com.evritra.penmenu {
                 // colorMap throws KeyNotFoundException for any hex not among its keys, so a saved
                 // ink colour outside the palette fails here. Lookup is case-sensitive, so the key
                 // must be uppercase with no '#'.
-                colors = colors + "WHITE_" + colorMap[colorHex].ToString();
+                colors = colors + "WHITE_" + colorMap[colorHex];
             } else {
                 colors = "pencil_" + colorHex;
             }
@@ -925,10 +925,10 @@ namespace com.evritra.penmenu {
                 // FromHtml accepts "#RRGGBB" and "#AARRGGBB"; if parsing throws, the black or
                 // yellow default set above is returned and the error is logged.
                 System.Drawing.Color drawingColor = System.Drawing.ColorTranslator.FromHtml(colorHex);
-                byte a = (byte)Convert.ToInt16(drawingColor.A);
-                byte r = (byte)Convert.ToInt16(drawingColor.R);
-                byte g = (byte)Convert.ToInt16(drawingColor.G);
-                byte b = (byte)Convert.ToInt16(drawingColor.B);
+                byte a = drawingColor.A;
+                byte r = drawingColor.R;
+                byte g = drawingColor.G;
+                byte b = drawingColor.B;
                 DesktopLogger.WriteLine(String.Format("a: {0}; r: {1}, g: {2}, b: {3}", a, r, g, b));
                 color = Color.FromArgb(a, r, g, b);
 
