@@ -25,7 +25,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         /// </summary>
         public static TicketInfos GetTicketInfosFromHttpResponse(string httpResponse)
         {
-            TicketInfos userKeyInfo = new TicketInfos();
+            TicketInfos ticketInfos = new TicketInfos();
             string s = " BEGINNGINGGG ";
             // The root name is given with the serializer rather than on the class, so it must stay
             // "TicketInfos" to match the service answer.
@@ -34,13 +34,48 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
             {
                 using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
                 {
-                    userKeyInfo = (TicketInfos)serializer.Deserialize(sr2);
-                    if (userKeyInfo != null && userKeyInfo.Infos != null && userKeyInfo.Infos.Count > 0)
+                    ticketInfos = (TicketInfos)serializer.Deserialize(sr2);
+                    if (ticketInfos != null && ticketInfos.Infos != null && ticketInfos.Infos.Count > 0)
                     {
                         s += " infos cast, and existing ";
                         
-                        foreach (TicketInfo info in userKeyInfo.Infos)
+                        foreach (TicketInfo info in ticketInfos.Infos)
                         {
+                            s += " , can iterate ";
+                        }
+                    }
+                    else
+                    {
+                        ticketInfos = null;
+                    }
+                }
+            }
+            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            return ticketInfos;
+        }
+
+        /// <summary>
+        /// Never returns null. If several oneuser elements arrive, the last one wins. With none, an
+        /// empty OneUser with default fields is returned.
+        /// </summary>
+        public static OneUser GetOneUserFromHttpResponse(string httpResponse)
+        {
+            OneUser oneUser = new OneUser();
+            string s = " BEGINNGINGGG ";
+            // Expects the root "userkeyinfo" and throws on any other root or on malformed XML.
+            XmlSerializer serializer = UserKeyInfoSerializer;
+            using (StringReader sr = new StringReader(httpResponse))
+            {
+                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                {
+                    UserKeyInfo userKeyInfo = (UserKeyInfo)serializer.Deserialize(sr2);
+                    if (userKeyInfo != null && userKeyInfo.OneUsers != null && userKeyInfo.OneUsers.Count > 0)
+                    {
+                        s += " infos cast, and existing ";
+                        
+                        foreach (OneUser user in userKeyInfo.OneUsers)
+                        {
+                            oneUser = user;
                             s += " , can iterate ";
                         }
                     }
@@ -51,42 +86,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
                 }
             }
             DesktopLogger.WriteLine("Progresssss::::: " + s);
-            return userKeyInfo;
-        }
-
-        /// <summary>
-        /// Never returns null. If several oneuser elements arrive, the last one wins. With none, an
-        /// empty OneUser with default fields is returned.
-        /// </summary>
-        public static OneUser GetOneUserFromHttpResponse(string httpResponse)
-        {
-            OneUser userKeyInfo = new OneUser();
-            string s = " BEGINNGINGGG ";
-            // Expects the root "userkeyinfo" and throws on any other root or on malformed XML.
-            XmlSerializer serializer = UserKeyInfoSerializer;
-            using (StringReader sr = new StringReader(httpResponse))
-            {
-                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
-                {
-                    UserKeyInfo u = (UserKeyInfo)serializer.Deserialize(sr2);
-                    if (u != null && u.OneUsers != null && u.OneUsers.Count > 0)
-                    {
-                        s += " infos cast, and existing ";
-                        
-                        foreach (OneUser user in u.OneUsers)
-                        {
-                            userKeyInfo = user;
-                            s += " , can iterate ";
-                        }
-                    }
-                    else
-                    {
-                        u = null;
-                    }
-                }
-            }
-            DesktopLogger.WriteLine("Progresssss::::: " + s);
-            return userKeyInfo;
+            return oneUser;
         }
 
         /// <summary>
