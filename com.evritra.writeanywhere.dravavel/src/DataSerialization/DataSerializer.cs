@@ -32,9 +32,9 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
             XmlSerializer serializer = TicketInfosSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
-                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                using (XmlReader xmlReader = System.Xml.XmlReader.Create(sr))
                 {
-                    ticketInfos = (TicketInfos)serializer.Deserialize(sr2);
+                    ticketInfos = (TicketInfos)serializer.Deserialize(xmlReader);
                     if (ticketInfos != null && ticketInfos.Infos != null && ticketInfos.Infos.Count > 0)
                     {
                         s += " infos cast, and existing ";
@@ -66,9 +66,9 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
             XmlSerializer serializer = UserKeyInfoSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
-                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                using (XmlReader xmlReader = System.Xml.XmlReader.Create(sr))
                 {
-                    UserKeyInfo userKeyInfo = (UserKeyInfo)serializer.Deserialize(sr2);
+                    UserKeyInfo userKeyInfo = (UserKeyInfo)serializer.Deserialize(xmlReader);
                     if (userKeyInfo != null && userKeyInfo.OneUsers != null && userKeyInfo.OneUsers.Count > 0)
                     {
                         s += " infos cast, and existing ";
@@ -102,9 +102,9 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
             XmlSerializer serializer = TicketInfoErrorSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
-                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                using (XmlReader xmlReader = System.Xml.XmlReader.Create(sr))
                 {
-                    error = (TicketInfoError)serializer.Deserialize(sr2);
+                    error = (TicketInfoError)serializer.Deserialize(xmlReader);
                     if (error == null || string.IsNullOrWhiteSpace(error.Code))
                     {
                         error = null;
