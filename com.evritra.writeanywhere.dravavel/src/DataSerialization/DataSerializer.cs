@@ -26,7 +26,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         public static TicketInfos GetTicketInfosFromHttpResponse(string httpResponse)
         {
             TicketInfos ticketInfos = new TicketInfos();
-            string s = " BEGINNGINGGG ";
+            string progress = " BEGINNGINGGG ";
             // The root name is given with the serializer rather than on the class, so it must stay
             // "TicketInfos" to match the service answer.
             XmlSerializer serializer = TicketInfosSerializer;
@@ -37,11 +37,11 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
                     ticketInfos = (TicketInfos)serializer.Deserialize(xmlReader);
                     if (ticketInfos != null && ticketInfos.Infos != null && ticketInfos.Infos.Count > 0)
                     {
-                        s += " infos cast, and existing ";
+                        progress += " infos cast, and existing ";
                         
                         foreach (TicketInfo info in ticketInfos.Infos)
                         {
-                            s += " , can iterate ";
+                            progress += " , can iterate ";
                         }
                     }
                     else
@@ -50,7 +50,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
                     }
                 }
             }
-            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            DesktopLogger.WriteLine("Progresssss::::: " + progress);
             return ticketInfos;
         }
 
@@ -61,7 +61,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         public static OneUser GetOneUserFromHttpResponse(string httpResponse)
         {
             OneUser oneUser = new OneUser();
-            string s = " BEGINNGINGGG ";
+            string progress = " BEGINNGINGGG ";
             // Expects the root "userkeyinfo" and throws on any other root or on malformed XML.
             XmlSerializer serializer = UserKeyInfoSerializer;
             using (StringReader sr = new StringReader(httpResponse))
@@ -71,12 +71,12 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
                     UserKeyInfo userKeyInfo = (UserKeyInfo)serializer.Deserialize(xmlReader);
                     if (userKeyInfo != null && userKeyInfo.OneUsers != null && userKeyInfo.OneUsers.Count > 0)
                     {
-                        s += " infos cast, and existing ";
+                        progress += " infos cast, and existing ";
                         
                         foreach (OneUser user in userKeyInfo.OneUsers)
                         {
                             oneUser = user;
-                            s += " , can iterate ";
+                            progress += " , can iterate ";
                         }
                     }
                     else
@@ -85,7 +85,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
                     }
                 }
             }
-            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            DesktopLogger.WriteLine("Progresssss::::: " + progress);
             return oneUser;
         }
 
@@ -96,7 +96,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         public static TicketInfoError GetTicketInfoErrorFromHttpResponse(string httpResponse)
         {
             TicketInfoError error = new TicketInfoError();
-            string s = " TicketInfoError BEGINNGINGGG ";
+            string progress = " TicketInfoError BEGINNGINGGG ";
             // The root must be "Error". Any other root throws, which callers catch as an
             // unrecognised response.
             XmlSerializer serializer = TicketInfoErrorSerializer;
@@ -111,7 +111,7 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
                     }
                 }
             }
-            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            DesktopLogger.WriteLine("Progresssss::::: " + progress);
             return error;
         } 
     }
