@@ -63,10 +63,10 @@ namespace com.evritra.writeanywhere.dravavel
                 catch
                 {
                     //other deserialization conditions
-                    string sciMessage = getErrorMessageFromUnknownSerialization(httpResponse);
+                    string unknownAnswerMessage = getErrorMessageFromUnknownSerialization(httpResponse);
                     // Reached when the answer is neither a ticket list nor an Error record. The
                     // raw answer is shown after the generic error prefix.
-                    LPSUST += sciMessage;
+                    LPSUST += unknownAnswerMessage;
                     returningError = true;
                 }
             }
@@ -145,8 +145,8 @@ namespace com.evritra.writeanywhere.dravavel
                 {
                     DesktopLogger.WriteLine("GetUserKeyInfo 3rd Catch: ", exx);
                     //other deserialization conditions
-                    string sciMessage = getErrorMessageFromUnknownSerialization(httpResponse);
-                    returningString += sciMessage;
+                    string unknownAnswerMessage = getErrorMessageFromUnknownSerialization(httpResponse);
+                    returningString += unknownAnswerMessage;
                     returningError = true;
                 }
 
@@ -206,14 +206,14 @@ namespace com.evritra.writeanywhere.dravavel
                     catch
                     {
                         //other deserialization conditions
-                        string sciMessage = getErrorMessageFromUnknownSerialization(httpResponse);
+                        string unknownAnswerMessage = getErrorMessageFromUnknownSerialization(httpResponse);
                         if(string.IsNullOrWhiteSpace(result))
                         {
-                            result = sciMessage;
+                            result = unknownAnswerMessage;
                         }
                         else
                         {
-                            result += sciMessage;
+                            result += unknownAnswerMessage;
                         }
                     }
                 }
