@@ -15,7 +15,6 @@ namespace com.evritra.writeanywhere.dravavel{
 		/// </summary>
 		internal static string HttpPost(string URI, string Parameters) {
 			string result = "";
-			XmlDocument postResponse = new XmlDocument();
 			// The query string is cut from the log because callers put the login token in it.
 			string loggedUri = (URI != null && URI.IndexOf('?') >= 0) ? URI.Substring(0, URI.IndexOf('?')) : URI;
 			DesktopLogger.WriteLine(string.Format("URI: {0}", loggedUri));
