@@ -5,7 +5,7 @@ namespace DisableOSKCommand
     class Program
     {
         /// <summary>
-        /// Neither constant is read in the shown code.
+        /// Neither constant is read.
         /// </summary>
         private const string ApplicationName = "WRITEit";
         private const string OSKLogName = "Application";
