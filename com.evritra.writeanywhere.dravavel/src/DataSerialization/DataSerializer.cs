@@ -25,33 +25,33 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         /// </summary>
         public static TicketInfos GetTicketInfosFromHttpResponse(string httpResponse)
         {
-            TicketInfos userKeyInfo = new TicketInfos();
-            string s = " BEGINNGINGGG ";
+            TicketInfos ticketInfos = new TicketInfos();
+            string progress = " BEGINNGINGGG ";
             // The root name is given with the serializer rather than on the class, so it must stay
             // "TicketInfos" to match the service answer.
             XmlSerializer serializer = TicketInfosSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
-                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                using (XmlReader xmlReader = System.Xml.XmlReader.Create(sr))
                 {
-                    userKeyInfo = (TicketInfos)serializer.Deserialize(sr2);
-                    if (userKeyInfo != null && userKeyInfo.Infos != null && userKeyInfo.Infos.Count > 0)
+                    ticketInfos = (TicketInfos)serializer.Deserialize(xmlReader);
+                    if (ticketInfos != null && ticketInfos.Infos != null && ticketInfos.Infos.Count > 0)
                     {
-                        s += " infos cast, and existing ";
+                        progress += " infos cast, and existing ";
                         
-                        foreach (TicketInfo info in userKeyInfo.Infos)
+                        foreach (TicketInfo info in ticketInfos.Infos)
                         {
-                            s += " , can iterate ";
+                            progress += " , can iterate ";
                         }
                     }
                     else
                     {
-                        userKeyInfo = null;
+                        ticketInfos = null;
                     }
                 }
             }
-            DesktopLogger.WriteLine("Progresssss::::: " + s);
-            return userKeyInfo;
+            DesktopLogger.WriteLine("Progresssss::::: " + progress);
+            return ticketInfos;
         }
 
         /// <summary>
@@ -60,33 +60,33 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         /// </summary>
         public static OneUser GetOneUserFromHttpResponse(string httpResponse)
         {
-            OneUser userKeyInfo = new OneUser();
-            string s = " BEGINNGINGGG ";
+            OneUser oneUser = new OneUser();
+            string progress = " BEGINNGINGGG ";
             // Expects the root "userkeyinfo" and throws on any other root or on malformed XML.
             XmlSerializer serializer = UserKeyInfoSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
-                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                using (XmlReader xmlReader = System.Xml.XmlReader.Create(sr))
                 {
-                    UserKeyInfo u = (UserKeyInfo)serializer.Deserialize(sr2);
-                    if (u != null && u.OneUsers != null && u.OneUsers.Count > 0)
+                    UserKeyInfo userKeyInfo = (UserKeyInfo)serializer.Deserialize(xmlReader);
+                    if (userKeyInfo != null && userKeyInfo.OneUsers != null && userKeyInfo.OneUsers.Count > 0)
                     {
-                        s += " infos cast, and existing ";
+                        progress += " infos cast, and existing ";
                         
-                        foreach (OneUser user in u.OneUsers)
+                        foreach (OneUser user in userKeyInfo.OneUsers)
                         {
-                            userKeyInfo = user;
-                            s += " , can iterate ";
+                            oneUser = user;
+                            progress += " , can iterate ";
                         }
                     }
                     else
                     {
-                        u = null;
+                        userKeyInfo = null;
                     }
                 }
             }
-            DesktopLogger.WriteLine("Progresssss::::: " + s);
-            return userKeyInfo;
+            DesktopLogger.WriteLine("Progresssss::::: " + progress);
+            return oneUser;
         }
 
         /// <summary>
@@ -96,22 +96,22 @@ namespace com.evritra.writeanywhere.dravavel.DataSerialization
         public static TicketInfoError GetTicketInfoErrorFromHttpResponse(string httpResponse)
         {
             TicketInfoError error = new TicketInfoError();
-            string s = " TicketInfoError BEGINNGINGGG ";
+            string progress = " TicketInfoError BEGINNGINGGG ";
             // The root must be "Error". Any other root throws, which callers catch as an
             // unrecognised response.
             XmlSerializer serializer = TicketInfoErrorSerializer;
             using (StringReader sr = new StringReader(httpResponse))
             {
-                using (XmlReader sr2 = System.Xml.XmlReader.Create(sr))
+                using (XmlReader xmlReader = System.Xml.XmlReader.Create(sr))
                 {
-                    error = (TicketInfoError)serializer.Deserialize(sr2);
+                    error = (TicketInfoError)serializer.Deserialize(xmlReader);
                     if (error == null || string.IsNullOrWhiteSpace(error.Code))
                     {
                         error = null;
                     }
                 }
             }
-            DesktopLogger.WriteLine("Progresssss::::: " + s);
+            DesktopLogger.WriteLine("Progresssss::::: " + progress);
             return error;
         } 
     }
