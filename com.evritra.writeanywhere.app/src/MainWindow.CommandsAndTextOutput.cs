@@ -54,7 +54,7 @@ namespace com.evritra.writeanywhere.app
             List<Node> nodeList = new List<Node>();
             foreach (StrokeNode n in nodes)
             {
-                nodeList.Add(n as Node);
+                nodeList.Add(n);
             }
 
             // The gesture strokes come off the canvas before the command runs. This keeps the

@@ -693,13 +693,12 @@ namespace com.evritra.writeanywhere.app
             Windows.UI.Color color = Windows.UI.Colors.Black; //WithStroke Redesign, WRITE-2973, switch to Black (ff000000) as the default
             try
             {
-                // FromHtml accepts #RRGGBB, #AARRGGBB and named colours. Each channel is already
-                // in 0–255, so the byte casts do not lose data.
+                // FromHtml accepts #RRGGBB, #AARRGGBB and named colours.
                 System.Drawing.Color colorInHex = System.Drawing.ColorTranslator.FromHtml(colorHex);
-                Byte A = (Byte)Convert.ToInt16(colorInHex.A);
-                Byte R = (Byte)Convert.ToInt16(colorInHex.R);
-                Byte G = (Byte)Convert.ToInt16(colorInHex.G);
-                Byte B = (Byte)Convert.ToInt16(colorInHex.B);
+                Byte A = colorInHex.A;
+                Byte R = colorInHex.R;
+                Byte G = colorInHex.G;
+                Byte B = colorInHex.B;
                 color = Windows.UI.Color.FromArgb(A, R, G, B);
             }
             catch
@@ -720,7 +719,7 @@ namespace com.evritra.writeanywhere.app
             // created and the OCR bubble is initialized, since those steps depend on them.
             LoadSettings();
             ScalingHelper.getInstance().RefreshFactors(ApplicationWindowRectangle);
-            m_hWnd = Native.SetWindow_NoActivate((System.Windows.Window)this);
+            m_hWnd = Native.SetWindow_NoActivate(this);
 
             Native.SetWindowLong(m_hWnd, -21, 1);
 
@@ -778,7 +777,7 @@ namespace com.evritra.writeanywhere.app
                 mSettingsWindow.CloseSettingsWindow(new RoutedEventArgs());
             }
 
-            SubscribeToWindowStateChangeEvents((Window)mSettingsWindow);
+            SubscribeToWindowStateChangeEvents(mSettingsWindow);
             mSettingsWindow.Show(true);
             mSettingsWindow.CancelButton.Focus();
 

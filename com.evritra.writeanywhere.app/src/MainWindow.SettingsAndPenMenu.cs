@@ -530,7 +530,7 @@ namespace com.evritra.writeanywhere.app
                 DesktopLogger.WriteLine("System shutdown, don't change OSK state");
 
             LogMetrics_AppStatus(Metrics.AppStatusState.SHUTDOWN);
-            NotifyTutorialWindow(16, IntPtr.Zero, IntPtr.Zero);
+            NotifyTutorialWindow(Native.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 
             // Resources are only released when initialisation completed.
             if (mInitialized)

@@ -905,7 +905,7 @@ namespace com.evritra.writeanywhere.app
             //do not process scenario 2 or 3
             if (navigateToLink == true)
             {
-                ((App)Application.Current).Dispatcher.Invoke(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     if (isOnionSkinEnabled())
                     {
