@@ -326,16 +326,16 @@ namespace com.evritra.writeanywhere.app
 
                 if (m_hWnd != hwnd)
                 {
-                    bool sameplane = false;
+                    bool focusedElementChanged = false;
                     try
                     {
-                        AutomationElementWrapper _element = AutomationElementWrapper.FocusedElement;
-                        if (_element != null && activeWrappedElement != null)
+                        AutomationElementWrapper focusedElement = AutomationElementWrapper.FocusedElement;
+                        if (focusedElement != null && activeWrappedElement != null)
                         {
                             // The flag is true when the focused element and the last active
                             // element are NOT equivalent rectangles on a common plane, and it then
                             // selects FocusChange over ForegroundChange.
-                            sameplane = !(AutomationWrapper.TheseRectanglesAreEquivalentAndOnACommonPlane(_element.BoundingRectangle, activeWrappedElement.BoundingRectangle));
+                            focusedElementChanged = !(AutomationWrapper.TheseRectanglesAreEquivalentAndOnACommonPlane(focusedElement.BoundingRectangle, activeWrappedElement.BoundingRectangle));
                         }
                     }
                     catch
@@ -343,7 +343,7 @@ namespace com.evritra.writeanywhere.app
                         //do nothing with the error intentionally.
                     }
 
-                    if (sameplane)
+                    if (focusedElementChanged)
                     {
                         _tempRebuildActionParameter = RebuildAction.FocusChange;
                     }

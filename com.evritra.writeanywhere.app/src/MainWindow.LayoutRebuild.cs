@@ -63,47 +63,47 @@ namespace com.evritra.writeanywhere.app
             {
                 // For annotation mode, maximise the canvas
                 TaskbarPosition pos = new Taskbar().Position;
-                Taskbar tebar = new Taskbar();
-                double TBWidth = ScalingHelper.getInstance().DPIValueConvert(tebar.Size.Width);
-                double TBHeight = ScalingHelper.getInstance().DPIValueConvert(tebar.Size.Height);
-                double t = 0;
-                double l = 0;
-                double t2 = Double.NaN;
-                double l2 = Double.NaN;
-                double annotationHolderH = width;
-                double annotationHolderW = height;
-                if (!tebar.AutoHide)
+                Taskbar taskbar = new Taskbar();
+                double TBWidth = ScalingHelper.getInstance().DPIValueConvert(taskbar.Size.Width);
+                double TBHeight = ScalingHelper.getInstance().DPIValueConvert(taskbar.Size.Height);
+                double windowLeft = 0;
+                double windowTop = 0;
+                double canvasTop = Double.NaN;
+                double canvasLeft = Double.NaN;
+                double annotationHolderW = width;
+                double annotationHolderH = height;
+                if (!taskbar.AutoHide)
                 {
                     switch (pos)
                     {
                         case TaskbarPosition.Left:
-                            t2 = 0;
-                            l2 = TBWidth;
+                            canvasTop = 0;
+                            canvasLeft = TBWidth;
                             newAnnotationW = width - TBWidth;
                             break;
                         case TaskbarPosition.Right:
-                            l2 = 0;
-                            t2 = 0;
+                            canvasLeft = 0;
+                            canvasTop = 0;
                             newAnnotationW = width - TBWidth;
                             break;
                         case TaskbarPosition.Top:
-                            l2 = 0;
-                            t2 = TBHeight;
+                            canvasLeft = 0;
+                            canvasTop = TBHeight;
                             newAnnotationH = height - TBHeight;
                             break;
                         case TaskbarPosition.Bottom:
-                            l2 = 0;
-                            t2 = 0;
+                            canvasLeft = 0;
+                            canvasTop = 0;
                             newAnnotationH = height - TBHeight;
                             break;
                     }
                     _currentTaskbarPosition = pos;
                 }
 
-                RedrawWindow(this, annotationHolderH, annotationHolderW, t, l);
-                RedrawCanvas(CanvasHolder, l2, t2, newAnnotationW, newAnnotationH);
-                RedrawCanvas(m_inkCanvas, l2, t2, newAnnotationW, newAnnotationH);
-                RedrawWindow(mOnionSkinWindow, newAnnotationW, newAnnotationH, l2, t2);
+                RedrawWindow(this, annotationHolderW, annotationHolderH, windowLeft, windowTop);
+                RedrawCanvas(CanvasHolder, canvasLeft, canvasTop, newAnnotationW, newAnnotationH);
+                RedrawCanvas(m_inkCanvas, canvasLeft, canvasTop, newAnnotationW, newAnnotationH);
+                RedrawWindow(mOnionSkinWindow, newAnnotationW, newAnnotationH, canvasLeft, canvasTop);
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -135,8 +135,8 @@ namespace com.evritra.writeanywhere.app
             }
             DesktopLogger.WriteLine(string.Format("AFTER: inkCW: {0}; inkCH: {1}; newAnnotationW: {2}; newAnnotationH: {3}", m_inkCanvas.Width, m_inkCanvas.Height, newAnnotationW, newAnnotationH));
         
-            string someStringsss = string.Format("L:{0}, T:{1}, W:{2}, H:{3}", Canvas.GetLeft(m_inkCanvas), Canvas.GetTop(m_inkCanvas), m_inkCanvas.Width, m_inkCanvas.Height);
-            DesktopLogger.WriteLine("m_inkCanvas given coords: " + someStringsss);
+            string canvasCoords = string.Format("L:{0}, T:{1}, W:{2}, H:{3}", Canvas.GetLeft(m_inkCanvas), Canvas.GetTop(m_inkCanvas), m_inkCanvas.Width, m_inkCanvas.Height);
+            DesktopLogger.WriteLine("m_inkCanvas given coords: " + canvasCoords);
         }
 
         /// <summary>
@@ -382,7 +382,7 @@ namespace com.evritra.writeanywhere.app
                                 // field caused redrawing of the indicators or we are just hidding the OSK
                                 bool OSKhidingThisOne = MainWindow.RebuildAction.OSKisShowing == rebuildAction;
                                 bool cannotHideOSK = m_pageController.IsPageEmpty();
-                                bool onionskindisabled = m_touchMode == TouchMode.FINGER && !_indicatorsVisible;
+                                bool fingerIndicatorsHidden = m_touchMode == TouchMode.FINGER && !_indicatorsVisible;
 
                                 OSKhidingThisOne = OSKhidingThisOne == true && cannotHideOSK == true;
 
@@ -400,7 +400,7 @@ namespace com.evritra.writeanywhere.app
                                     rebuildAction = RebuildAction.FocusChange; // It is interesting that it is getting called from the FocusChanging
                                 }
 
-                                wasCalled = fieldSizeChanged || fieldOrWinLocationChanged || OSKhidingThisOne || onionskindisabled ||
+                                wasCalled = fieldSizeChanged || fieldOrWinLocationChanged || OSKhidingThisOne || fingerIndicatorsHidden ||
                                                                 TargetWindow.IsChromeApp(wrappedElement) || RebuildAction.EditBubbleJustDestroyed == rebuildAction;
                                 if (wasCalled)
                                 {

@@ -35,10 +35,10 @@ namespace com.evritra.writeanywhere.app
 
         private void SaveLocation_OnionSkin_Click(object sender, RoutedEventArgs e)
         {
-            // The loop repeats only when retry is false. Only an UnauthorizedAccessException sets
+            // The loop repeats only when done is false. Only an UnauthorizedAccessException sets
             // it false, so a denied folder re-opens the dialog. Cancel, success and any other
             // exception all leave the loop.
-            bool retry = true;
+            bool done = true;
             System.DateTime currentTime = DateTime.Now;
             // This timestamp is never read in this method.
             string currentTimeString = currentTime.ToString("yyyy'-'MM'-'dd' 'HH'.'mm'.'ss'.png'", CultureInfo.InvariantCulture);
@@ -62,7 +62,7 @@ namespace com.evritra.writeanywhere.app
                     try
                     {
 
-                        retry = true;
+                        done = true;
 
                         if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
@@ -83,7 +83,7 @@ namespace com.evritra.writeanywhere.app
                     catch (UnauthorizedAccessException access)
                     {
                         // else notify the user and then loop back and ask for another directory/location to save
-                        retry = false;
+                        done = false;
                         // Clearing selectedPath on denial means a denied folder can never reach
                         // the settings write below, even if the user cancels the next dialog.
                         selectedPath = "";
@@ -96,13 +96,13 @@ namespace com.evritra.writeanywhere.app
                     }
                     catch (Exception ex)
                     {
-                        // Other exceptions leave retry true, so the loop ends here. selectedPath
+                        // Other exceptions leave done true, so the loop ends here. selectedPath
                         // is cleared, as on denial, so the folder that failed the probe write is
                         // not saved.
                         selectedPath = "";
                         DesktopLogger.WriteLine(" UnhandledException trying to change the save location for OnionSkin ", ex);
                     }
-                } while (!retry);
+                } while (!done);
 
                 // An empty selectedPath means cancel or denial, and the stored location is left as
                 // it was.
