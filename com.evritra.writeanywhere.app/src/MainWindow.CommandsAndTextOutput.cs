@@ -556,16 +556,16 @@ namespace com.evritra.writeanywhere.app
 
         private bool IsMetroMailApp()
         {
-            string s = Native.GetCommandLineOfActiveProcess();
+            string commandLine = Native.GetCommandLineOfActiveProcess();
 
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(commandLine))
             {
                 return false;
             }
 
             // The Metro mail app is detected by a server name on the active process's command
             // line. An empty or unreadable command line counts as not the mail app.
-            return s.Contains(@"-ServerName:Microsoft.WindowsLive.Mail.wwa");
+            return commandLine.Contains(@"-ServerName:Microsoft.WindowsLive.Mail.wwa");
         }
 
         bool IsActiveAppNotepadOrWordpad()
@@ -751,18 +751,18 @@ namespace com.evritra.writeanywhere.app
                 com.evritra.writeanywhere.Core.AutomationElementWrapper focusedElement = com.evritra.writeanywhere.Core.AutomationElementWrapper.FocusedElement;
                 if (focusedElement != null)
                 {
-                    object obj;
-                    if (!focusedElement.TryGetCurrentPattern(TextPattern.Pattern, out obj))
+                    object pattern;
+                    if (!focusedElement.TryGetCurrentPattern(TextPattern.Pattern, out pattern))
                         return location;
 
-                    TextPattern tp = obj as TextPattern;
+                    TextPattern textPattern = pattern as TextPattern;
 
-                    TextPatternRange[] Ranges = tp.GetSelection();
-                    if (Ranges != null && Ranges.Length == 1)
+                    TextPatternRange[] ranges = textPattern.GetSelection();
+                    if (ranges != null && ranges.Length == 1)
                     {
 
-                        TextPatternRange range = Ranges[0];
-                        UIA.Rect[] rects = Ranges[0].GetBoundingRectangles();
+                        TextPatternRange range = ranges[0];
+                        UIA.Rect[] rects = ranges[0].GetBoundingRectangles();
                         if (rects.Length == 1)
                         {
                             if (rects[0].Width < 5)

@@ -62,12 +62,12 @@ namespace com.evritra.writeanywhere.app
             }
             else
             {
-                var p1 = new Native.POINT() { X = 0, Y = 0 };
-                var p2 = new Native.POINT() { X = 0, Y = 0 };
+                var cursorPos = new Native.POINT() { X = 0, Y = 0 };
+                var physicalCursorPos = new Native.POINT() { X = 0, Y = 0 };
                 try
                 {
-                    Native.GetCursorPos(out p1);
-                    Native.GetPhysicalCursorPos(out p2);
+                    Native.GetCursorPos(out cursorPos);
+                    Native.GetPhysicalCursorPos(out physicalCursorPos);
                 }
                 catch { }
                 // The cursor position goes through a different scaling depending on whether the
@@ -136,14 +136,14 @@ namespace com.evritra.writeanywhere.app
             // the comparison. An indicator is dropped if it is smaller than any indicator it
             // overlaps. When neither of two overlapping indicators is smaller than the other, both
             // are kept. An empty or one-item list makes no comparisons.
-            bool[] opsResult = new bool[writeableCanvasIndicators.Count];
+            bool[] isRemoved = new bool[writeableCanvasIndicators.Count];
             for (int i = 0; i < writeableCanvasIndicators.Count-1; i++)
                 for (int j = i + 1; j < writeableCanvasIndicators.Count; j++)
                 {
                     if (writeableCanvasIndicators[i].Rectangle.IntersectsWith(writeableCanvasIndicators[j].Rectangle))
                     {
-                        opsResult[i] = opsResult[i] || WriteableIndicator.isSmaller(writeableCanvasIndicators[i], writeableCanvasIndicators[j]);
-                        opsResult[j] = opsResult[j] || WriteableIndicator.isSmaller(writeableCanvasIndicators[j], writeableCanvasIndicators[i]);
+                        isRemoved[i] = isRemoved[i] || WriteableIndicator.isSmaller(writeableCanvasIndicators[i], writeableCanvasIndicators[j]);
+                        isRemoved[j] = isRemoved[j] || WriteableIndicator.isSmaller(writeableCanvasIndicators[j], writeableCanvasIndicators[i]);
                     }
                 }
 
@@ -151,7 +151,7 @@ namespace com.evritra.writeanywhere.app
             // valid.
             for (int i = writeableCanvasIndicators.Count-1; i >=0; i--)
             {
-                if (opsResult[i])
+                if (isRemoved[i])
                 {
                     writeableCanvasIndicators.RemoveAt(i);
                 }

@@ -576,13 +576,12 @@ namespace com.evritra.writeanywhere.app
             double PenThick = mPenMenuWindow._penMenu.CurrentThickness;
             // The WPF color is carried over channel by channel, alpha included, into a Windows.UI
             // color for the pen set.
-            Windows.UI.Color Color = Windows.UI.Color.FromArgb(PenColor.A, PenColor.R, PenColor.G, PenColor.B);
-            Windows.UI.Color wColor = Color;
+            Windows.UI.Color inkColor = Windows.UI.Color.FromArgb(PenColor.A, PenColor.R, PenColor.G, PenColor.B);
 
-            var temp = SettingsManager.Instance.Get<double>(SettingsKey.PenMenu_TemporaryInkThickness,
+            var temporaryInkThickness = SettingsManager.Instance.Get<double>(SettingsKey.PenMenu_TemporaryInkThickness,
                      SettingsLocation.Processable);
 
-            com.evritra.rallazo.pil.model.Settings.GetInstance().SetCurrentPenSet(wColor, PenThick, "Default");
+            com.evritra.rallazo.pil.model.Settings.GetInstance().SetCurrentPenSet(inkColor, PenThick, "Default");
         }
 
         private void mPenMenuWindow_Cut(object sender, RoutedEventArgs e)

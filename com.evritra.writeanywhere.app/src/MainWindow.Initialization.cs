@@ -66,9 +66,9 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         private void InvokeUserOptInForMetrics()
         {
-            MetricOptInWindow oip = new MetricOptInWindow();
-            oip.Owner = Window.GetWindow(this);
-            MessageBoxResult result = oip.Display();
+            MetricOptInWindow optInWindow = new MetricOptInWindow();
+            optInWindow.Owner = Window.GetWindow(this);
+            MessageBoxResult result = optInWindow.Display();
 
             if (result == MessageBoxResult.Yes)
             {
@@ -354,8 +354,7 @@ namespace com.evritra.writeanywhere.app
             mCommandProcessingDelayTimer.Tick += new EventHandler(mCommandProcessingDelayTimer_Tick);
 
             mIndicatorHideTimer = new System.Windows.Threading.DispatcherTimer();
-            TimeSpan ts_indicator = new TimeSpan(0, 0, 0, 0, hoverSpan);
-            mIndicatorHideTimer.Interval = ts_indicator;
+            mIndicatorHideTimer.Interval = new TimeSpan(0, 0, 0, 0, hoverSpan);
             mIndicatorHideTimer.Tick += new EventHandler(mIndicatorHideTimer_Tick);
 
         }
@@ -528,8 +527,8 @@ namespace com.evritra.writeanywhere.app
             WASettings waSetting = WASettings.getInstance();
             SettingsManager manager = SettingsManager.Instance;
 
-            var manager1 = new InkManager();
-            m_inkRecognizerList = manager1.GetRecognizers();
+            var inkManager = new InkManager();
+            m_inkRecognizerList = inkManager.GetRecognizers();
 
             InitWASettings.SetOCRLanguage();
 

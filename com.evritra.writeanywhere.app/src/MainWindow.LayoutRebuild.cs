@@ -161,15 +161,15 @@ namespace com.evritra.writeanywhere.app
 
         private ActionControlHelper.ActionFlags GetActionFlags(com.evritra.writeanywhere.Core.TargetWindow targetwindowelement)
         {
-            ActionControlHelper.ActionFlags _actionFlags = ActionControlHelper.ActionFlags.None;
+            ActionControlHelper.ActionFlags actionFlags = ActionControlHelper.ActionFlags.None;
             if (targetwindowelement != null)
             {
                 if (targetwindowelement.IsWordpad)
                 {
-                    _actionFlags |= ActionControlHelper.ActionFlags.Reverse;
+                    actionFlags |= ActionControlHelper.ActionFlags.Reverse;
                 }
             }
-            return _actionFlags;
+            return actionFlags;
         }
 
         private void OnStructChanged(object sender, StructureChangedEventArgs e)
@@ -265,16 +265,16 @@ namespace com.evritra.writeanywhere.app
         private void focuschangeTimer_Tick(object sender, EventArgs e)
         {
             TimerManager.StopTimer(focuschangeTimer);
-            MainWindow.RebuildAction _rebuildAction = MainWindow.RebuildAction.FocusChange;
+            MainWindow.RebuildAction rebuildAction = MainWindow.RebuildAction.FocusChange;
             if (focuschangeTimer.Tag != null)
             {
                 if (focuschangeTimer.Tag is MainWindow.RebuildAction)
                 {
-                    _rebuildAction = (MainWindow.RebuildAction)focuschangeTimer.Tag;
+                    rebuildAction = (MainWindow.RebuildAction)focuschangeTimer.Tag;
                 }
             }
             focuschangeTimer.Tag = null;
-            RebuildLayoutIfRectsHaveChanged(_rebuildAction);
+            RebuildLayoutIfRectsHaveChanged(rebuildAction);
         }
 
         private void callbackRebuildTimer_Tick(object sender, EventArgs e)
@@ -565,10 +565,9 @@ namespace com.evritra.writeanywhere.app
 
         private async System.Threading.Tasks.Task UpdatePasswordNotificationLocation(UIA.Rect passwordRect)
         {
-                bool adjust = true;
                 if (this.mPasswordNotificationWindow != null && this.mPasswordNotificationWindow.IsVisible == true)
                 {
-                    ShowPasswordFieldNotification(passwordRect, adjustOnly: adjust); // separate from hijacking the rebuild
+                    ShowPasswordFieldNotification(passwordRect, adjustOnly: true); // separate from hijacking the rebuild
                 }
         }
 

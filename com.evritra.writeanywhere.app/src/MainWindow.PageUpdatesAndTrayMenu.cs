@@ -158,19 +158,19 @@ namespace com.evritra.writeanywhere.app
         {
             // A null result means there were no words. In that case the previous
             // _textEndsWithQuote value is kept.
-            bool? ret = TextEndsWithQuote(nodelist);
+            bool? endsWithQuote = TextEndsWithQuote(nodelist);
 
-            bool skipZonesSet = m_pageController.IsStrikingThrough;
+            bool isStrikingThrough = m_pageController.IsStrikingThrough;
 
-            if (ret.HasValue)
+            if (endsWithQuote.HasValue)
             {
-                _textEndsWithQuote = ret.Value;
+                _textEndsWithQuote = endsWithQuote.Value;
                 PILSettings.GetInstance().DoesNotHaveLeadingQuote = !_textEndsWithQuote;
             }
 
             // A strike-through always forces DoesNotHaveLeadingQuote to false, overriding the
             // quote result set just above.
-            if (skipZonesSet)
+            if (isStrikingThrough)
             {
                 PILSettings.GetInstance().DoesNotHaveLeadingQuote = false;
             }
@@ -476,13 +476,13 @@ namespace com.evritra.writeanywhere.app
                     //for example, marking an 'i' or 'j' in the previous word.
                     if (sNodeList != null && sNodeList.Count == 1)
                     {
-                        BoundingRegion aaBounds = word.GetBoundingRegion();
+                        BoundingRegion dotBounds = word.GetBoundingRegion();
                         //Take dot midpoint for the dismissal tap
-                        tapPointX = aaBounds.getCenterX();
-                        tapPointY = aaBounds.getCenterY();
+                        tapPointX = dotBounds.getCenterX();
+                        tapPointY = dotBounds.getCenterY();
 
                         // Check if this dot is a dot in a j, or if it's not part of a word at all
-                        double[] dims = aaBounds.getDimensions();
+                        double[] dims = dotBounds.getDimensions();
 
                         if (dims != null && dims.Length > 1)
                         {
@@ -953,10 +953,10 @@ namespace com.evritra.writeanywhere.app
 
         private void Menu_Feedback_Click(Object sender, EventArgs e)
         {
-            string shellExpression = "http://feedback.example";
-            string strategyParameters = "\"" + shellExpression + "\"";
+            string feedbackUrl = "http://feedback.example";
+            string quotedFeedbackUrl = "\"" + feedbackUrl + "\"";
 
-            StartWithoutWindow("explorer.exe", strategyParameters);
+            StartWithoutWindow("explorer.exe", quotedFeedbackUrl);
 
             LogMetrics_Object(Metrics.ObjectName.WindowFeedback);
         }

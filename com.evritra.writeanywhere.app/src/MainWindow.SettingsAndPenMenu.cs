@@ -477,14 +477,14 @@ namespace com.evritra.writeanywhere.app
             }
             // The invariant culture makes "1.0" parse the same under any locale decimal separator.
             // Convert.ToSingle throws FormatException on non-numeric text.
-            var cc = Convert.ToSingle( scaleValueAsString,System.Globalization.CultureInfo.InvariantCulture );
+            var scalingFactor = Convert.ToSingle( scaleValueAsString,System.Globalization.CultureInfo.InvariantCulture );
             // The factor is clamped to the range 0.75 to 1.25. For example, "2" becomes 1.25 and
             // "0.5" becomes 0.75.
-            if (FloatUtility.LessThan(cc, 0.75f))
-                cc = 0.75f;
-            else if (FloatUtility.GreaterThan(cc, 1.25f))
-                cc = 1.25f;
-            ScalingHelper.getInstance().ManualScalingFactor = cc;
+            if (FloatUtility.LessThan(scalingFactor, 0.75f))
+                scalingFactor = 0.75f;
+            else if (FloatUtility.GreaterThan(scalingFactor, 1.25f))
+                scalingFactor = 1.25f;
+            ScalingHelper.getInstance().ManualScalingFactor = scalingFactor;
         }
 
         #region Automation Focus Changed
@@ -710,8 +710,7 @@ namespace com.evritra.writeanywhere.app
             else if (e.PropertyName == SettingsKey.IndicatorFingerLifeDelay.ToString())
             {
                 // A changed delay takes effect on the running hide timer at once.
-                TimeSpan val_span = TimeSpan.FromMilliseconds(settings.TimeDelayHideIndicatorsAfterTapToShow);
-                mIndicatorHideTimer.Interval = val_span;
+                mIndicatorHideTimer.Interval = TimeSpan.FromMilliseconds(settings.TimeDelayHideIndicatorsAfterTapToShow);
             }
             else if (e.PropertyName == SettingsKey.CommandGestureDisambiguationMode.ToString())
             {

@@ -131,12 +131,12 @@ namespace com.evritra.writeanywhere.app
             {
                 EnableWRITEit(DisabledInTray, true);
 
-                System.Windows.Forms.ToolStripMenuItem ti = (System.Windows.Forms.ToolStripMenuItem)TrayIcon.ContextMenuStrip.Items[0];
-                ti.Checked = !DisabledInTray;
+                System.Windows.Forms.ToolStripMenuItem enabledItem = (System.Windows.Forms.ToolStripMenuItem)TrayIcon.ContextMenuStrip.Items[0];
+                enabledItem.Checked = !DisabledInTray;
 
                 if (mSettingsWindow != null)
                 {
-                    mSettingsWindow.SwitchHandwritingToggle(ti.Checked);
+                    mSettingsWindow.SwitchHandwritingToggle(enabledItem.Checked);
                 }
             }
             else
