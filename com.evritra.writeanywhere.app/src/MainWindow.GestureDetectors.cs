@@ -209,7 +209,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onHoldCompleted(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onHoldCompleted(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("gesture detector: hold completed");
         }
@@ -219,7 +219,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onHold(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onHold(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("gesture detector: hold");
         }
@@ -229,7 +229,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="tapData">Contains # of fingers and count</param>
-        private void mGestureDetector_onTap(object sender, TapData tapData)
+        private void mCanvasGestureDetector_onTap(object sender, TapData tapData)
         {
             // ignore tap with other number of fingers  
             if ((1 != tapData.TapDegree) || (1 != tapData.TapCount)) return;
@@ -273,7 +273,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onStrokeHold(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onStrokeHold(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("onStrokeHold");
             if (mGesturesEnabled)
@@ -295,7 +295,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onStrokeHoldCanceled(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onStrokeHoldCanceled(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("onStrokeHoldCanceled");
             if (mGesturesEnabled)
@@ -342,7 +342,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onStrokeHoldCompleted(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onStrokeHoldCompleted(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("onStrokeHoldCompleted");
             if (mGesturesEnabled)

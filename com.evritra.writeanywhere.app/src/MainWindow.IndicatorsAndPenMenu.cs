@@ -200,7 +200,7 @@ namespace com.evritra.writeanywhere.app
                     // A move cancels a pending hide; the rebuild timer is restarted so a burst of
                     // moves leads to one rebuild after they stop.
                     TimerManager.StopTimer(hideIndicatorTimer);
-                    _tempRebuildActionParameter = RebuildAction.WindowMove;
+                    _pendingRebuildAction = RebuildAction.WindowMove;
 
                     //// stop and restart the timer.
                     TimerManager.RefreshTimer(callbackRebuildTimer);
@@ -230,7 +230,7 @@ namespace com.evritra.writeanywhere.app
 
             if (m_hWnd != hwnd)
             {
-                _tempRebuildActionParameter = RebuildAction.Scroll;
+                _pendingRebuildAction = RebuildAction.Scroll;
                 // stop and restart the timer.
                 TimerManager.RefreshTimer(callbackRebuildTimer);
                 return;
@@ -265,7 +265,7 @@ namespace com.evritra.writeanywhere.app
                                 // the rebuild timer without starting the hide timer.
                                 if(_targetWindow == null || !_targetWindow.IsUniversalApp)
                                 {
-                                    bool isQMS = false;              
+                                    bool isQuickSearch = false;              
                                     // do not hide indicators when quick search is open.
                                     // to reference: Skype, hangout chat (or quick search chat), quick translate in China
                                     // Quick translate and Skype will be managed with hide timers.
@@ -280,12 +280,12 @@ namespace com.evritra.writeanywhere.app
                                                 && targetElement.ControlTypeProgrammaticName.ToLower() == "controltype.image"
                                                 && targetElement.Name.ToLower() == "quick search")
                                             {
-                                                isQMS = true;
+                                                isQuickSearch = true;
                                             }
                                         }
                                     }
 
-                                    if (!isQMS)
+                                    if (!isQuickSearch)
                                     {
                                         // The hide timer is only started when not already running,
                                         // so repeated location events do not push the hide time
@@ -294,7 +294,7 @@ namespace com.evritra.writeanywhere.app
                                     }
                                 }
                             }
-                            _tempRebuildActionParameter = RebuildAction.LocationMove;
+                            _pendingRebuildAction = RebuildAction.LocationMove;
                             // stop and restart the timer.
                             TimerManager.RefreshTimer(callbackRebuildTimer);
                         }//close edit bubble
@@ -345,11 +345,11 @@ namespace com.evritra.writeanywhere.app
 
                     if (focusedElementChanged)
                     {
-                        _tempRebuildActionParameter = RebuildAction.FocusChange;
+                        _pendingRebuildAction = RebuildAction.FocusChange;
                     }
                     else
                     {
-                        _tempRebuildActionParameter = RebuildAction.ForegroundChange;
+                        _pendingRebuildAction = RebuildAction.ForegroundChange;
                     }
                     // stop and restart the timer.
                     TimerManager.RefreshTimer(callbackRebuildTimer);

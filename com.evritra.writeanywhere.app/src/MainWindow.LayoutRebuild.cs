@@ -281,7 +281,7 @@ namespace com.evritra.writeanywhere.app
         {
             TimerManager.StopTimer(callbackRebuildTimer);
             isReadyToBuildLayout = true;
-            RebuildLayoutIfRectsHaveChanged(_tempRebuildActionParameter);
+            RebuildLayoutIfRectsHaveChanged(_pendingRebuildAction);
         }
 
         private void hideIndicatorTimer_Tick(object sender, EventArgs e)
@@ -712,7 +712,7 @@ namespace com.evritra.writeanywhere.app
             }
             finally
             {
-                _tempRebuildActionParameter = RebuildAction.Unknown;
+                _pendingRebuildAction = RebuildAction.Unknown;
             }
         }
 

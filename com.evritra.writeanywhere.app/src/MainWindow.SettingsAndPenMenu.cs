@@ -506,12 +506,12 @@ namespace com.evritra.writeanywhere.app
         {
             mCanvasGestureDetector = new MotionGestureDetector();
             mCanvasGestureDetector.EnabledGestures = MotionGestureDetector.GestureType.TAP | MotionGestureDetector.GestureType.HOLD | MotionGestureDetector.GestureType.STROKE_HOLD;
-            mCanvasGestureDetector.onTap += mGestureDetector_onTap;
-            mCanvasGestureDetector.onHold += mGestureDetector_onHold;
-            mCanvasGestureDetector.onHoldCompleted += mGestureDetector_onHoldCompleted;
-            mCanvasGestureDetector.onStrokeHold += mGestureDetector_onStrokeHold;
-            mCanvasGestureDetector.onStrokeHoldCanceled += mGestureDetector_onStrokeHoldCanceled;
-            mCanvasGestureDetector.onStrokeHoldCompleted += mGestureDetector_onStrokeHoldCompleted;
+            mCanvasGestureDetector.onTap += mCanvasGestureDetector_onTap;
+            mCanvasGestureDetector.onHold += mCanvasGestureDetector_onHold;
+            mCanvasGestureDetector.onHoldCompleted += mCanvasGestureDetector_onHoldCompleted;
+            mCanvasGestureDetector.onStrokeHold += mCanvasGestureDetector_onStrokeHold;
+            mCanvasGestureDetector.onStrokeHoldCanceled += mCanvasGestureDetector_onStrokeHoldCanceled;
+            mCanvasGestureDetector.onStrokeHoldCompleted += mCanvasGestureDetector_onStrokeHoldCompleted;
 
             if (m_inkCanvas != null)
                 m_inkCanvas.GestureDetector = mCanvasGestureDetector;

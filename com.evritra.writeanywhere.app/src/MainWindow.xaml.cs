@@ -346,7 +346,7 @@ namespace com.evritra.writeanywhere.app
         private Rect lastForegroundWindowRect = default(Rect);
         private UIA.Rect lastFocusedElementRect = default(UIA.Rect);
         private List<UIA.Rect> automationElementRects = new List<UIA.Rect>();
-        private RebuildAction _tempRebuildActionParameter = RebuildAction.IntitalState;
+        private RebuildAction _pendingRebuildAction = RebuildAction.IntitalState;
         private Rect _oskRect = new Rect(0, 0, 0, 0);
         private int _sendKeyInputTimeDelay = SENDKEYINPUTTIMEDELAY;
         private object SettingsLock = new object();
@@ -431,15 +431,15 @@ namespace com.evritra.writeanywhere.app
             {
                 // This builds a throwaway two-point stroke just to see whether the Windows Runtime
                 // inking library loads. The stroke itself is never used.
-                Windows.UI.Input.Inking.InkStrokeBuilder ISB = new Windows.UI.Input.Inking.InkStrokeBuilder();
+                Windows.UI.Input.Inking.InkStrokeBuilder inkStrokeBuilder = new Windows.UI.Input.Inking.InkStrokeBuilder();
 
                 List<Windows.Foundation.Point> proximityPointList = new List<Windows.Foundation.Point>() 
                 { 
                     new Windows.Foundation.Point(50.0, 50.0), new Windows.Foundation.Point(60.0, 60.0) 
                 };
                 Windows.UI.Input.Inking.InkStroke inkStroke;
-                inkStroke = ISB.CreateStroke(proximityPointList);
-                ISB = null;
+                inkStroke = inkStrokeBuilder.CreateStroke(proximityPointList);
+                inkStrokeBuilder = null;
 
             }
             catch (Exception ex)
