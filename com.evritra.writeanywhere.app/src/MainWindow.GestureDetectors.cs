@@ -62,12 +62,12 @@ namespace com.evritra.writeanywhere.app
             }
             else
             {
-                var p1 = new Native.POINT() { X = 0, Y = 0 };
-                var p2 = new Native.POINT() { X = 0, Y = 0 };
+                var cursorPos = new Native.POINT() { X = 0, Y = 0 };
+                var physicalCursorPos = new Native.POINT() { X = 0, Y = 0 };
                 try
                 {
-                    Native.GetCursorPos(out p1);
-                    Native.GetPhysicalCursorPos(out p2);
+                    Native.GetCursorPos(out cursorPos);
+                    Native.GetPhysicalCursorPos(out physicalCursorPos);
                 }
                 catch { }
                 // The cursor position goes through a different scaling depending on whether the
@@ -136,14 +136,14 @@ namespace com.evritra.writeanywhere.app
             // the comparison. An indicator is dropped if it is smaller than any indicator it
             // overlaps. When neither of two overlapping indicators is smaller than the other, both
             // are kept. An empty or one-item list makes no comparisons.
-            bool[] opsResult = new bool[writeableCanvasIndicators.Count];
+            bool[] isRemoved = new bool[writeableCanvasIndicators.Count];
             for (int i = 0; i < writeableCanvasIndicators.Count-1; i++)
                 for (int j = i + 1; j < writeableCanvasIndicators.Count; j++)
                 {
                     if (writeableCanvasIndicators[i].Rectangle.IntersectsWith(writeableCanvasIndicators[j].Rectangle))
                     {
-                        opsResult[i] = opsResult[i] || WriteableIndicator.isSmaller(writeableCanvasIndicators[i], writeableCanvasIndicators[j]);
-                        opsResult[j] = opsResult[j] || WriteableIndicator.isSmaller(writeableCanvasIndicators[j], writeableCanvasIndicators[i]);
+                        isRemoved[i] = isRemoved[i] || WriteableIndicator.isSmaller(writeableCanvasIndicators[i], writeableCanvasIndicators[j]);
+                        isRemoved[j] = isRemoved[j] || WriteableIndicator.isSmaller(writeableCanvasIndicators[j], writeableCanvasIndicators[i]);
                     }
                 }
 
@@ -151,7 +151,7 @@ namespace com.evritra.writeanywhere.app
             // valid.
             for (int i = writeableCanvasIndicators.Count-1; i >=0; i--)
             {
-                if (opsResult[i])
+                if (isRemoved[i])
                 {
                     writeableCanvasIndicators.RemoveAt(i);
                 }
@@ -209,7 +209,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onHoldCompleted(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onHoldCompleted(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("gesture detector: hold completed");
         }
@@ -219,7 +219,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onHold(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onHold(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("gesture detector: hold");
         }
@@ -229,7 +229,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="tapData">Contains # of fingers and count</param>
-        private void mGestureDetector_onTap(object sender, TapData tapData)
+        private void mCanvasGestureDetector_onTap(object sender, TapData tapData)
         {
             // ignore tap with other number of fingers  
             if ((1 != tapData.TapDegree) || (1 != tapData.TapCount)) return;
@@ -273,7 +273,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onStrokeHold(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onStrokeHold(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("onStrokeHold");
             if (mGesturesEnabled)
@@ -295,7 +295,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onStrokeHoldCanceled(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onStrokeHoldCanceled(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("onStrokeHoldCanceled");
             if (mGesturesEnabled)
@@ -342,7 +342,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void mGestureDetector_onStrokeHoldCompleted(object sender, MotionEvent e)
+        private void mCanvasGestureDetector_onStrokeHoldCompleted(object sender, MotionEvent e)
         {
             DesktopLogger.WriteLine("onStrokeHoldCompleted");
             if (mGesturesEnabled)

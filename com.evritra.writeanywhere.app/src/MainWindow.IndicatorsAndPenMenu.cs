@@ -200,7 +200,7 @@ namespace com.evritra.writeanywhere.app
                     // A move cancels a pending hide; the rebuild timer is restarted so a burst of
                     // moves leads to one rebuild after they stop.
                     TimerManager.StopTimer(hideIndicatorTimer);
-                    _tempRebuildActionParameter = RebuildAction.WindowMove;
+                    _pendingRebuildAction = RebuildAction.WindowMove;
 
                     //// stop and restart the timer.
                     TimerManager.RefreshTimer(callbackRebuildTimer);
@@ -230,7 +230,7 @@ namespace com.evritra.writeanywhere.app
 
             if (m_hWnd != hwnd)
             {
-                _tempRebuildActionParameter = RebuildAction.Scroll;
+                _pendingRebuildAction = RebuildAction.Scroll;
                 // stop and restart the timer.
                 TimerManager.RefreshTimer(callbackRebuildTimer);
                 return;
@@ -265,7 +265,7 @@ namespace com.evritra.writeanywhere.app
                                 // the rebuild timer without starting the hide timer.
                                 if(_targetWindow == null || !_targetWindow.IsUniversalApp)
                                 {
-                                    bool isQMS = false;              
+                                    bool isQuickSearch = false;              
                                     // do not hide indicators when quick search is open.
                                     // to reference: Skype, hangout chat (or quick search chat), quick translate in China
                                     // Quick translate and Skype will be managed with hide timers.
@@ -280,12 +280,12 @@ namespace com.evritra.writeanywhere.app
                                                 && targetElement.ControlTypeProgrammaticName.ToLower() == "controltype.image"
                                                 && targetElement.Name.ToLower() == "quick search")
                                             {
-                                                isQMS = true;
+                                                isQuickSearch = true;
                                             }
                                         }
                                     }
 
-                                    if (!isQMS)
+                                    if (!isQuickSearch)
                                     {
                                         // The hide timer is only started when not already running,
                                         // so repeated location events do not push the hide time
@@ -294,7 +294,7 @@ namespace com.evritra.writeanywhere.app
                                     }
                                 }
                             }
-                            _tempRebuildActionParameter = RebuildAction.LocationMove;
+                            _pendingRebuildAction = RebuildAction.LocationMove;
                             // stop and restart the timer.
                             TimerManager.RefreshTimer(callbackRebuildTimer);
                         }//close edit bubble
@@ -326,16 +326,16 @@ namespace com.evritra.writeanywhere.app
 
                 if (m_hWnd != hwnd)
                 {
-                    bool sameplane = false;
+                    bool focusedElementChanged = false;
                     try
                     {
-                        AutomationElementWrapper _element = AutomationElementWrapper.FocusedElement;
-                        if (_element != null && activeWrappedElement != null)
+                        AutomationElementWrapper focusedElement = AutomationElementWrapper.FocusedElement;
+                        if (focusedElement != null && activeWrappedElement != null)
                         {
                             // The flag is true when the focused element and the last active
                             // element are NOT equivalent rectangles on a common plane, and it then
                             // selects FocusChange over ForegroundChange.
-                            sameplane = !(AutomationWrapper.TheseRectanglesAreEquivalentAndOnACommonPlane(_element.BoundingRectangle, activeWrappedElement.BoundingRectangle));
+                            focusedElementChanged = !(AutomationWrapper.TheseRectanglesAreEquivalentAndOnACommonPlane(focusedElement.BoundingRectangle, activeWrappedElement.BoundingRectangle));
                         }
                     }
                     catch
@@ -343,13 +343,13 @@ namespace com.evritra.writeanywhere.app
                         //do nothing with the error intentionally.
                     }
 
-                    if (sameplane)
+                    if (focusedElementChanged)
                     {
-                        _tempRebuildActionParameter = RebuildAction.FocusChange;
+                        _pendingRebuildAction = RebuildAction.FocusChange;
                     }
                     else
                     {
-                        _tempRebuildActionParameter = RebuildAction.ForegroundChange;
+                        _pendingRebuildAction = RebuildAction.ForegroundChange;
                     }
                     // stop and restart the timer.
                     TimerManager.RefreshTimer(callbackRebuildTimer);
@@ -576,13 +576,12 @@ namespace com.evritra.writeanywhere.app
             double PenThick = mPenMenuWindow._penMenu.CurrentThickness;
             // The WPF color is carried over channel by channel, alpha included, into a Windows.UI
             // color for the pen set.
-            Windows.UI.Color Color = Windows.UI.Color.FromArgb(PenColor.A, PenColor.R, PenColor.G, PenColor.B);
-            Windows.UI.Color wColor = Color;
+            Windows.UI.Color inkColor = Windows.UI.Color.FromArgb(PenColor.A, PenColor.R, PenColor.G, PenColor.B);
 
-            var temp = SettingsManager.Instance.Get<double>(SettingsKey.PenMenu_TemporaryInkThickness,
+            var temporaryInkThickness = SettingsManager.Instance.Get<double>(SettingsKey.PenMenu_TemporaryInkThickness,
                      SettingsLocation.Processable);
 
-            com.evritra.rallazo.pil.model.Settings.GetInstance().SetCurrentPenSet(wColor, PenThick, "Default");
+            com.evritra.rallazo.pil.model.Settings.GetInstance().SetCurrentPenSet(inkColor, PenThick, "Default");
         }
 
         private void mPenMenuWindow_Cut(object sender, RoutedEventArgs e)

@@ -477,14 +477,14 @@ namespace com.evritra.writeanywhere.app
             }
             // The invariant culture makes "1.0" parse the same under any locale decimal separator.
             // Convert.ToSingle throws FormatException on non-numeric text.
-            var cc = Convert.ToSingle( scaleValueAsString,System.Globalization.CultureInfo.InvariantCulture );
+            var scalingFactor = Convert.ToSingle( scaleValueAsString,System.Globalization.CultureInfo.InvariantCulture );
             // The factor is clamped to the range 0.75 to 1.25. For example, "2" becomes 1.25 and
             // "0.5" becomes 0.75.
-            if (FloatUtility.LessThan(cc, 0.75f))
-                cc = 0.75f;
-            else if (FloatUtility.GreaterThan(cc, 1.25f))
-                cc = 1.25f;
-            ScalingHelper.getInstance().ManualScalingFactor = cc;
+            if (FloatUtility.LessThan(scalingFactor, 0.75f))
+                scalingFactor = 0.75f;
+            else if (FloatUtility.GreaterThan(scalingFactor, 1.25f))
+                scalingFactor = 1.25f;
+            ScalingHelper.getInstance().ManualScalingFactor = scalingFactor;
         }
 
         #region Automation Focus Changed
@@ -506,12 +506,12 @@ namespace com.evritra.writeanywhere.app
         {
             mCanvasGestureDetector = new MotionGestureDetector();
             mCanvasGestureDetector.EnabledGestures = MotionGestureDetector.GestureType.TAP | MotionGestureDetector.GestureType.HOLD | MotionGestureDetector.GestureType.STROKE_HOLD;
-            mCanvasGestureDetector.onTap += mGestureDetector_onTap;
-            mCanvasGestureDetector.onHold += mGestureDetector_onHold;
-            mCanvasGestureDetector.onHoldCompleted += mGestureDetector_onHoldCompleted;
-            mCanvasGestureDetector.onStrokeHold += mGestureDetector_onStrokeHold;
-            mCanvasGestureDetector.onStrokeHoldCanceled += mGestureDetector_onStrokeHoldCanceled;
-            mCanvasGestureDetector.onStrokeHoldCompleted += mGestureDetector_onStrokeHoldCompleted;
+            mCanvasGestureDetector.onTap += mCanvasGestureDetector_onTap;
+            mCanvasGestureDetector.onHold += mCanvasGestureDetector_onHold;
+            mCanvasGestureDetector.onHoldCompleted += mCanvasGestureDetector_onHoldCompleted;
+            mCanvasGestureDetector.onStrokeHold += mCanvasGestureDetector_onStrokeHold;
+            mCanvasGestureDetector.onStrokeHoldCanceled += mCanvasGestureDetector_onStrokeHoldCanceled;
+            mCanvasGestureDetector.onStrokeHoldCompleted += mCanvasGestureDetector_onStrokeHoldCompleted;
 
             if (m_inkCanvas != null)
                 m_inkCanvas.GestureDetector = mCanvasGestureDetector;
@@ -530,7 +530,7 @@ namespace com.evritra.writeanywhere.app
                 DesktopLogger.WriteLine("System shutdown, don't change OSK state");
 
             LogMetrics_AppStatus(Metrics.AppStatusState.SHUTDOWN);
-            NotifyTutorialWindow(16, IntPtr.Zero, IntPtr.Zero);
+            NotifyTutorialWindow(Native.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 
             // Resources are only released when initialisation completed.
             if (mInitialized)
@@ -710,8 +710,7 @@ namespace com.evritra.writeanywhere.app
             else if (e.PropertyName == SettingsKey.IndicatorFingerLifeDelay.ToString())
             {
                 // A changed delay takes effect on the running hide timer at once.
-                TimeSpan val_span = TimeSpan.FromMilliseconds(settings.TimeDelayHideIndicatorsAfterTapToShow);
-                mIndicatorHideTimer.Interval = val_span;
+                mIndicatorHideTimer.Interval = TimeSpan.FromMilliseconds(settings.TimeDelayHideIndicatorsAfterTapToShow);
             }
             else if (e.PropertyName == SettingsKey.CommandGestureDisambiguationMode.ToString())
             {

@@ -66,9 +66,9 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         private void InvokeUserOptInForMetrics()
         {
-            MetricOptInWindow oip = new MetricOptInWindow();
-            oip.Owner = Window.GetWindow(this);
-            MessageBoxResult result = oip.Display();
+            MetricOptInWindow optInWindow = new MetricOptInWindow();
+            optInWindow.Owner = Window.GetWindow(this);
+            MessageBoxResult result = optInWindow.Display();
 
             if (result == MessageBoxResult.Yes)
             {
@@ -354,8 +354,7 @@ namespace com.evritra.writeanywhere.app
             mCommandProcessingDelayTimer.Tick += new EventHandler(mCommandProcessingDelayTimer_Tick);
 
             mIndicatorHideTimer = new System.Windows.Threading.DispatcherTimer();
-            TimeSpan ts_indicator = new TimeSpan(0, 0, 0, 0, hoverSpan);
-            mIndicatorHideTimer.Interval = ts_indicator;
+            mIndicatorHideTimer.Interval = new TimeSpan(0, 0, 0, 0, hoverSpan);
             mIndicatorHideTimer.Tick += new EventHandler(mIndicatorHideTimer_Tick);
 
         }
@@ -528,8 +527,8 @@ namespace com.evritra.writeanywhere.app
             WASettings waSetting = WASettings.getInstance();
             SettingsManager manager = SettingsManager.Instance;
 
-            var manager1 = new InkManager();
-            m_inkRecognizerList = manager1.GetRecognizers();
+            var inkManager = new InkManager();
+            m_inkRecognizerList = inkManager.GetRecognizers();
 
             InitWASettings.SetOCRLanguage();
 
@@ -693,13 +692,12 @@ namespace com.evritra.writeanywhere.app
             Windows.UI.Color color = Windows.UI.Colors.Black; //WithStroke Redesign, WRITE-2973, switch to Black (ff000000) as the default
             try
             {
-                // FromHtml accepts #RRGGBB, #AARRGGBB and named colours. Each channel is already
-                // in 0–255, so the byte casts do not lose data.
+                // FromHtml accepts #RRGGBB, #AARRGGBB and named colours.
                 System.Drawing.Color colorInHex = System.Drawing.ColorTranslator.FromHtml(colorHex);
-                Byte A = (Byte)Convert.ToInt16(colorInHex.A);
-                Byte R = (Byte)Convert.ToInt16(colorInHex.R);
-                Byte G = (Byte)Convert.ToInt16(colorInHex.G);
-                Byte B = (Byte)Convert.ToInt16(colorInHex.B);
+                Byte A = colorInHex.A;
+                Byte R = colorInHex.R;
+                Byte G = colorInHex.G;
+                Byte B = colorInHex.B;
                 color = Windows.UI.Color.FromArgb(A, R, G, B);
             }
             catch
@@ -720,7 +718,7 @@ namespace com.evritra.writeanywhere.app
             // created and the OCR bubble is initialized, since those steps depend on them.
             LoadSettings();
             ScalingHelper.getInstance().RefreshFactors(ApplicationWindowRectangle);
-            m_hWnd = Native.SetWindow_NoActivate((System.Windows.Window)this);
+            m_hWnd = Native.SetWindow_NoActivate(this);
 
             Native.SetWindowLong(m_hWnd, -21, 1);
 
@@ -778,7 +776,7 @@ namespace com.evritra.writeanywhere.app
                 mSettingsWindow.CloseSettingsWindow(new RoutedEventArgs());
             }
 
-            SubscribeToWindowStateChangeEvents((Window)mSettingsWindow);
+            SubscribeToWindowStateChangeEvents(mSettingsWindow);
             mSettingsWindow.Show(true);
             mSettingsWindow.CancelButton.Focus();
 
