@@ -139,19 +139,19 @@ namespace com.evritra.writeanywhere.Core
         {
             get
             {
-                Boolean strHasKeyboardFocus = false;
+                Boolean bHasKeyboardFocus = false;
                 try
                 {
                     if (null != _element)
                     {
-                        strHasKeyboardFocus = _element.Current.HasKeyboardFocus;
+                        bHasKeyboardFocus = _element.Current.HasKeyboardFocus;
                     }
                 }
                 catch
                 {
-                    strHasKeyboardFocus = false;
+                    bHasKeyboardFocus = false;
                 }
-                return strHasKeyboardFocus;
+                return bHasKeyboardFocus;
             }
         }
 
@@ -159,19 +159,19 @@ namespace com.evritra.writeanywhere.Core
         {
             get
             {
-                Boolean strIsKeyboardFocusable = false;
+                Boolean bIsKeyboardFocusable = false;
                 try
                 {
                     if (null != _element)
                     {
-                        strIsKeyboardFocusable = _element.Current.IsKeyboardFocusable;
+                        bIsKeyboardFocusable = _element.Current.IsKeyboardFocusable;
                     }
                 }
                 catch
                 {
-                    strIsKeyboardFocusable = false;
+                    bIsKeyboardFocusable = false;
                 }
-                return strIsKeyboardFocusable;
+                return bIsKeyboardFocusable;
             }
         }
         public Boolean IsPasswordElement
@@ -905,7 +905,7 @@ namespace com.evritra.writeanywhere.Core
         /// </summary>
         public Boolean ResolveDependency(Dependency dependency, AutomationElementWrapper rootWrapper)
         {
-            Boolean strResolveDependency = false;
+            Boolean bEnableTarget = false;
             try
             {
                 if (Element.Current.Name.Contains(dependency.Target.Name))
@@ -938,11 +938,11 @@ namespace com.evritra.writeanywhere.Core
                             Target target = dependency.Target;
                             if (target.Effect.ToLower() == "disable")
                             {
-                                strResolveDependency = false;
+                                bEnableTarget = false;
                             }
                             else if (target.Effect.ToLower() == "enable")
                             {
-                                strResolveDependency = true;
+                                bEnableTarget = true;
                             }
                         }
                     }
@@ -951,7 +951,7 @@ namespace com.evritra.writeanywhere.Core
             catch (Exception)
             {
             }
-            return strResolveDependency;
+            return bEnableTarget;
         }
 
         public static AutomationProperty GetAutomationProperty(string propertyname)
