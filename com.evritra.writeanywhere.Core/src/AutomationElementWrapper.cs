@@ -1126,8 +1126,7 @@ namespace com.evritra.writeanywhere.Core
         }
         public Boolean CanPasteImage()
         {
-            Boolean bCanPasteImage = true;
-            return bCanPasteImage;
+            return true;
         }
 
         internal bool CheckDependency(List<Dependency> dependencyList)

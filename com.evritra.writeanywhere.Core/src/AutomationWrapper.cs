@@ -230,8 +230,7 @@ namespace com.evritra.writeanywhere.Core
 
         public static bool IsAnEmptyRectangle(UIA.Rect rect)
         {
-            bool isAnEmptyRectangle = (rect.Left == 0 && rect.Top == 0 && rect.Width == 0 && rect.Height == 0);
-            return isAnEmptyRectangle;
+            return (rect.Left == 0 && rect.Top == 0 && rect.Width == 0 && rect.Height == 0);
         }
 
         /// <summary>
