@@ -82,7 +82,7 @@ namespace com.evritra.writeanywhere.Core
             EnableOSKPendingTimer = new DispatcherTimer();
             // Tag holds the poll count for the pending start. It must stay an int, because the
             // tick handler stops polling if it is anything else.
-            EnableOSKPendingTimer.Tag = (int)0;
+            EnableOSKPendingTimer.Tag = 0;
             EnableOSKPendingTimer.Tick += EnableOSKPendingTimer_Tick;
             // Polls every 50 ms. With the limit of 12 in the tick handler, that is about 13 polls,
             // roughly 650 ms, before giving up.
@@ -445,7 +445,7 @@ namespace com.evritra.writeanywhere.Core
                     this.EnableOSKPendingTimer.Stop();
                 }
                 // Resets the counter so the next pending start gets the full poll budget.
-                this.EnableOSKPendingTimer.Tag = (int)0;
+                this.EnableOSKPendingTimer.Tag = 0;
             }
         }
         
