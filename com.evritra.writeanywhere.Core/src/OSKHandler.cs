@@ -139,7 +139,7 @@ namespace com.evritra.writeanywhere.Core
         /// </summary>
         public static bool CallOskEXE(bool forceIfNoKeyboardPresent = false)
         {
-            bool wroteToCommandWindow = false;
+            bool oskRaised = false;
 
             try
             {
@@ -159,7 +159,7 @@ namespace com.evritra.writeanywhere.Core
                     {
                         // Launched through "cmd.exe /C" with the path quoted, so spaces in the
                         // path survive.
-                        wroteToCommandWindow = 0 == Util.RunProgramNoWindow("cmd.exe", "/C \"" + programFilesPath + "\"", false);
+                        oskRaised = 0 == Util.RunProgramNoWindow("cmd.exe", "/C \"" + programFilesPath + "\"", false);
                     }
                     else
                     {
@@ -176,7 +176,7 @@ namespace com.evritra.writeanywhere.Core
                 DesktopLogger.WriteLine("Problem raising the OSK: ", ex);
             }
 
-            return wroteToCommandWindow;
+            return oskRaised;
         }
 
         #endregion
