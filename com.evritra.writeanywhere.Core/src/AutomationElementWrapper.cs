@@ -1057,19 +1057,19 @@ namespace com.evritra.writeanywhere.Core
             return bResult;
         }
 
-        private Boolean Check(Object selection, String patternpropName, String value)
+        private Boolean Check(Object patternInformation, String patternpropName, String value)
         {
             Boolean bResult = false;
             Object tempResult = null;
            
             try
             {
-                if (selection != null)
+                if (patternInformation != null)
                 {
-                    System.Reflection.PropertyInfo patternpropresult = selection.GetType().GetProperty(patternpropName);
+                    System.Reflection.PropertyInfo patternpropresult = patternInformation.GetType().GetProperty(patternpropName);
                     if (null != patternpropresult)
                     {
-                        tempResult = patternpropresult.GetValue(selection);
+                        tempResult = patternpropresult.GetValue(patternInformation);
                         // Only Boolean and String properties can match. Properties of any other
                         // type always give false.
                         if (patternpropresult.PropertyType == typeof(Boolean))
