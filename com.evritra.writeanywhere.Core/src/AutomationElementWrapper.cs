@@ -1111,8 +1111,8 @@ namespace com.evritra.writeanywhere.Core
                 // as single-line.
                 if (controlType == ControlType.Edit || controlType == ControlType.Document)
                 {
-                IntPtr multilineLineCount = Native.SendMessage(currentField, 0x000000B6, IntPtr.Zero, IntPtr.Zero);
-                    bIsMultiline = bIsMultiline || (multilineLineCount.ToInt32() > 0);
+                IntPtr lineScrollResult = Native.SendMessage(currentField, 0x000000B6, IntPtr.Zero, IntPtr.Zero);
+                    bIsMultiline = bIsMultiline || (lineScrollResult.ToInt32() > 0);
                 }
                 else if (controlType == ControlType.Pane)
                 {
