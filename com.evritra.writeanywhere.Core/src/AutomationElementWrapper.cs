@@ -139,19 +139,19 @@ namespace com.evritra.writeanywhere.Core
         {
             get
             {
-                Boolean strHasKeyboardFocus = false;
+                Boolean bHasKeyboardFocus = false;
                 try
                 {
                     if (null != _element)
                     {
-                        strHasKeyboardFocus = _element.Current.HasKeyboardFocus;
+                        bHasKeyboardFocus = _element.Current.HasKeyboardFocus;
                     }
                 }
                 catch
                 {
-                    strHasKeyboardFocus = false;
+                    bHasKeyboardFocus = false;
                 }
-                return strHasKeyboardFocus;
+                return bHasKeyboardFocus;
             }
         }
 
@@ -159,19 +159,19 @@ namespace com.evritra.writeanywhere.Core
         {
             get
             {
-                Boolean strIsKeyboardFocusable = false;
+                Boolean bIsKeyboardFocusable = false;
                 try
                 {
                     if (null != _element)
                     {
-                        strIsKeyboardFocusable = _element.Current.IsKeyboardFocusable;
+                        bIsKeyboardFocusable = _element.Current.IsKeyboardFocusable;
                     }
                 }
                 catch
                 {
-                    strIsKeyboardFocusable = false;
+                    bIsKeyboardFocusable = false;
                 }
-                return strIsKeyboardFocusable;
+                return bIsKeyboardFocusable;
             }
         }
         public Boolean IsPasswordElement
@@ -905,7 +905,7 @@ namespace com.evritra.writeanywhere.Core
         /// </summary>
         public Boolean ResolveDependency(Dependency dependency, AutomationElementWrapper rootWrapper)
         {
-            Boolean strResolveDependency = false;
+            Boolean bEnableTarget = false;
             try
             {
                 if (Element.Current.Name.Contains(dependency.Target.Name))
@@ -938,11 +938,11 @@ namespace com.evritra.writeanywhere.Core
                             Target target = dependency.Target;
                             if (target.Effect.ToLower() == "disable")
                             {
-                                strResolveDependency = false;
+                                bEnableTarget = false;
                             }
                             else if (target.Effect.ToLower() == "enable")
                             {
-                                strResolveDependency = true;
+                                bEnableTarget = true;
                             }
                         }
                     }
@@ -951,7 +951,7 @@ namespace com.evritra.writeanywhere.Core
             catch (Exception)
             {
             }
-            return strResolveDependency;
+            return bEnableTarget;
         }
 
         public static AutomationProperty GetAutomationProperty(string propertyname)
@@ -1057,19 +1057,19 @@ namespace com.evritra.writeanywhere.Core
             return bResult;
         }
 
-        private Boolean Check(Object selection, String patternpropName, String value)
+        private Boolean Check(Object patternInformation, String patternpropName, String value)
         {
             Boolean bResult = false;
             Object tempResult = null;
            
             try
             {
-                if (selection != null)
+                if (patternInformation != null)
                 {
-                    System.Reflection.PropertyInfo patternpropresult = selection.GetType().GetProperty(patternpropName);
+                    System.Reflection.PropertyInfo patternpropresult = patternInformation.GetType().GetProperty(patternpropName);
                     if (null != patternpropresult)
                     {
-                        tempResult = patternpropresult.GetValue(selection);
+                        tempResult = patternpropresult.GetValue(patternInformation);
                         // Only Boolean and String properties can match. Properties of any other
                         // type always give false.
                         if (patternpropresult.PropertyType == typeof(Boolean))
@@ -1111,8 +1111,8 @@ namespace com.evritra.writeanywhere.Core
                 // as single-line.
                 if (controlType == ControlType.Edit || controlType == ControlType.Document)
                 {
-                IntPtr multilineLineCount = Native.SendMessage(currentField, 0x000000B6, IntPtr.Zero, IntPtr.Zero);
-                    bIsMultiline = bIsMultiline || (multilineLineCount.ToInt32() > 0);
+                IntPtr lineScrollResult = Native.SendMessage(currentField, 0x000000B6, IntPtr.Zero, IntPtr.Zero);
+                    bIsMultiline = bIsMultiline || (lineScrollResult.ToInt32() > 0);
                 }
                 else if (controlType == ControlType.Pane)
                 {
@@ -1126,8 +1126,7 @@ namespace com.evritra.writeanywhere.Core
         }
         public Boolean CanPasteImage()
         {
-            Boolean bCanPasteImage = true;
-            return bCanPasteImage;
+            return true;
         }
 
         internal bool CheckDependency(List<Dependency> dependencyList)

@@ -82,7 +82,7 @@ namespace com.evritra.writeanywhere.Core
             EnableOSKPendingTimer = new DispatcherTimer();
             // Tag holds the poll count for the pending start. It must stay an int, because the
             // tick handler stops polling if it is anything else.
-            EnableOSKPendingTimer.Tag = (int)0;
+            EnableOSKPendingTimer.Tag = 0;
             EnableOSKPendingTimer.Tick += EnableOSKPendingTimer_Tick;
             // Polls every 50 ms. With the limit of 12 in the tick handler, that is about 13 polls,
             // roughly 650 ms, before giving up.
@@ -139,7 +139,7 @@ namespace com.evritra.writeanywhere.Core
         /// </summary>
         public static bool CallOskEXE(bool forceIfNoKeyboardPresent = false)
         {
-            bool wroteToCommandWindow = false;
+            bool oskRaised = false;
 
             try
             {
@@ -159,7 +159,7 @@ namespace com.evritra.writeanywhere.Core
                     {
                         // Launched through "cmd.exe /C" with the path quoted, so spaces in the
                         // path survive.
-                        wroteToCommandWindow = 0 == Util.RunProgramNoWindow("cmd.exe", "/C \"" + programFilesPath + "\"", false);
+                        oskRaised = 0 == Util.RunProgramNoWindow("cmd.exe", "/C \"" + programFilesPath + "\"", false);
                     }
                     else
                     {
@@ -176,7 +176,7 @@ namespace com.evritra.writeanywhere.Core
                 DesktopLogger.WriteLine("Problem raising the OSK: ", ex);
             }
 
-            return wroteToCommandWindow;
+            return oskRaised;
         }
 
         #endregion
@@ -445,7 +445,7 @@ namespace com.evritra.writeanywhere.Core
                     this.EnableOSKPendingTimer.Stop();
                 }
                 // Resets the counter so the next pending start gets the full poll budget.
-                this.EnableOSKPendingTimer.Tag = (int)0;
+                this.EnableOSKPendingTimer.Tag = 0;
             }
         }
         
