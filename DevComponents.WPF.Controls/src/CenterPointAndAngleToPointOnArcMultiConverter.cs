@@ -24,8 +24,8 @@ namespace DevComponents.WPF.Controls
             // are used as the radii.
             if (values.Length > 2)
             {
-                double value2 = (double)values[2];
-                radius = new Size(value2, value2);
+                double radiusLength = (double)values[2];
+                radius = new Size(radiusLength, radiusLength);
             }
             else
                 radius = new Size(centerPoint.X, centerPoint.Y);

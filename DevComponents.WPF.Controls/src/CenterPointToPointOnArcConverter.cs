@@ -16,16 +16,16 @@ namespace DevComponents.WPF.Controls
             if (value == null)
                 return new Point(0, 0);
             Point centerPoint = (Point)value;
-            double value2 = 0;
+            double normalizedValue = 0;
             // A parameter that is neither a double nor a string throws at the cast. Invariant
             // parsing with en-US keeps "0.5" valid in every culture.
             if (parameter is double)
             {
-                value2 = (double)parameter;
+                normalizedValue = (double)parameter;
             }
             else
-                value2 = double.Parse((string)parameter, CultureInfo.GetCultureInfo("en-US"));
-            double angle = 2 * Math.PI * value2;
+                normalizedValue = double.Parse((string)parameter, CultureInfo.GetCultureInfo("en-US"));
+            double angle = 2 * Math.PI * normalizedValue;
             // The center coordinates are also used as the radii, so the arc fits the box from 0 to
             // twice the center.
             double x = centerPoint.X * Math.Sin(angle) + centerPoint.X;
