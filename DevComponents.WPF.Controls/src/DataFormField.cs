@@ -545,14 +545,14 @@ namespace DevComponents.WPF.Controls {
 					&& focusedElement.MoveFocus (new TraversalRequest (FocusNavigationDirection.Previous));
 			}
 
-			var nextField = GetAdjacentField (-1);
-			if (nextField == null)
+			var previousField = GetAdjacentField (-1);
+			if (previousField == null)
 				return false;
 
-			if (nextField.IsReadOnly)
-				return nextField.FocusPrevious (false);
+			if (previousField.IsReadOnly)
+				return previousField.FocusPrevious (false);
 
-			nextField.Focus ();
+			previousField.Focus ();
 			return true;
 		}
 
