@@ -141,30 +141,30 @@ namespace DevComponents.WPF.Controls
             {
                 return 0;
             }
-            int index = 0;
+            int stretchingCount = 0;
             int count = this.InternalChildren.Count;
             for (int i = 0; i < count; i++)
             {
                 FrameworkElement element = this.InternalChildren[i] as FrameworkElement;
                 if (element != null)
                 {
-                    bool flag = false;
+                    bool isStretching = false;
                     if (base.Orientation == System.Windows.Controls.Orientation.Horizontal)
                     {
                         // Only children aligned to Stretch along the panel direction share the
                         // excess.
                         if (element.HorizontalAlignment == System.Windows.HorizontalAlignment.Stretch)
                         {
-                            flag = true;
+                            isStretching = true;
                         }
                     }
                     else if (element.VerticalAlignment == System.Windows.VerticalAlignment.Stretch)
                     {
-                        flag = true;
+                        isStretching = true;
                     }
-                    if (flag)
+                    if (isStretching)
                     {
-                        index++;
+                        stretchingCount++;
                         if (this._StretchingElementMap == null)
                         {
                             this._StretchingElementMap = new double[count];
@@ -173,13 +173,13 @@ namespace DevComponents.WPF.Controls
                     }
                 }
             }
-            if (index > 0)
+            if (stretchingCount > 0)
             {
                 for (int i = 0; i < count; i++)
                 {
                     // The excess is split evenly across stretching children. For example, 30
                     // pixels over 3 children gives 10 each.
-                    this._StretchingElementMap[i] = (this._StretchingElementMap[i] * excess) / ((double)index);
+                    this._StretchingElementMap[i] = (this._StretchingElementMap[i] * excess) / stretchingCount;
                 }
                 return excess;
             }
