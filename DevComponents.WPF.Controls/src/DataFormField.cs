@@ -768,7 +768,7 @@ namespace DevComponents.WPF.Controls {
 
 		/// <summary>Gets or sets the data value.</summary>
 		public Object Value {
-			get { return (System.Object) this.GetValue (ValueProperty); }
+			get { return this.GetValue (ValueProperty); }
 			set { this.SetValue (ValueProperty, value); }
 		}
 		#endregion

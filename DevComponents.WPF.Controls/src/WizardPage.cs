@@ -283,7 +283,7 @@ namespace DevComponents.WPF.Controls
         /// </summary>
         public object Icon
         {
-            get { return (object)GetValue(IconProperty); }
+            get { return GetValue(IconProperty); }
             set { SetCurrentValue(IconProperty, value); }
         }
         #endregion
