@@ -412,8 +412,7 @@ namespace DevComponents.WPF.Controls
 			var item = SelectedItem;
 			// An item that is itself a WizardPage is used directly; any other item gets its
 			// generated container, which can be null while no container exists yet.
-			var page = item as WizardPage ?? (item == null ? null : (WizardPage)ItemContainerGenerator.ContainerFromItem(item));
-			CurrentPage = page;
+			CurrentPage = item as WizardPage ?? (item == null ? null : (WizardPage)ItemContainerGenerator.ContainerFromItem(item));
 		}
 
 		#endregion
