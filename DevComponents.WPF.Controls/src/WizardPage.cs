@@ -389,7 +389,7 @@ namespace DevComponents.WPF.Controls
 
         /// <summary>
         /// Called when Next button is clicked or Next navigation is called from code. When you override this method make sure you call base class method as lase step in your method if you
-        /// want to enable default handling of event. Make sure you set <see cref="WizardNavigationRequestEventArgs.IsHandled"/> property if you want to cancel the navigation. If you do not want navigation
+        /// want to enable default handling of event. Make sure you set <see cref="WizardNavigationRequestEventArgs.Handled"/> property if you want to cancel the navigation. If you do not want navigation
         /// to proceed the default way you can avoid calling base class method.
         /// </summary>
         /// <param name="args">Event data</param>
@@ -401,8 +401,8 @@ namespace DevComponents.WPF.Controls
         }
         /// <summary>
         /// Called when help on this page is displayed. When you override this method make sure you call base class method as last step in your method if you
-        /// want to enable default handling of event. If you do not set <see cref="WizardEventArgs.IsHandled"/> to true default handling will trigger global event on wizard. If you want to prevent that
-        /// then avoid calling base.OnHelpRequested but make sure you set IsHandled to true.
+        /// want to enable default handling of event. If you do not set <see cref="WizardEventArgs.Handled"/> to true default handling will trigger global event on wizard. If you want to prevent that
+        /// then avoid calling base.OnHelpRequested but make sure you set Handled to true.
         /// </summary>
         /// <param name="args">Event data</param>
         protected internal virtual void OnHelpRequested(WizardEventArgs args)
@@ -412,7 +412,7 @@ namespace DevComponents.WPF.Controls
 
         /// <summary>
         /// Called when Cancel button is clicked or Cancel navigation is called from code. When you override this method make sure you call base class method as last step in your method if you
-        /// want to enable default handling of event. If you do not set <see cref="WizardEventArgs.IsHandled"/> to true the <see cref="Wizard.CancelRequestedEvent"/> will be
+        /// want to enable default handling of event. If you do not set <see cref="WizardEventArgs.Handled"/> to true the <see cref="Wizard.CancelRequestedEvent"/> will be
         /// triggered for the Wizard. If you do not want navigation to proceed the default way you can avoid calling base class method.
         /// </summary>
         /// <param name="args">Event data</param>
@@ -423,7 +423,7 @@ namespace DevComponents.WPF.Controls
 
         /// <summary>
         /// Called when Finish button is clicked or Finish navigation is called from code. When you override this method make sure you call base class method as last step in your method if you
-        /// want to enable default handling of event. If you do not set <see cref="WizardEventArgs.IsHandled"/> to true the <see cref="Wizard.FinishRequestedEvent"/> will be
+        /// want to enable default handling of event. If you do not set <see cref="WizardEventArgs.Handled"/> to true the <see cref="Wizard.FinishRequestedEvent"/> will be
         /// triggered for the Wizard. If you do not want navigation to proceed the default way you can avoid calling base class method.
         /// </summary>
         /// <param name="args">Event data</param>
@@ -434,7 +434,7 @@ namespace DevComponents.WPF.Controls
 
         /// <summary>
         /// Called when Back button is clicked or Back navigation is called from code. When you override this method make sure you call base class method as last step in your method if you
-        /// want to enable default handling of event. Make sure you set <see cref="WizardNavigationRequestEventArgs.IsHandled"/> property if you want to cancel the navigation. If you do not want navigation
+        /// want to enable default handling of event. Make sure you set <see cref="WizardNavigationRequestEventArgs.Handled"/> property if you want to cancel the navigation. If you do not want navigation
         /// to proceed the default way you can avoid calling base class method.
         /// </summary>
         /// <param name="args">Event data</param>
