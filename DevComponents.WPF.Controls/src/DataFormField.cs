@@ -545,14 +545,14 @@ namespace DevComponents.WPF.Controls {
 					&& focusedElement.MoveFocus (new TraversalRequest (FocusNavigationDirection.Previous));
 			}
 
-			var nextField = GetAdjacentField (-1);
-			if (nextField == null)
+			var previousField = GetAdjacentField (-1);
+			if (previousField == null)
 				return false;
 
-			if (nextField.IsReadOnly)
-				return nextField.FocusPrevious (false);
+			if (previousField.IsReadOnly)
+				return previousField.FocusPrevious (false);
 
-			nextField.Focus ();
+			previousField.Focus ();
 			return true;
 		}
 
@@ -768,7 +768,7 @@ namespace DevComponents.WPF.Controls {
 
 		/// <summary>Gets or sets the data value.</summary>
 		public Object Value {
-			get { return (System.Object) this.GetValue (ValueProperty); }
+			get { return this.GetValue (ValueProperty); }
 			set { this.SetValue (ValueProperty, value); }
 		}
 		#endregion
