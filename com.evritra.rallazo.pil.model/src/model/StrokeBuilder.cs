@@ -87,9 +87,9 @@ namespace com.evritra.rallazo.pil.model
                 }
 
                 if (m_inputMode == InputMode.StrokeEraser || m_inputMode == InputMode.PixelEraser) {
-                    StrokeCollectedDelegate delegateInstance = OnErase;
-                    if (delegateInstance != null) {
-                        delegateInstance(m_strokeNode);
+                    StrokeCollectedDelegate onErase = OnErase;
+                    if (onErase != null) {
+                        onErase(m_strokeNode);
                         // Eraser strokes are cut back to their last point after each erase
                         // callback once past 10 points, so each callback sees only the recent
                         // path. This happens only when an OnErase handler is attached.
@@ -123,17 +123,17 @@ namespace com.evritra.rallazo.pil.model
                 // one shown during building. Erase handlers get the building node instead.
                 StrokeNode strokeNode = new StrokeNode( m_stroke , true);
 
-                StrokeCollectedDelegate delegateInstance1 = InkStrokeCollected;
-                StrokeCollectedDelegate delegateInstance2 = CommandStrokeCollected;
-                StrokeCollectedDelegate delegateInstance3 = EndErase;
+                StrokeCollectedDelegate inkStrokeCollected = InkStrokeCollected;
+                StrokeCollectedDelegate commandStrokeCollected = CommandStrokeCollected;
+                StrokeCollectedDelegate endErase = EndErase;
 
                 if (m_inputMode == InputMode.Ink) {
-                    if ( delegateInstance1 != null ) {
-                        delegateInstance1( strokeNode );
+                    if ( inkStrokeCollected != null ) {
+                        inkStrokeCollected( strokeNode );
                     }
                 } else if (m_inputMode == InputMode.Command) {
-                    if ( delegateInstance2 != null ) {
-                        delegateInstance2( strokeNode );
+                    if ( commandStrokeCollected != null ) {
+                        commandStrokeCollected( strokeNode );
                     }
                 } else if (m_inputMode == InputMode.StrokeEraser || m_inputMode == InputMode.PixelEraser) {
 
@@ -142,8 +142,8 @@ namespace com.evritra.rallazo.pil.model
                         m_PageUpdateObserver.NodeRemoved(m_nodelist);
                     }
 
-                    if (delegateInstance3 != null) {
-                        delegateInstance3(m_strokeNode);
+                    if (endErase != null) {
+                        endErase(m_strokeNode);
                     }
                 }
                 // The building state is cleared only after the handlers run, so IsBuilding is
