@@ -156,18 +156,15 @@ namespace com.evritra.rallazo.pil.model {
         }
 
         public List< double > getXList() {
-            var list = new List< double >(mX);
-            return list;
+            return new List< double >(mX);
         }
 
         public List< double > getYList() {
-            var list = new List< double >( mY );
-            return list;
+            return new List< double >( mY );
         }
 
         public BoundingRegion getBoundingRegion() {
-            BoundingRegion region = new BoundingRegion(minX, minY, maxX, maxY);
-            return region;
+            return new BoundingRegion(minX, minY, maxX, maxY);
         }
 
         public double getArcLength() {
@@ -193,10 +190,7 @@ namespace com.evritra.rallazo.pil.model {
         /// Milliseconds elapsed since draw_time, on the same clock origin as the timestamps.
         /// </summary>
         public long getAge() {
-            long age;
-            DateTime utcDateTime = System.DateTime.Now;
-            age = decimal.ToInt64(decimal.Divide(utcDateTime.Ticks - new DateTime(1970, 1, 1, 8, 0, 0).Ticks, 10000)) - draw_time;
-            return age;
+            return decimal.ToInt64(decimal.Divide(DateTime.Now.Ticks - new DateTime(1970, 1, 1, 8, 0, 0).Ticks, 10000)) - draw_time;
         }
 
         public long getTimeStamp() {
@@ -296,8 +290,7 @@ namespace com.evritra.rallazo.pil.model {
         internal void AddStrokePoint( StrokePoint sp ) {
             if (m_PointCount == 0)
             {
-                DateTime utcDateTime = System.DateTime.Now;
-                m_timeStamp = decimal.ToInt64(decimal.Divide(utcDateTime.Ticks - new DateTime(1970, 1, 1, 8, 0, 0).Ticks, 10000));
+                m_timeStamp = decimal.ToInt64(decimal.Divide(DateTime.Now.Ticks - new DateTime(1970, 1, 1, 8, 0, 0).Ticks, 10000));
             }
             if ( sp == null ) return;
             mX.Add( sp.X );
