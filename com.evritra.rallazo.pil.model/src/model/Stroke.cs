@@ -98,7 +98,7 @@ namespace com.evritra.rallazo.pil.model {
                 for(int i = start; i < end; i++) {
                     double X = stroke.getX(i);
                     double Y = stroke.getY(i);
-                    double pressure = stroke.getPressue(i);
+                    double pressure = stroke.getPressure(i);
                     long eventTime = stroke.getPointEventTime(i);
                     mX.Add(X);
                     mY.Add(Y);
@@ -220,7 +220,7 @@ namespace com.evritra.rallazo.pil.model {
         public double getmaxY() {
             return maxY;
         }
-        public double getPressue(int i) {
+        public double getPressure(int i) {
             return mPressure[i];
         }
         /// <summary>
@@ -379,8 +379,8 @@ namespace com.evritra.rallazo.pil.model {
             }
         }
 
-        internal void setSmoothApplied( bool mSmoothApplied ) {
-            this.m_smoothApplied = mSmoothApplied;
+        internal void setSmoothApplied( bool smoothApplied ) {
+            this.m_smoothApplied = smoothApplied;
         }
 
         internal void setTimeStamp(long timeStamp) {
