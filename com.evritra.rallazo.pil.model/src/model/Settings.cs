@@ -40,7 +40,7 @@ namespace com.evritra.rallazo.pil.model
         private Pen m_commandPen;
         private static readonly Color DEFAULT_COMMANDPEN_COLOR = Colors.Red;
         private static readonly Double DEFAULT_WIDTH = 1.0;
-        private static readonly Double DEFAULIT_ERASER_WIDTH = 100.0;
+        private static readonly Double DEFAULT_ERASER_WIDTH = 100.0;
         private static readonly Double DEFAULT_DENSITY = 1.0;
         private Double m_currentPenWidth = DEFAULT_WIDTH * DEFAULT_DENSITY;
         private Pen m_eraserPen;
@@ -54,7 +54,7 @@ namespace com.evritra.rallazo.pil.model
         private Boolean m_insertAutoReflow;
         private Boolean m_recoEnabled;
         private Boolean m_writingAdaptionEnabled;
-        private Boolean _m_isStrokeReflow;
+        private Boolean m_isStrokeReflow;
         private Windows.Foundation.Point m_pageLeftMargin;
         private Windows.Foundation.Point m_pageRightMargin;
         private Double m_insertSpaceWidth;
@@ -81,7 +81,7 @@ namespace com.evritra.rallazo.pil.model
             };
 
             // The eraser is 100 * 1.0 = 100 units wide, a hundred times the default ink width.
-            m_eraserPen = new Pen(Colors.White, Settings.DEFAULIT_ERASER_WIDTH * Settings.DEFAULT_DENSITY, DEFAULT_PROPERTY, MotionEvent.SourceType.Pen);
+            m_eraserPen = new Pen(Colors.White, Settings.DEFAULT_ERASER_WIDTH * Settings.DEFAULT_DENSITY, DEFAULT_PROPERTY, MotionEvent.SourceType.Pen);
 
             m_commandPen = new Pen(Settings.DEFAULT_COMMANDPEN_COLOR, Settings.DEFAULT_WIDTH * Settings.DEFAULT_DENSITY, DEFAULT_PROPERTY, MotionEvent.SourceType.Pen);
 
@@ -690,15 +690,15 @@ namespace com.evritra.rallazo.pil.model
             }
         }
 
-        public Boolean M_isStrokeReflow { 
+        public Boolean IsStrokeReflow { 
             get
             {
-                return _m_isStrokeReflow;
+                return m_isStrokeReflow;
             }
 
             set
             {
-                _m_isStrokeReflow = value;
+                m_isStrokeReflow = value;
             }
         }
 
@@ -762,8 +762,7 @@ namespace com.evritra.rallazo.pil.model
         private int colorToInt(Color c)
         {
             String IntString = c.ToString().Replace("#", "0x");
-            int value = Convert.ToInt32(IntString, 16);
-            return value;
+            return Convert.ToInt32(IntString, 16);
         }
     }
 }
