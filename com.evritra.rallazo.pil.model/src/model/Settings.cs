@@ -576,7 +576,7 @@ namespace com.evritra.rallazo.pil.model
         /// <summary>
         /// Radius of the imaginary circle around a point on a stroke, controling the size of region within which 
         /// we consider a point in the stroke as stationary (being "held"). If no move happend beyond this threhold
-        /// during a number of times each specified in milliseconds by GestureStrokeHoldTimerInterval, we beleive
+        /// during a number of times each specified in milliseconds by StrokeHoldTimerThresholdMilliseconds, we beleive
         /// the stroke is "held".
         /// </summary>
         public Double StrokeHoldDistanceSquaredThreshold
