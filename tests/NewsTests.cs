@@ -15,7 +15,7 @@ using Xunit;
 namespace WRITEit.Tests
 {
     /// <summary>
-    /// The news check of NewsUpdateNotification (app.xaml.cs) against the stand-in update server. Its
+    /// The news check of NewsUpdateNotification (NewsUpdateNotification.cs) against the stand-in update server. Its
     /// download and message steps are called one by one: the step that shows the message needs WPF.
     /// </summary>
     [Collection("UpdateServer")]
