@@ -169,11 +169,11 @@ namespace com.evritra.writeanywhere.app
         /// <summary>
         /// This constructor simply hides the border and background fill, it does not Draw the graphics
         /// </summary>
-        /// <param name="grid"></param>
+        /// <param name="canvas"></param>
         /// <param name="rectangle"></param>
-        public WriteableIndicator(Canvas grid, Rect rectangle, string automationID)
+        public WriteableIndicator(Canvas canvas, Rect rectangle, string automationID)
         {
-            mParentCanvas = grid;
+            mParentCanvas = canvas;
             mAutomationID = automationID;
 
             mFieldBorderGraphic = new Rectangle();
@@ -1241,38 +1241,36 @@ namespace com.evritra.writeanywhere.app
                 && IsAValidRect(editBubbleRect)
                 && IsAValidRect(_currentWriteableIndicator.Rectangle))
             {
-                double btnLeft;
-                double btnTop;
-                double btnRight;
-                double btnBottom;
                 double indicatorLeft;
                 double indicatorTop;
                 double indicatorRight;
                 double indicatorBottom;
+                double bubbleLeft;
+                double bubbleTop;
+                double bubbleRight;
+                double bubbleBottom;
 
-                // The btn variables hold the indicator's bounds, and the indicator variables hold
-                // the edit bubble's.
-                btnLeft = _currentWriteableIndicator.Rectangle.Left;
-                btnTop = _currentWriteableIndicator.Rectangle.Top;
-                btnRight = btnLeft + _currentWriteableIndicator.Rectangle.Width;
-                btnBottom = btnTop + _currentWriteableIndicator.Rectangle.Height;
-                indicatorLeft = editBubbleRect.Left;
-                indicatorTop = editBubbleRect.Top;
-                indicatorRight = indicatorLeft + editBubbleRect.Width;
-                indicatorBottom = indicatorTop + editBubbleRect.Height;
+                indicatorLeft = _currentWriteableIndicator.Rectangle.Left;
+                indicatorTop = _currentWriteableIndicator.Rectangle.Top;
+                indicatorRight = indicatorLeft + _currentWriteableIndicator.Rectangle.Width;
+                indicatorBottom = indicatorTop + _currentWriteableIndicator.Rectangle.Height;
+                bubbleLeft = editBubbleRect.Left;
+                bubbleTop = editBubbleRect.Top;
+                bubbleRight = bubbleLeft + editBubbleRect.Width;
+                bubbleBottom = bubbleTop + editBubbleRect.Height;
                 
-                if (!(indicatorLeft >= btnLeft && indicatorRight <= btnRight && indicatorTop >= btnTop && indicatorBottom <= btnBottom))
+                if (!(bubbleLeft >= indicatorLeft && bubbleRight <= indicatorRight && bubbleTop >= indicatorTop && bubbleBottom <= indicatorBottom))
                 {
-                    if (indicatorLeft < btnLeft || indicatorRight > btnRight)
+                    if (bubbleLeft < indicatorLeft || bubbleRight > indicatorRight)
                     {
                         // A bubble lying wholly beside or wholly above or below the indicator
                         // throws. There is no catch here, so the exception reaches the caller.
-                        if (indicatorRight < btnLeft || indicatorLeft > btnRight)
+                        if (bubbleRight < indicatorLeft || bubbleLeft > indicatorRight)
                             throw new Exception("How can the Edit Bubble horiztonal sitch have this compared to WriteableIndicator");
 
-                        if (indicatorTop < btnTop || indicatorBottom > btnBottom)
+                        if (bubbleTop < indicatorTop || bubbleBottom > indicatorBottom)
                         {
-                            if (indicatorBottom < btnTop || indicatorTop > btnBottom)
+                            if (bubbleBottom < indicatorTop || bubbleTop > indicatorBottom)
                                 throw new Exception("How can the Edit Bubble vertical sitch compared to WriteableIndicator");
 
                             shouldInform = true;
