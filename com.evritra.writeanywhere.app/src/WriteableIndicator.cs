@@ -16,7 +16,7 @@ using Rect = System.Windows.Rect;
 namespace com.evritra.writeanywhere.app
 {
     /// <summary>
-    /// This class is instantiated each time calling program wants to _show a visual fields
+    /// This class is instantiated each time calling program wants to show a visual fields
     /// boundaries around an field a user might write to with the pen
     /// The only method that should be publicly called is DrawIndicatorRectangle
     /// </summary>
@@ -28,7 +28,7 @@ namespace com.evritra.writeanywhere.app
         /// All instances draw their indicators in the same Grid
         /// </summary>
 
-        //each instance has a particular _state, which determines how to shade and draw the field borders
+        //each instance has a particular state, which determines how to shade and draw the field borders
         //we want to be able to show a border but make the fill 100% opaque
         private WriteableIndicator.IndicatorState _State;
         private Rectangle mFieldBorderGraphic;
@@ -288,11 +288,11 @@ namespace com.evritra.writeanywhere.app
         /// <param name="rootElementRect">This is the topmost AutomationElemmet; its the rectangle of the foreground window; 
         /// the aes prevents this level from being scanned (see ControlView) but it is used as a measure of how much must overlap
         /// a set of rectangles in order to verify it really should be highlighted</param>
-        /// <param name="isOskVisible">Boolean telling if Wiseview is currently _showing the screen cursor</param>
+        /// <param name="isOskVisible">Boolean telling if Wiseview is currently showing the screen cursor</param>
         /// <param name="oskRect">Dimensions of Wiseview in case IsOskVisible is TRUE</param>
         /// <param name="settingsWindowRect">Dimesnions of WW File Settings Win if open</param>
         /// <param name="isABrowser">AES has identified the root level AutomationElement as a Browser window (IE, Firefox, etc...)
-        /// We may _set this and run required logic from here still</param>
+        /// We may set this and run required logic from here still</param>
         /// <param name="isMetro">Windows Shell determined WW is running in Metro, and that is also the root elemnt Browser?</param>
         /// <returns></returns>
         public static List<WriteableIndicator> GetAllWriteableIndicators(Canvas canvas, List<AutomationElementWrapper> automationElementCollection, UIA.Rect rootElementRect, 
@@ -450,7 +450,7 @@ namespace com.evritra.writeanywhere.app
                     break;
                 }
 
-                indexFound = i; //signifying that we want to Replace, by _removing the one represented at indexesToRemove[i];
+                indexFound = i; //signifying that we want to Replace, by removing the one represented at indexesToRemove[i];
                 break;
 
             }
@@ -584,19 +584,19 @@ namespace com.evritra.writeanywhere.app
                     offsetTop = Math.Abs(rootElementRect.Top);
                 }
 
-                foregroundLeft = (double)rootElementRect.Left + offsetLeft;
-                foregroundTop = (double)rootElementRect.Top + offsetTop;
-                foregroundWidth = (double)rootElementRect.Width;
-                foregroundHeight = (double)rootElementRect.Height;
+                foregroundLeft = rootElementRect.Left + offsetLeft;
+                foregroundTop = rootElementRect.Top + offsetTop;
+                foregroundWidth = rootElementRect.Width;
+                foregroundHeight = rootElementRect.Height;
 
                 //both of these rights and bottoms may incorporate subtractions that have to do with vechile specific characteristics
                 idealRight = foregroundWidth + foregroundLeft - offsetLeft - offsetRight;
                 idealBottom = foregroundHeight + foregroundTop - offsetTop - offsetBottom;
 
-                elementLeft = (double)elementRect.Left + foregroundOffsetLeft;
-                elementTop = (double)elementRect.Top + foregroundOffsetTop;
-                elementWidth = (double)elementRect.Width;
-                elementHeight = (double)elementRect.Height;
+                elementLeft = elementRect.Left + foregroundOffsetLeft;
+                elementTop = elementRect.Top + foregroundOffsetTop;
+                elementWidth = elementRect.Width;
+                elementHeight = elementRect.Height;
                 idealWidth = elementWidth + elementLeft - foregroundOffsetLeft;
                 idealHeight = elementHeight + elementTop - foregroundOffsetTop;
 
@@ -711,7 +711,7 @@ namespace com.evritra.writeanywhere.app
 
                     // When this element is given, its height replaces the computed one, even if
                     // the element had been marked as outside the foreground.
-                    if ((object)facebookFirefoxSiblingEdit != null)
+                    if (facebookFirefoxSiblingEdit != null)
                     {
                         offsetHeight = facebookFirefoxSiblingEdit.BoundingRectangle.Height;
                     }
@@ -777,7 +777,7 @@ namespace com.evritra.writeanywhere.app
                         brCornerInOsk = true;
                     }
 
-                    //we're toast if the oskRect _contains the entire nuRect
+                    //we're toast if the oskRect contains the entire nuRect
                     if ((tlCornerInOsk && blCornerInOsk != false && trCornerInOsk != false && brCornerInOsk != false) ||
                         tlOskCornerInRect && trOskCornerInRect != false && blOskCornerInRect != false && brOskCornerInRect != false)
                     {
