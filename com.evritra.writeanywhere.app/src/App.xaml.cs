@@ -319,11 +319,11 @@ namespace com.evritra.writeanywhere.app
 
         private bool CheckForSingleInstance()
         {
-            bool b1;
-            // Requests initial ownership. b1 is true only when this call created the named mutex,
+            bool createdNew;
+            // Requests initial ownership. createdNew is true only when this call created the named mutex,
             // which means no other instance holds it.
-            mInstanceMutex = new System.Threading.Mutex(true, MUTEX_NAME, out b1);
-            return b1;
+            mInstanceMutex = new System.Threading.Mutex(true, MUTEX_NAME, out createdNew);
+            return createdNew;
         }
 
         /// <summary>
@@ -454,20 +454,20 @@ namespace com.evritra.writeanywhere.app
                         int[] nums = new int[3];
                         // Step past "/postmsg" and read at most the next three arguments as
                         // message, wParam and lParam. With args "/postmsg 1124 1 0", i becomes 1,
-                        // i2 is 4, which is not past the length of 4, so all three values are read
-                        // from indexes 1 to 3. With "/postmsg 1124", i2 would be 4 against a
+                        // count is 4, which is not past the length of 4, so all three values are read
+                        // from indexes 1 to 3. With "/postmsg 1124", count would be 4 against a
                         // length of 2, so only the one remaining value is read.
-                        int i2 = ++i + 3;
-                        if (i2 > e.Args.Length)
+                        int count = ++i + 3;
+                        if (count > e.Args.Length)
                         {
-                            i2 = e.Args.Length - i;
+                            count = e.Args.Length - i;
                         }
                         else
                         {
-                            i2 = 3;
+                            count = 3;
                         }
 
-                        for (int x = 0; x < i2; x++)
+                        for (int x = 0; x < count; x++)
                         {
                             // A non-numeric value throws here. The outer catch then stops all
                             // remaining arguments, but retValue is already true, so startup still
@@ -475,7 +475,7 @@ namespace com.evritra.writeanywhere.app
                             nums[x] = System.Convert.ToInt32(e.Args[i + x]);
                         }
 
-                        i += i2 - 1;
+                        i += count - 1;
 
                         // A message number of 0, including when no values followed the switch,
                         // means nothing is posted.

@@ -31,21 +31,21 @@ namespace com.evritra.writeanywhere.app
         {
             // Cleared first so repeated calls replace the list rather than append to it.
             Values.Clear();
-            string ways = "";
+            string delays = "";
             if (mode == TouchMode.LeftHand)
             {
-                ways = SettingsManager.Instance.Get<string>(SettingsKey.AutoConvertTimeDelaySetting, SettingsLocation.User);
+                delays = SettingsManager.Instance.Get<string>(SettingsKey.AutoConvertTimeDelaySetting, SettingsLocation.User);
             }
             else
             {
-                ways = SettingsManager.Instance.Get<string>(SettingsKey.AutoConvertTimeDelaySetting_RightHand, SettingsLocation.User);
+                delays = SettingsManager.Instance.Get<string>(SettingsKey.AutoConvertTimeDelaySetting_RightHand, SettingsLocation.User);
             }
             // Blank entries are skipped, so "500,,1000," gives two values; a non-numeric entry
             // makes Convert.ToInt32 throw.
-            string[] mAry = ways.Split(new char[] { ',' });
-            foreach (string m in mAry)
+            string[] entries = delays.Split(new char[] { ',' });
+            foreach (string entry in entries)
             {
-                string trimmed = m.Trim();
+                string trimmed = entry.Trim();
                 if (!string.IsNullOrEmpty(trimmed))
                 {
                     Values.Add(Convert.ToInt32(trimmed));

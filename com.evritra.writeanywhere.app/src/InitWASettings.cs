@@ -475,10 +475,10 @@ namespace com.evritra.writeanywhere.app
             bool isException = false;
 
             #region try to use Windows.Devices.Input.PointerDevice.GetPointerDevices();
-            IReadOnlyList<Windows.Devices.Input.PointerDevice> t = null;
+            IReadOnlyList<Windows.Devices.Input.PointerDevice> devices = null;
             try
             {
-                t = Windows.Devices.Input.PointerDevice.GetPointerDevices();
+                devices = Windows.Devices.Input.PointerDevice.GetPointerDevices();
             }
             catch
             {
@@ -486,13 +486,13 @@ namespace com.evritra.writeanywhere.app
             }
 
             // One retry after a short pause when the device query threw or returned null. If it
-            // fails again, t stays null and detection falls through to the cached values below.
-            if (isException || null == t)
+            // fails again, devices stays null and detection falls through to the cached values below.
+            if (isException || null == devices)
             {
                 try
                 {
                     System.Threading.Thread.Sleep(50);
-                    t = Windows.Devices.Input.PointerDevice.GetPointerDevices();
+                    devices = Windows.Devices.Input.PointerDevice.GetPointerDevices();
                 }
                 catch (Exception e)
                 {
@@ -500,9 +500,9 @@ namespace com.evritra.writeanywhere.app
                 }
             }
 
-            if (null != t)
+            if (null != devices)
             {
-                foreach (Windows.Devices.Input.PointerDevice p in t)
+                foreach (Windows.Devices.Input.PointerDevice p in devices)
                 {
                     switch (p.PointerDeviceType)
                     {
@@ -553,22 +553,22 @@ namespace com.evritra.writeanywhere.app
             bool isMatch = false;
             try
             {
-                IReadOnlyList<Windows.Devices.Input.PointerDevice> t = null;
+                IReadOnlyList<Windows.Devices.Input.PointerDevice> devices = null;
                 try
                 {
-                    t = Windows.Devices.Input.PointerDevice.GetPointerDevices();
+                    devices = Windows.Devices.Input.PointerDevice.GetPointerDevices();
                 }
                 catch (Exception e)
                 {
                     DesktopLogger.WriteLine("PrimaryScreenContainsPointer, GetPointerDevices Exception", e);
                 }
 
-                if (null != t)
+                if (null != devices)
                 {
                     System.Drawing.Rectangle rc = Screen.PrimaryScreen.Bounds;
                     DesktopLogger.WriteLine("PrimaryScreenContainsPointer, Screen=" + Screen.PrimaryScreen.DeviceName + " (Primary=" + Screen.PrimaryScreen.Primary + ") " + rc.ToString());
 
-                    foreach (Windows.Devices.Input.PointerDevice p in t)
+                    foreach (Windows.Devices.Input.PointerDevice p in devices)
                     {
                         bool isKeyMatch = false; // hasPointer = true;
                         switch (p.PointerDeviceType)

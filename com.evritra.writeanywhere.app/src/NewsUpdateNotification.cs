@@ -58,7 +58,7 @@ namespace com.evritra.writeanywhere.app
         public delegate MessageBoxResult ShowNotification(string header, List<CustomMessageBase> customMessages);
         public event ShowNotification OnShowNotification;
 
-        private DispatcherTimer _notificationThread;
+        private DispatcherTimer _notificationTimer;
 
         //the resolved messages
         private List<CustomMessageBase> _resolvedMessages;
@@ -127,25 +127,25 @@ namespace com.evritra.writeanywhere.app
         {
             // An earlier timer is stopped first so repeated Run calls never leave two timers
             // ticking.
-            if (_notificationThread != null)
+            if (_notificationTimer != null)
             {
-                _notificationThread.Stop();
-                _notificationThread = null;
+                _notificationTimer.Stop();
+                _notificationTimer = null;
             }
 
-            if (_notificationThread == null)
+            if (_notificationTimer == null)
             {
                 // Ticks run on the dispatcher of the thread that creates the timer, so the notice
                 // is shown on that thread.
-                _notificationThread = new DispatcherTimer();
-                _notificationThread.Tick += new EventHandler(NotificationTimer_Tick);
+                _notificationTimer = new DispatcherTimer();
+                _notificationTimer.Tick += new EventHandler(NotificationTimer_Tick);
 
                 // One tick per interval, 168 hours (one week) by default. Ticks call RunInternal
                 // directly, without the elapsed-time check in Run.
-                _notificationThread.Interval = new TimeSpan(_defaultSceduleIntervalHours, 0, 0);
+                _notificationTimer.Interval = new TimeSpan(_defaultSceduleIntervalHours, 0, 0);
             }
 
-            _notificationThread.Start();
+            _notificationTimer.Start();
         }
 
         public void Run()
@@ -704,10 +704,10 @@ namespace com.evritra.writeanywhere.app
             // Nullify the node.
             _notificationXmlDocument = null;
 
-            if (_notificationThread != null)
+            if (_notificationTimer != null)
             {
-                _notificationThread.Stop();
-                _notificationThread = null;
+                _notificationTimer.Stop();
+                _notificationTimer = null;
             }
         }
 

@@ -19,17 +19,17 @@ namespace com.evritra.writeanywhere.app
             TrashDetails.Text = Resource.OnBoarding_TrashDetails;
             OpacityDetails.Text = Resource.OnBoarding_OpacityDetails;
 
-            double wWidth = 0.0;
-            double wHeight = 0.0;
+            double tipLeft = 0.0;
+            double tipTop = 0.0;
 
             if (step2TargetWindow != null)
             {
                 // Places the tip 20 units to the right of the target window's right edge, aligned
                 // with its top edge. For example, Left 100 and ActualWidth 300 give Left 420.
-                wWidth = step2TargetWindow.Left + step2TargetWindow.ActualWidth + 20;
-                wHeight = step2TargetWindow.Top;
-                this.Left = wWidth;
-                this.Top = wHeight;
+                tipLeft = step2TargetWindow.Left + step2TargetWindow.ActualWidth + 20;
+                tipTop = step2TargetWindow.Top;
+                this.Left = tipLeft;
+                this.Top = tipTop;
             }
 
             // OKButtonText is a named Run, and its text is set from OKButtonContent.

@@ -178,10 +178,10 @@ namespace com.evritra.writeanywhere.app
 
             // Adding WS_EX_NOACTIVATE to the extended style keeps clicks on the notice from taking
             // activation away from the window the user is typing in.
-            int tm = Native.GetWindowLong(wih.Handle, GWL_EXSTYLE);
-            tm = tm | WS_EX_NOACTIVATE;
+            int exStyle = Native.GetWindowLong(wih.Handle, GWL_EXSTYLE);
+            exStyle = exStyle | WS_EX_NOACTIVATE;
 
-            Native.SetWindowLong(wih.Handle, GWL_EXSTYLE, tm);
+            Native.SetWindowLong(wih.Handle, GWL_EXSTYLE, exStyle);
 
 
         }

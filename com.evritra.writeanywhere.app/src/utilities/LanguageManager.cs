@@ -111,7 +111,7 @@ namespace com.evritra.utilities
         /// </summary>
         private void Initialze()
         {
-            LanguageUpdateDetail Temp = null;
+            LanguageUpdateDetail languageDetail = null;
             string ConfiguredLanguage = "";
             // If the key is missing, the configured fields keep their defaults: flag false and
             // culture null.
@@ -149,7 +149,7 @@ namespace com.evritra.utilities
                 // LanguageUpdateManager names use underscores, for example "de-DE" becomes
                 // "de_DE".
                 string systemCultureName = SystemCultureInfo.Name.Replace('-', '_');
-                if (LanguageUpdateManager.Instance.GetLanguageDetailsFromUpdates(systemCultureName, out Temp))
+                if (LanguageUpdateManager.Instance.GetLanguageDetailsFromUpdates(systemCultureName, out languageDetail))
                 {
                     // CurrentOSLanguage is set only when the updates know the OS language;
                     // otherwise it is left as it was.
