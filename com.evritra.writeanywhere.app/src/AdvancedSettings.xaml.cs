@@ -59,10 +59,10 @@ namespace com.evritra.writeanywhere.app
             //To keep the application from stealing focus when the settings window opens.
             WindowInteropHelper wndHelper = new WindowInteropHelper(this);
             // Set the extended window style so the window does not activate itself when first loaded
-            int exStyle = Native.GetWindowLong((IntPtr)wndHelper.Handle, (int)Native.GetWindowLongFields.GWL_EXSTYLE);
+            int exStyle = Native.GetWindowLong(wndHelper.Handle, (int)Native.GetWindowLongFields.GWL_EXSTYLE);
             // OR keeps the window's existing extended styles and only adds no-activate.
             exStyle |= (int)Native.ExtendedWindowStyles.WS_EX_NOACTIVATE;
-            Native.SetWindowLong((IntPtr)wndHelper.Handle, (int)Native.GetWindowLongFields.GWL_EXSTYLE, exStyle);
+            Native.SetWindowLong(wndHelper.Handle, (int)Native.GetWindowLongFields.GWL_EXSTYLE, exStyle);
 
             // The flag must stay true until LoadSettingsLocal has set the slider, and only then be
             // cleared so user changes are saved.
@@ -136,7 +136,7 @@ namespace com.evritra.writeanywhere.app
             Slider slider = sender as Slider;
             // Invariant culture keeps a dot separator in settings, e.g. 1.234 is stored as "1.23".
             // The scaling helper gets the unrounded slider value, not the stored text.
-            string value = string.Format(CultureInfo.InvariantCulture, "{0:0.00}", (double)slider.Value);
+            string value = string.Format(CultureInfo.InvariantCulture, "{0:0.00}", slider.Value);
             SettingsManager.Instance.Set(SettingsKey.ManualScalingFactor, value, SettingsLocation.Roaming);
             ScalingHelper.getInstance().ManualScalingFactor = Convert.ToSingle(slider.Value);
         }

@@ -363,8 +363,7 @@ namespace com.evritra.writeanywhere.app
             {
                 // Case-insensitive parse. An unknown name, null or empty input throws here and
                 // yields RecoLanguage.Default.
-                RecoLanguage language = ((RecoLanguage)Enum.Parse(typeof(RecoLanguage), languageString, true));
-                return language;
+                return (RecoLanguage)Enum.Parse(typeof(RecoLanguage), languageString, true);
             }
             catch (Exception e)
             {

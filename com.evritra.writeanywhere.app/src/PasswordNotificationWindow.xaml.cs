@@ -75,7 +75,7 @@ namespace com.evritra.writeanywhere.app
             initialShowTimer.Tick += initialShowTimer_Tick;
             // Visible at full opacity for 3000 ms, then the 4 s fade, so an untouched notice is
             // gone about 7 s after Show.
-            initialShowTimer.Interval = new TimeSpan(0, 0, 0, 0, 3000);
+            initialShowTimer.Interval = new TimeSpan(0, 0, 0, 0, initialShowTime);
 
         }
 

@@ -133,7 +133,7 @@ namespace com.evritra.writeanywhere.app
         private static void SetOcrLanguageAndRestart(string language)
         {
             SettingsManager.Instance.Set(SettingsKey.SelectedUILanguage, language, SettingsLocation.Global);
-            Application.Current.Shutdown(253);
+            Application.Current.Shutdown(App.EXITCODE_RESTART);
         }
 
         private void LanguageList_SelectionChanged(object sender, SelectionChangedEventArgs e)

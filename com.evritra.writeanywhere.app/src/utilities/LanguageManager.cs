@@ -396,9 +396,7 @@ namespace com.evritra.utilities
         {
             get
             {
-                CultureInfo currentLanguage = CurrentLanguage;
-
-                return currentLanguage.Name;
+                return CurrentLanguage.Name;
             }
         }
 
