@@ -334,11 +334,11 @@ namespace com.evritra.writeanywhere.app
         private bool EnumWindowsProc(System.IntPtr hWnd, System.IntPtr lParam)
         {
             System.Int32 size = 256;
-            System.Text.StringBuilder m_winText = new System.Text.StringBuilder(size);
+            System.Text.StringBuilder winText = new System.Text.StringBuilder(size);
             try
             {
                 // Get the window text of the window whose handle is passed in
-                if (com.evritra.writeanywhere.Core.Native.GetWindowText(hWnd, m_winText, size) <= 0)
+                if (com.evritra.writeanywhere.Core.Native.GetWindowText(hWnd, winText, size) <= 0)
                 {
                     // continue with enumeration, if skipped
                     return true;
@@ -348,7 +348,7 @@ namespace com.evritra.writeanywhere.app
             {
                 DesktopLogger.WriteLine("EnumWindowsProc exception: ", ex);
             }
-            if (m_winText.ToString() != MAINWINDOW_NAME)
+            if (winText.ToString() != MAINWINDOW_NAME)
             {
                 // continue with enumeration, if skipped
                 return (true);
@@ -1123,8 +1123,8 @@ namespace com.evritra.writeanywhere.app
                                 //WRITITMETRIC - SUCCESS - SELF UPDATE
                                 if (WRITEitMetricsManager.Instance.IsEnabled)
                                 {
-                                    string currentLanguageVersion = SettingsUtil.GetExecutingApplicationVersion().ToString();
-                                    string version = sUpdateVersion + " to " + currentLanguageVersion;
+                                    string currentAppVersion = SettingsUtil.GetExecutingApplicationVersion().ToString();
+                                    string version = sUpdateVersion + " to " + currentAppVersion;
                                     WRITEitMetricsManager.Instance.LogSelfUpdate(version, "SUCCESS");
                                 }
                             }

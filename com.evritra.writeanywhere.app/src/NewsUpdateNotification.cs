@@ -282,17 +282,17 @@ namespace com.evritra.writeanywhere.app
             {
                 // Convert.ToInt32 throws on non-numeric text. Nothing catches it here, so the
                 // exception leaves the constructor and Instance.
-                int _notificationIntervalHours = Convert.ToInt32(NotificationIntervalHours);
+                int intervalHours = Convert.ToInt32(NotificationIntervalHours);
                 // Zero or negative values keep the default.
-                _defaultSceduleIntervalHours = _notificationIntervalHours > 0 ? _notificationIntervalHours
+                _defaultSceduleIntervalHours = intervalHours > 0 ? intervalHours
                                                                     : _defaultSceduleIntervalHours;
             }
 
             string NotificationReminderAttempts = System.Configuration.ConfigurationSettings.AppSettings.Get("NotificationReminderAttempts");
             if (!string.IsNullOrEmpty(NotificationReminderAttempts))
             {
-                int _notificationReminderAttempts = Convert.ToInt32(NotificationReminderAttempts);
-                _defaultReminderAttempts = _notificationReminderAttempts > 0 ? _notificationReminderAttempts
+                int reminderAttempts = Convert.ToInt32(NotificationReminderAttempts);
+                _defaultReminderAttempts = reminderAttempts > 0 ? reminderAttempts
                                                                     : _defaultReminderAttempts;
             }
 

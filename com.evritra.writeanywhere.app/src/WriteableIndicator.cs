@@ -1233,13 +1233,13 @@ namespace com.evritra.writeanywhere.app
         /// the indicator both horizontally and vertically while still overlapping it. A bubble
         /// fully inside, or sticking out on one axis only, leaves the state unchanged.
         /// </summary>
-        internal static bool AdjustWriteableIndicator(Rect editBubbleRect, WriteableIndicator _currentWriteableIndicator)
+        internal static bool AdjustWriteableIndicator(Rect editBubbleRect, WriteableIndicator currentWriteableIndicator)
         {
             bool shouldInform = false;
             
-            if (_currentWriteableIndicator != null 
+            if (currentWriteableIndicator != null 
                 && IsAValidRect(editBubbleRect)
-                && IsAValidRect(_currentWriteableIndicator.Rectangle))
+                && IsAValidRect(currentWriteableIndicator.Rectangle))
             {
                 double indicatorLeft;
                 double indicatorTop;
@@ -1250,10 +1250,10 @@ namespace com.evritra.writeanywhere.app
                 double bubbleRight;
                 double bubbleBottom;
 
-                indicatorLeft = _currentWriteableIndicator.Rectangle.Left;
-                indicatorTop = _currentWriteableIndicator.Rectangle.Top;
-                indicatorRight = indicatorLeft + _currentWriteableIndicator.Rectangle.Width;
-                indicatorBottom = indicatorTop + _currentWriteableIndicator.Rectangle.Height;
+                indicatorLeft = currentWriteableIndicator.Rectangle.Left;
+                indicatorTop = currentWriteableIndicator.Rectangle.Top;
+                indicatorRight = indicatorLeft + currentWriteableIndicator.Rectangle.Width;
+                indicatorBottom = indicatorTop + currentWriteableIndicator.Rectangle.Height;
                 bubbleLeft = editBubbleRect.Left;
                 bubbleTop = editBubbleRect.Top;
                 bubbleRight = bubbleLeft + editBubbleRect.Width;
@@ -1280,7 +1280,7 @@ namespace com.evritra.writeanywhere.app
             }
 
             if (shouldInform)
-                _currentWriteableIndicator.State = WriteableIndicator.IndicatorState.Aware;
+                currentWriteableIndicator.State = WriteableIndicator.IndicatorState.Aware;
 
 
             return shouldInform;
