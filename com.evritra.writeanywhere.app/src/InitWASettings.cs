@@ -564,8 +564,8 @@ namespace com.evritra.writeanywhere.app
 
                 if (null != devices)
                 {
-                    System.Drawing.Rectangle rc = Screen.PrimaryScreen.Bounds;
-                    DesktopLogger.WriteLine("PrimaryScreenContainsPointer, Screen=" + Screen.PrimaryScreen.DeviceName + " (Primary=" + Screen.PrimaryScreen.Primary + ") " + rc.ToString());
+                    System.Drawing.Rectangle screenBounds = Screen.PrimaryScreen.Bounds;
+                    DesktopLogger.WriteLine("PrimaryScreenContainsPointer, Screen=" + Screen.PrimaryScreen.DeviceName + " (Primary=" + Screen.PrimaryScreen.Primary + ") " + screenBounds.ToString());
 
                     foreach (Windows.Devices.Input.PointerDevice p in devices)
                     {
@@ -592,20 +592,20 @@ namespace com.evritra.writeanywhere.app
                             // Converts the device rectangle back with the DPI helper so it can be
                             // compared with the screen bounds from Windows Forms. A device matches
                             // only when it lies entirely within the primary screen.
-                            System.Drawing.Rectangle c = System.Drawing.Rectangle.FromLTRB(
+                            System.Drawing.Rectangle deviceBounds = System.Drawing.Rectangle.FromLTRB(
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Left),
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Top),
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Right),
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Bottom));
-                            if (rc.Equals(c) || rc.Contains(c))
+                            if (screenBounds.Equals(deviceBounds) || screenBounds.Contains(deviceBounds))
                             {
-                                DesktopLogger.WriteLine("FOUND   pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + c); // PenDevice
+                                DesktopLogger.WriteLine("FOUND   pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + deviceBounds); // PenDevice
                                 isMatch = true;
                                 break;
                             }
                             else
                             {
-                                DesktopLogger.WriteLine("Outside pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + c); // PenDevice
+                                DesktopLogger.WriteLine("Outside pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + deviceBounds); // PenDevice
                             }
                         }
                     }
