@@ -363,8 +363,7 @@ namespace com.evritra.writeanywhere.app
             {
                 // Case-insensitive parse. An unknown name, null or empty input throws here and
                 // yields RecoLanguage.Default.
-                RecoLanguage language = ((RecoLanguage)Enum.Parse(typeof(RecoLanguage), languageString, true));
-                return language;
+                return (RecoLanguage)Enum.Parse(typeof(RecoLanguage), languageString, true);
             }
             catch (Exception e)
             {
@@ -475,10 +474,10 @@ namespace com.evritra.writeanywhere.app
             bool isException = false;
 
             #region try to use Windows.Devices.Input.PointerDevice.GetPointerDevices();
-            IReadOnlyList<Windows.Devices.Input.PointerDevice> t = null;
+            IReadOnlyList<Windows.Devices.Input.PointerDevice> devices = null;
             try
             {
-                t = Windows.Devices.Input.PointerDevice.GetPointerDevices();
+                devices = Windows.Devices.Input.PointerDevice.GetPointerDevices();
             }
             catch
             {
@@ -486,13 +485,13 @@ namespace com.evritra.writeanywhere.app
             }
 
             // One retry after a short pause when the device query threw or returned null. If it
-            // fails again, t stays null and detection falls through to the cached values below.
-            if (isException || null == t)
+            // fails again, devices stays null and detection falls through to the cached values below.
+            if (isException || null == devices)
             {
                 try
                 {
                     System.Threading.Thread.Sleep(50);
-                    t = Windows.Devices.Input.PointerDevice.GetPointerDevices();
+                    devices = Windows.Devices.Input.PointerDevice.GetPointerDevices();
                 }
                 catch (Exception e)
                 {
@@ -500,9 +499,9 @@ namespace com.evritra.writeanywhere.app
                 }
             }
 
-            if (null != t)
+            if (null != devices)
             {
-                foreach (Windows.Devices.Input.PointerDevice p in t)
+                foreach (Windows.Devices.Input.PointerDevice p in devices)
                 {
                     switch (p.PointerDeviceType)
                     {
@@ -553,22 +552,22 @@ namespace com.evritra.writeanywhere.app
             bool isMatch = false;
             try
             {
-                IReadOnlyList<Windows.Devices.Input.PointerDevice> t = null;
+                IReadOnlyList<Windows.Devices.Input.PointerDevice> devices = null;
                 try
                 {
-                    t = Windows.Devices.Input.PointerDevice.GetPointerDevices();
+                    devices = Windows.Devices.Input.PointerDevice.GetPointerDevices();
                 }
                 catch (Exception e)
                 {
                     DesktopLogger.WriteLine("PrimaryScreenContainsPointer, GetPointerDevices Exception", e);
                 }
 
-                if (null != t)
+                if (null != devices)
                 {
-                    System.Drawing.Rectangle rc = Screen.PrimaryScreen.Bounds;
-                    DesktopLogger.WriteLine("PrimaryScreenContainsPointer, Screen=" + Screen.PrimaryScreen.DeviceName + " (Primary=" + Screen.PrimaryScreen.Primary + ") " + rc.ToString());
+                    System.Drawing.Rectangle screenBounds = Screen.PrimaryScreen.Bounds;
+                    DesktopLogger.WriteLine("PrimaryScreenContainsPointer, Screen=" + Screen.PrimaryScreen.DeviceName + " (Primary=" + Screen.PrimaryScreen.Primary + ") " + screenBounds.ToString());
 
-                    foreach (Windows.Devices.Input.PointerDevice p in t)
+                    foreach (Windows.Devices.Input.PointerDevice p in devices)
                     {
                         bool isKeyMatch = false; // hasPointer = true;
                         switch (p.PointerDeviceType)
@@ -593,20 +592,20 @@ namespace com.evritra.writeanywhere.app
                             // Converts the device rectangle back with the DPI helper so it can be
                             // compared with the screen bounds from Windows Forms. A device matches
                             // only when it lies entirely within the primary screen.
-                            System.Drawing.Rectangle c = System.Drawing.Rectangle.FromLTRB(
+                            System.Drawing.Rectangle deviceBounds = System.Drawing.Rectangle.FromLTRB(
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Left),
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Top),
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Right),
                                 (int)ScalingHelper.getInstance().DPIValueConvertReverse(p.ScreenRect.Bottom));
-                            if (rc.Equals(c) || rc.Contains(c))
+                            if (screenBounds.Equals(deviceBounds) || screenBounds.Contains(deviceBounds))
                             {
-                                DesktopLogger.WriteLine("FOUND   pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + c); // PenDevice
+                                DesktopLogger.WriteLine("FOUND   pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + deviceBounds); // PenDevice
                                 isMatch = true;
                                 break;
                             }
                             else
                             {
-                                DesktopLogger.WriteLine("Outside pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + c); // PenDevice
+                                DesktopLogger.WriteLine("Outside pointer device " + p.PointerDeviceType + " screenrect=" + p.ScreenRect + "-" + deviceBounds); // PenDevice
                             }
                         }
                     }

@@ -75,7 +75,7 @@ namespace com.evritra.writeanywhere.app
             initialShowTimer.Tick += initialShowTimer_Tick;
             // Visible at full opacity for 3000 ms, then the 4 s fade, so an untouched notice is
             // gone about 7 s after Show.
-            initialShowTimer.Interval = new TimeSpan(0, 0, 0, 0, 3000);
+            initialShowTimer.Interval = new TimeSpan(0, 0, 0, 0, initialShowTime);
 
         }
 
@@ -178,10 +178,10 @@ namespace com.evritra.writeanywhere.app
 
             // Adding WS_EX_NOACTIVATE to the extended style keeps clicks on the notice from taking
             // activation away from the window the user is typing in.
-            int tm = Native.GetWindowLong(wih.Handle, GWL_EXSTYLE);
-            tm = tm | WS_EX_NOACTIVATE;
+            int exStyle = Native.GetWindowLong(wih.Handle, GWL_EXSTYLE);
+            exStyle = exStyle | WS_EX_NOACTIVATE;
 
-            Native.SetWindowLong(wih.Handle, GWL_EXSTYLE, tm);
+            Native.SetWindowLong(wih.Handle, GWL_EXSTYLE, exStyle);
 
 
         }

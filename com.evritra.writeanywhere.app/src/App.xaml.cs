@@ -319,11 +319,11 @@ namespace com.evritra.writeanywhere.app
 
         private bool CheckForSingleInstance()
         {
-            bool b1;
-            // Requests initial ownership. b1 is true only when this call created the named mutex,
+            bool createdNew;
+            // Requests initial ownership. createdNew is true only when this call created the named mutex,
             // which means no other instance holds it.
-            mInstanceMutex = new System.Threading.Mutex(true, MUTEX_NAME, out b1);
-            return b1;
+            mInstanceMutex = new System.Threading.Mutex(true, MUTEX_NAME, out createdNew);
+            return createdNew;
         }
 
         /// <summary>
@@ -334,11 +334,11 @@ namespace com.evritra.writeanywhere.app
         private bool EnumWindowsProc(System.IntPtr hWnd, System.IntPtr lParam)
         {
             System.Int32 size = 256;
-            System.Text.StringBuilder m_winText = new System.Text.StringBuilder(size);
+            System.Text.StringBuilder winText = new System.Text.StringBuilder(size);
             try
             {
                 // Get the window text of the window whose handle is passed in
-                if (com.evritra.writeanywhere.Core.Native.GetWindowText(hWnd, m_winText, size) <= 0)
+                if (com.evritra.writeanywhere.Core.Native.GetWindowText(hWnd, winText, size) <= 0)
                 {
                     // continue with enumeration, if skipped
                     return true;
@@ -348,7 +348,7 @@ namespace com.evritra.writeanywhere.app
             {
                 DesktopLogger.WriteLine("EnumWindowsProc exception: ", ex);
             }
-            if (m_winText.ToString() != MAINWINDOW_NAME)
+            if (winText.ToString() != MAINWINDOW_NAME)
             {
                 // continue with enumeration, if skipped
                 return (true);
@@ -454,20 +454,20 @@ namespace com.evritra.writeanywhere.app
                         int[] nums = new int[3];
                         // Step past "/postmsg" and read at most the next three arguments as
                         // message, wParam and lParam. With args "/postmsg 1124 1 0", i becomes 1,
-                        // i2 is 4, which is not past the length of 4, so all three values are read
-                        // from indexes 1 to 3. With "/postmsg 1124", i2 would be 4 against a
+                        // count is 4, which is not past the length of 4, so all three values are read
+                        // from indexes 1 to 3. With "/postmsg 1124", count would be 4 against a
                         // length of 2, so only the one remaining value is read.
-                        int i2 = ++i + 3;
-                        if (i2 > e.Args.Length)
+                        int count = ++i + 3;
+                        if (count > e.Args.Length)
                         {
-                            i2 = e.Args.Length - i;
+                            count = e.Args.Length - i;
                         }
                         else
                         {
-                            i2 = 3;
+                            count = 3;
                         }
 
-                        for (int x = 0; x < i2; x++)
+                        for (int x = 0; x < count; x++)
                         {
                             // A non-numeric value throws here. The outer catch then stops all
                             // remaining arguments, but retValue is already true, so startup still
@@ -475,7 +475,7 @@ namespace com.evritra.writeanywhere.app
                             nums[x] = System.Convert.ToInt32(e.Args[i + x]);
                         }
 
-                        i += i2 - 1;
+                        i += count - 1;
 
                         // A message number of 0, including when no values followed the switch,
                         // means nothing is posted.
@@ -1123,8 +1123,8 @@ namespace com.evritra.writeanywhere.app
                                 //WRITITMETRIC - SUCCESS - SELF UPDATE
                                 if (WRITEitMetricsManager.Instance.IsEnabled)
                                 {
-                                    string currentLanguageVersion = SettingsUtil.GetExecutingApplicationVersion().ToString();
-                                    string version = sUpdateVersion + " to " + currentLanguageVersion;
+                                    string currentAppVersion = SettingsUtil.GetExecutingApplicationVersion().ToString();
+                                    string version = sUpdateVersion + " to " + currentAppVersion;
                                     WRITEitMetricsManager.Instance.LogSelfUpdate(version, "SUCCESS");
                                 }
                             }
