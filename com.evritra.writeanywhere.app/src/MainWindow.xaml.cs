@@ -820,7 +820,7 @@ namespace com.evritra.writeanywhere.app
                 CustomMessageBox ls_notifyMeDialog = null;
                 // When the lapsed reminder count equals 1, the second button text is empty, so no
                 // "remind later" choice is offered.
-                if (NewsUpdateNotification.Instance.GetLapsedReminderAttempts() == 1)
+                if (NewsUpdateNotification.Instance.GetRemainingReminderAttempts() == 1)
                 {
                     ls_notifyMeDialog = new CustomMessageBox(mOnionSkinWindow, header, customMessages,
                         Resource.Notification_OK, String.Empty, false, false);

@@ -72,19 +72,19 @@ namespace com.evritra.writeanywhere.app
 
         #endregion
 
-        public int GetLapsedReminderAttempts()
+        public int GetRemainingReminderAttempts()
         {
-            int lapsedAttempts = 0;
+            int remainingAttempts = 0;
             try
             {
                 // If the setting cannot be read, the configured default is used.
-                lapsedAttempts = SettingsManager.Instance.Get<int>(SettingsKey.NotificationReminderAttempts, SettingsLocation.Common);
+                remainingAttempts = SettingsManager.Instance.Get<int>(SettingsKey.NotificationReminderAttempts, SettingsLocation.Common);
             }
             catch
             {
-                lapsedAttempts = _defaultReminderAttempts;
+                remainingAttempts = _defaultReminderAttempts;
             }
-            return lapsedAttempts;
+            return remainingAttempts;
         }
 
         public static NewsUpdateNotification Instance
@@ -194,7 +194,7 @@ namespace com.evritra.writeanywhere.app
                 // the cache is deleted instead of kept. No, or Cancel with attempts left, keeps
                 // the notice cached and uses up one attempt.
                 if (result == MessageBoxResult.Yes
-                    || (result == MessageBoxResult.Cancel && GetLapsedReminderAttempts() == 1))
+                    || (result == MessageBoxResult.Cancel && GetRemainingReminderAttempts() == 1))
                 {
                     SetReminder(false);
                     DeleteCachedNotification();
@@ -573,7 +573,7 @@ namespace com.evritra.writeanywhere.app
             SettingsManager.Instance.TryGet<bool>(SettingsKey.IsReminderNeeded, out reminderNeeded, SettingsLocation.Common);
 
             // A reminder needs both the flag and at least one remaining attempt.
-            if (reminderNeeded && GetLapsedReminderAttempts() > 0)
+            if (reminderNeeded && GetRemainingReminderAttempts() > 0)
             {
                 return true;
             }
@@ -645,9 +645,9 @@ namespace com.evritra.writeanywhere.app
         }
         
 
-        private void SetLapsedReminderAttempts(int lapsedAttempts)
+        private void SetRemainingReminderAttempts(int remainingAttempts)
         {
-            SettingsManager.Instance.Set<int>(SettingsKey.NotificationReminderAttempts, lapsedAttempts, SettingsLocation.Common);
+            SettingsManager.Instance.Set<int>(SettingsKey.NotificationReminderAttempts, remainingAttempts, SettingsLocation.Common);
         }
 
         private void SetModificationDate(DateTime modifiedTime)
@@ -669,24 +669,24 @@ namespace com.evritra.writeanywhere.app
 
                 if (reminderValue)
                 {
-                    int lapsedAttempts = GetLapsedReminderAttempts();
+                    int remainingAttempts = GetRemainingReminderAttempts();
                     // Each No or Cancel uses one attempt, e.g. 2 → 1 → 0. IsReminderNeeded is
                     // false once the count reaches 0.
-                    if (lapsedAttempts > 0)
+                    if (remainingAttempts > 0)
                     {
                         //reduce this , since the capability is been used once
-                        SetLapsedReminderAttempts(lapsedAttempts - 1);
+                        SetRemainingReminderAttempts(remainingAttempts - 1);
                     }
                     else
                     {
                         // A stored 0 restarts the count at the configured default minus this use,
                         // so 2 becomes 1.
-                        SetLapsedReminderAttempts(_defaultReminderAttempts - 1);
+                        SetRemainingReminderAttempts(_defaultReminderAttempts - 1);
                     }
                 }
                 else
                 {
-                    SetLapsedReminderAttempts(0);
+                    SetRemainingReminderAttempts(0);
                 }
             }
             catch
