@@ -23,7 +23,7 @@ using System.Windows.Media.Imaging;
 namespace com.evritra.writeanywhere.app
 {
     /// <summary>
-    /// Interaction logic for OnionSkin.xaml
+    /// Interaction logic for OnionSkinWindow.xaml
     /// </summary>
     public partial class OnionSkinWindow : Window
     {
