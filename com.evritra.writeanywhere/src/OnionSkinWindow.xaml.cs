@@ -358,13 +358,13 @@ namespace com.evritra.writeanywhere.app
                     int buttontop = (int)((point.Y + onionSkinWindow.Top) * DPIRatio);
                     int width = (int)(buttonCanvas.Width * DPIRatio);
                     int height = (int)(buttonCanvas.Height * DPIRatio);
-                    int buttonbottow = (int)(buttontop + height);
-                    int buttonright = (int)(buttonleft + width);
+                    int buttonbottom = buttontop + height;
+                    int buttonright = buttonleft + width;
                     double currentpointX = cursorpoint.X;
                     double currentpointY = cursorpoint.Y;
                     // The cursor moves only when it is inside the button, as after a mouse click.
                     // A pen or touch position elsewhere is left alone.
-                    if (currentpointX > buttonright || currentpointX < buttonleft || currentpointY < buttontop || currentpointY > buttonbottow)
+                    if (currentpointX > buttonright || currentpointX < buttonleft || currentpointY < buttontop || currentpointY > buttonbottom)
                     {
                         return;
                     }
@@ -425,11 +425,11 @@ namespace com.evritra.writeanywhere.app
                     int buttontop = (int)((point.Y + onionSkinWindow.Top) * DPIRatio);
                     int width = (int)(buttonCanvas.ActualWidth * DPIRatio);
                     int height = (int)(buttonCanvas.ActualHeight * DPIRatio);
-                    int buttonbottow = (int)(buttontop + height);
-                    int buttonright = (int)(buttonleft + width);
+                    int buttonbottom = buttontop + height;
+                    int buttonright = buttonleft + width;
                     double currentpointX = cursorpoint.X;
                     double currentpointY = cursorpoint.Y;
-                    if (currentpointX > buttonright || currentpointX < buttonleft || currentpointY < buttontop || currentpointY > buttonbottow)
+                    if (currentpointX > buttonright || currentpointX < buttonleft || currentpointY < buttontop || currentpointY > buttonbottom)
                     {
                         return;
                     }
