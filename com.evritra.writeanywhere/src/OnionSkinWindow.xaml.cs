@@ -1186,7 +1186,7 @@ namespace com.evritra.writeanywhere.app
                 for (int i = 0; i < childrenCount; i++)
                 {
                     var child = VisualTreeHelper.GetChild(parent, i);
-                    ret = FindChild<T>(child) as T;
+                    ret = FindChild<T>(child);
                     if (ret != null)
                         break;
                 }
