@@ -63,7 +63,7 @@ namespace com.evritra.writeanywhere.lockscreen
             // and the default culture stays.
             string[] commandLineArgs = null;
             commandLineArgs = Environment.GetCommandLineArgs();
-            bool lockLaunch = true;
+            bool openCanvasAtStart = true;
 
             if (commandLineArgs != null)
             {
@@ -73,13 +73,13 @@ namespace com.evritra.writeanywhere.lockscreen
                     {
                         // 9 is the length of "/culture:", so only the value after the colon is
                         // kept.
-                        string retStr = commandLineArgs[i].Substring(9).Trim();
-                        if (!string.IsNullOrWhiteSpace(retStr))
+                        string cultureName = commandLineArgs[i].Substring(9).Trim();
+                        if (!string.IsNullOrWhiteSpace(cultureName))
                         {
                             try
                             {
                                 // See if the input is a valid culture
-                                CultureInfo newCulture = new CultureInfo(retStr);
+                                CultureInfo newCulture = new CultureInfo(cultureName);
                                 Thread.CurrentThread.CurrentUICulture = newCulture;
                                 Thread.CurrentThread.CurrentCulture = newCulture;
                             }
@@ -88,13 +88,13 @@ namespace com.evritra.writeanywhere.lockscreen
                     }
                     else if (commandLineArgs[i].StartsWith("/lock", StringComparison.OrdinalIgnoreCase))
                     {
-                        lockLaunch = false;
+                        openCanvasAtStart = false;
                     }
                 }
             }
 
             // The canvas opens straight away unless "/lock" was passed.
-            if (lockLaunch == true)
+            if (openCanvasAtStart == true)
             {
                 Canvas_Click(this, null);
             }
