@@ -153,7 +153,7 @@ namespace com.evritra.writeanywhere.lockscreen
 
             System.Windows.Controls.Canvas copyCanvas = mOnionSkinWindow.CopyCanvas
                 , cropCanvas = mOnionSkinWindow.CropCanvas
-                , showCanvases = mOnionSkinWindow.AllNotesCanvas
+                , allNotesCanvas = mOnionSkinWindow.AllNotesCanvas
                 , settingsCanvas = mOnionSkinWindow.SettingsCanvas
                 , helpCanvas = mOnionSkinWindow.HelpCanvas
                 , fullScreenCanvas = mOnionSkinWindow.FullscreenCanvas
@@ -162,7 +162,7 @@ namespace com.evritra.writeanywhere.lockscreen
             Visibility disabledVisibility = Visibility.Collapsed;
 
             minimizeCanvas.Visibility = disabledVisibility;
-            copyCanvas.Visibility = cropCanvas.Visibility = showCanvases.Visibility 
+            copyCanvas.Visibility = cropCanvas.Visibility = allNotesCanvas.Visibility 
                 = settingsCanvas.Visibility = helpCanvas.Visibility
                 = fullScreenCanvas.Visibility = feedbackCanvas.Visibility = disabledVisibility;
             mOnionSkinWindow.ClearCanvas.Visibility = mOnionSkinWindow.SaveLocationCanvas.Visibility
