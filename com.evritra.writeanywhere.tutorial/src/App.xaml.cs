@@ -29,7 +29,7 @@ namespace com.evritra.writeanywhere.tutorial
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            bool isOpenTutorial = true;
+            bool exitWithoutWindow = true;
             Boolean aCreatedNew;
             // Ownership is requested up front, so aCreatedNew is false whenever another process
             // already holds or created the mutex.
@@ -37,7 +37,7 @@ namespace com.evritra.writeanywhere.tutorial
             if (!aCreatedNew)
             {
                 // A later instance brings the running tutorial forward and then falls through to
-                // Shutdown, since isOpenTutorial is still true.
+                // Shutdown, since exitWithoutWindow is still true.
                 IntPtr adHwndWriteAnywhere = Native.FindWindow(null, "TutorialWindow");
                 if (adHwndWriteAnywhere != IntPtr.Zero)
                 {
@@ -57,7 +57,7 @@ namespace com.evritra.writeanywhere.tutorial
                         string cultureName = e.Args[i].Substring(9).Trim();
                         if (!String.IsNullOrEmpty(cultureName))
                         {
-                            // An unknown culture name throws here, leaving isOpenTutorial true, so
+                            // An unknown culture name throws here, leaving exitWithoutWindow true, so
                             // the app exits without a window.
                             try
                             {
@@ -66,7 +66,7 @@ namespace com.evritra.writeanywhere.tutorial
                                 Thread.CurrentThread.CurrentUICulture = ci;
                                 Thread.CurrentThread.CurrentCulture = ci;
 
-                                isOpenTutorial = false;
+                                exitWithoutWindow = false;
                             }
                             catch (Exception)
                             {
@@ -75,7 +75,7 @@ namespace com.evritra.writeanywhere.tutorial
                     }
                 }
             }
-            if (isOpenTutorial)
+            if (exitWithoutWindow)
             {
                 Shutdown();
                 return;
