@@ -38,10 +38,10 @@ namespace com.evritra.writeanywhere.tutorial
             {
                 // A later instance brings the running tutorial forward and then falls through to
                 // Shutdown, since exitWithoutWindow is still true.
-                IntPtr adHwndWriteAnywhere = Native.FindWindow(null, "TutorialWindow");
-                if (adHwndWriteAnywhere != IntPtr.Zero)
+                IntPtr hwndTutorial = Native.FindWindow(null, "TutorialWindow");
+                if (hwndTutorial != IntPtr.Zero)
                 {
-                    Native.SetForegroundWindow(adHwndWriteAnywhere);
+                    Native.SetForegroundWindow(hwndTutorial);
                 }
             }
             else
