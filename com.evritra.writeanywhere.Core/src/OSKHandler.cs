@@ -84,8 +84,8 @@ namespace com.evritra.writeanywhere.Core
             // tick handler stops polling if it is anything else.
             EnableOSKPendingTimer.Tag = 0;
             EnableOSKPendingTimer.Tick += EnableOSKPendingTimer_Tick;
-            // Polls every 50 ms. With the limit of 12 in the tick handler, that is about 13 polls,
-            // roughly 650 ms, before giving up.
+            // Polls every 50 ms. With the limit of 12 in the tick handler, it gives up on the 14th
+            // poll, about 700 ms in.
             EnableOSKPendingTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
         }
 
